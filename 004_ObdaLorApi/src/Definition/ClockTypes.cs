@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace ObdaLor.Api.Definition
+{
+    /// <summary>
+    /// Serialized by name; renaming a member changes the JSON.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum ClockTypes
+    {
+        ANALOG = 0,
+        DIGITAL = 1,
+    }
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace ObdaLor.Api.Definition
+{
+    /// <summary>
+    /// Serialized by name; renaming a member changes the JSON.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum RS232TrafficLogTypes
+    {
+        DISABLE = 0,
+        ID = 1,
+        FULL = 2,
+    }
+}

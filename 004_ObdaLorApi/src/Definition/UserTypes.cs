@@ -1,0 +1,11 @@
+namespace ObdaLor.Api.Definition
+{
+    /// <summary>
+    /// Long-based so GetUserType can pass its long id straight to Enum.GetName.
+    /// </summary>
+    public enum UserTypes : long
+    {
+        Admin = (int)1,
+        User = (int)2,
+    }
+}
