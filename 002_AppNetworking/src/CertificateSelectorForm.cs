@@ -974,7 +974,7 @@ namespace App.Networking {
         /// </summary>
         void ICertificateEvents.FireCertList(byte[] certEncoded, string subject, string issuer, string serialNumber, bool hasPrivateKey) {
             if (!privateKeyOnly || hasPrivateKey)
-                certificates.Add(new CertificateEntry(certificateManager.GetStoreType(), certificateManager.GetStorePassword(), certificateManager.GetStore(), subject));
+                certificates.Add(new CertificateEntry(certificateManager.GetStoreType(), certificateManager.GetStore(), certificateManager.GetStorePassword(), subject));
         }
 
         void ICertificateEvents.FireKeyList(string keyContainer, int keyType, string algorithm, int keyLength) {
