@@ -860,7 +860,7 @@ namespace ObdaLor.Api
             {
                 // The verification device is written onto the caller's response object before it
                 // is published, so any Device value the caller set is replaced.
-                response.Device = (int)VerificationDevices.UserId;
+                response.Device = (int)VerificationDevices.Id;
                 return Publish(RemoteAuthenticationCodes.VerifyUserId, terminalName, response, response.Verified);
             }
             // A null response publishes nothing and returns a completed task.
@@ -1082,9 +1082,9 @@ namespace ObdaLor.Api
         /// <param name="client">The client.</param>
         private void TiaraBrokerOnConnected(TiaraClient client)
         {
-            // At connect time the hardware id is not known yet, so it is passed as empty. The
+            // At connect time the version is not known yet, so it is passed as empty. The
             // null-conditional accesses allow a client without an endpoint.
-            DeviceConnectionOpenedEvent?.AsyncSafeInvoke(new DeviceInfoModel(ipAddress: client?.RemoteEndPoint?.Address.ToString(), hardwareId: string.Empty, terminalName: client?.ClientId, isConnected: true));
+            DeviceConnectionOpenedEvent?.AsyncSafeInvoke(new DeviceInfoModel(ipAddress: client?.RemoteEndPoint?.Address.ToString(), version: string.Empty, terminalName: client?.ClientId, isOnline: true));
         }
 
         /// <summary>

@@ -1,0 +1,115 @@
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using NUnit.Framework;
+using ObdaLor.Protocol;
+using ObdaLor.Protocol.Communication;
+using ObdaLor.Protocol.Managers;
+using ObdaLor.Protocol.Messages;
+using TerminalStandIn;
+
+namespace ObdaLor.Tests.Api
+{
+    [TestFixture]
+    public class BrokerTests
+    {
+        private const int Wait = 5000;
+        private TiaraBroker broker;
+        private int port;
+
+        [OneTimeSetUp]
+        public void StartBroker()
+        {
+            port = ServerFixture.FreePort();
+            var uac = new TiaraUacManager();
+            uac.AddUser("terminal", "secret");
+            broker = new TiaraBroker(new TiaraTcpCommunicationLayer(port), TiaraSettings.Instance, uac);
+            broker.Start();
+        }
+
+        [OneTimeTearDown]
+        public void StopBroker()
+        {
+            broker.Stop();
+        }
+
+        private MqttLink Link(string clientId, out byte code, string password = "secret")
+        {
+            var link = new MqttLink("127.0.0.1", port);
+            code = link.Connect(clientId, "terminal", password);
+            return link;
+        }
+
+        [Test]
+        public void WildcardFiltersMatchTheirLevels()
+        {
+            var received = new BlockingCollection<string>();
+            using (var subscriber = Link("sub1", out _))
+            {
+                subscriber.Received += p => received.Add(p.Topic);
+                Assert.IsTrue(subscriber.Subscribe("/clients/+/sub1", "/a/#"));
+                foreach (var topic in new[] { "/clients/requests/sub1", "/clients/requests/other", "/clients/x/y/sub1", "/b/a", "/a", "/a/b/c", "end/#" })
+                {
+                    broker.PublishRequest(topic, Encoding.UTF8.GetBytes(topic), 0, false);
+                }
+                subscriber.Subscribe("end/#");
+                broker.PublishRequest("end/x", new byte[] { 1 }, 0, false);
+                var topics = Enumerable.Range(0, 4).Select(_ => received.TryTake(out var t, Wait) ? t : null).ToList();
+                CollectionAssert.AreEqual(new[] { "/clients/requests/sub1", "/a", "/a/b/c", "end/x" }, topics);
+            }
+        }
+
+        [Test]
+        public void QosOnePublishIsAcknowledgedAndRaisedOnce()
+        {
+            var received = new TaskCompletionSource<TiaraMsgPublish>();
+            broker.TiaraMsgReceived += (client, message) => { if (client.ClientId == "qos1") received.TrySetResult(message); };
+            using (var link = Link("qos1", out _))
+            {
+                var id = link.Publish("/clients/responses/qos1", new byte[] { 7 }, 1);
+                Assert.IsTrue(link.WaitAck(id));
+                Assert.IsTrue(received.Task.Wait(Wait));
+                Assert.AreEqual(1, received.Task.Result.QosLevel);
+                CollectionAssert.AreEqual(new byte[] { 7 }, received.Task.Result.Message);
+            }
+        }
+
+        [Test]
+        public void WrongPasswordIsRefused()
+        {
+            var connected = false;
+            broker.TiaraConnected += client => connected |= client.ClientId == "refused1";
+            using (Link("refused1", out var code, "wrong"))
+            {
+                Assert.AreEqual(4, code);
+            }
+            Assert.IsFalse(connected);
+            Assert.IsFalse(broker.GetClients().Any(c => c.ClientId == "refused1"));
+        }
+
+        [Test]
+        public void SecondConnectWithSameIdReplacesTheFirst()
+        {
+            var disconnected = new TaskCompletionSource<TiaraClient>();
+            broker.TiaraDisconnected += client => { if (client.ClientId == "twice1") disconnected.TrySetResult(client); };
+            var firstClosed = new TaskCompletionSource<bool>();
+            using (var first = Link("twice1", out _))
+            {
+                first.Closed += () => firstClosed.TrySetResult(true);
+                using (var second = Link("twice1", out var code))
+                {
+                    Assert.AreEqual(0, code);
+                    Assert.IsTrue(firstClosed.Task.Wait(Wait));
+                    Assert.IsTrue(disconnected.Task.Wait(Wait));
+                    var clients = broker.GetClients().Where(c => c.ClientId == "twice1").ToList();
+                    Assert.AreEqual(1, clients.Count);
+                    Assert.IsTrue(clients[0].IsConnected);
+                    Assert.AreNotSame(disconnected.Task.Result, clients[0]);
+                    Assert.IsTrue(second.IsOpen);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using NUnit.Framework;
+using ObdaLor.Api;
+using ObdaLor.Api.Models;
+using ObdaLor.Protocol;
+
+namespace ObdaLor.Tests.Api
+{
+    [TestFixture]
+    public class ServerManagerTests : ServerFixture
+    {
+        [Test]
+        public void StartAcceptsTerminalsAndStopRefusesThem()
+        {
+            var port = FreePort();
+            var server = new TiaraServerManager(TiaraSettings.Instance);
+            server.Start();
+            using (var terminal = new TerminalStandIn.Terminal("start1", "127.0.0.1", port))
+            {
+                terminal.Start();
+                Assert.IsTrue(terminal.IsConnected);
+            }
+            server.Stop();
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port).Close());
+            server.Dispose();
+        }
+
+        [Test]
+        public void DeviceListShowsConnectedAndDisconnectedTerminals()
+        {
+            StartTerminal("list1");
+            var closed = new TaskCompletionSource<object>();
+            Server.DeviceConnectionClosedEvent += name => { if ((string)name == "list2") closed.TrySetResult(name); };
+            StartTerminal("list2").Dispose();
+            Await(closed);
+            var status = Server.GetStatusAsyncTask().Result;
+            Assert.IsTrue(status.Single(s => s.TerminalName == "list1").IsOnline);
+            Assert.IsFalse(status.Single(s => s.TerminalName == "list2").IsOnline);
+        }
+
+        [Test]
+        public void CloseTerminalDropsItsConnectionAndItsEntry()
+        {
+            var terminal = StartTerminal("close1");
+            var closed = new TaskCompletionSource<object>();
+            Server.DeviceConnectionClosedEvent += name => { if ((string)name == "close1") closed.TrySetResult(name); };
+            Server.CloseTerminalAsyncTask("close1").Wait(Wait);
+            Await(closed);
+            Assert.IsFalse(terminal.IsConnected);
+            Assert.IsFalse(Server.GetStatusAsyncTask().Result.Any(s => s.TerminalName == "close1"));
+        }
+
+        [Test]
+        public void ConnectAndDisconnectRaiseTheirEvents()
+        {
+            var opened = new TaskCompletionSource<DeviceInfoModel>();
+            var closed = new TaskCompletionSource<object>();
+            Server.DeviceConnectionOpenedEvent += device => { if (device.TerminalName == "events1") opened.TrySetResult(device); };
+            Server.DeviceConnectionClosedEvent += name => { if ((string)name == "events1") closed.TrySetResult(name); };
+            var terminal = StartTerminal("events1");
+            var info = Await(opened);
+            Assert.AreEqual("127.0.0.1", info.IpAddress);
+            Assert.IsTrue(info.IsOnline);
+            terminal.Dispose();
+            Assert.AreEqual("events1", Await(closed));
+        }
+
+        [Test]
+        public void RequestIsAnsweredByItsReplyEvent()
+        {
+            StartTerminal("serial1");
+            var reply = new TaskCompletionSource<string>();
+            Server.GetSerialEvent += (sender, e) => { if (((DeviceSender)sender).TerminalName == "serial1") reply.TrySetResult(e.DeviceSerialModel.Serial); };
+            Server.GetDeviceSerialAsyncTask("serial1");
+            Assert.AreEqual("SN-serial1", Await(reply));
+        }
+    }
+}
