@@ -2137,11 +2137,11 @@ namespace ObdaLor.Api
                             {
                                 Trace.WriteLine(TraceLevel.Error, "Waiting for update chunk ack failed with exception: " + e.Message);
                             }
-                            // A chunk counts as delivered only when an ack arrived and its Part
-                            // equals the number of the chunk just sent. Parts start at 1. A
-                            // missing ack or any other part number ends the upload and raises
-                            // UpdateResultEvent with false.
-                            if (chunkedDataAck == null || lastPart != chunkedDataAck.Part)
+                            // A chunk counts as delivered only when an ack arrived, its Part
+                            // equals the number of the chunk just sent and its Result is true.
+                            // Parts start at 1. A missing ack, any other part number or a refusal
+                            // ends the upload and raises UpdateResultEvent with false.
+                            if (chunkedDataAck == null || lastPart != chunkedDataAck.Part || !chunkedDataAck.Result)
                             {
                                 isFailed = true;
                                 serverManager.UpdateResultEvent?.AsyncSafeInvoke(new DeviceSender(terminalName, false, ClientHwGenerations.Undefined), new SetActionEventArgs(terminalName, false));

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -53,9 +57,50 @@ namespace ObdaLor.Tests.Api
             Server.Dispose();
         }
 
-        protected Terminal StartTerminal(string name)
+        /// <summary>
+        /// Makes the call and returns the last argument of the first event of that name raised after it.
+        /// </summary>
+        protected T Reply<T>(string eventName, Action call)
         {
-            var terminal = new Terminal(name, "127.0.0.1", Port);
+            var source = new TaskCompletionSource<object>();
+            var handler = Handler(eventName, parameters => Expression.Call(Expression.Constant(source), "TrySetResult", null, Expression.Convert(parameters.Last(), typeof(object))));
+            var info = typeof(TiaraServerManager).GetEvent(eventName);
+            info.AddEventHandler(Server, handler);
+            try
+            {
+                call();
+                return (T)Await(source);
+            }
+            finally
+            {
+                info.RemoveEventHandler(Server, handler);
+            }
+        }
+
+        /// <summary>
+        /// Counts every event the server raises from now on.
+        /// </summary>
+        protected StrongBox<int> CountEvents()
+        {
+            var count = new StrongBox<int>();
+            var increment = typeof(Interlocked).GetMethod("Increment", new[] { typeof(int).MakeByRefType() });
+            foreach (var info in typeof(TiaraServerManager).GetEvents())
+            {
+                info.AddEventHandler(Server, Handler(info.Name, _ => Expression.Call(increment, Expression.Field(Expression.Constant(count), "Value"))));
+            }
+            return count;
+        }
+
+        private static Delegate Handler(string eventName, Func<ParameterExpression[], Expression> body)
+        {
+            var type = typeof(TiaraServerManager).GetEvent(eventName).EventHandlerType;
+            var parameters = type.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+            return Expression.Lambda(type, body(parameters), parameters).Compile();
+        }
+
+        protected Terminal StartTerminal(string name, string version = "1.0.0")
+        {
+            var terminal = new Terminal(name, "127.0.0.1", Port, version);
             terminals.Add(terminal);
             terminal.Start();
             return terminal;
