@@ -1,5 +1,7 @@
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -8,6 +10,7 @@ using ObdaLor.Protocol;
 using ObdaLor.Protocol.Communication;
 using ObdaLor.Protocol.Managers;
 using ObdaLor.Protocol.Messages;
+using ObdaLor.Protocol.Net;
 using TerminalStandIn;
 
 namespace ObdaLor.Tests.Api
@@ -109,6 +112,36 @@ namespace ObdaLor.Tests.Api
                     Assert.AreNotSame(disconnected.Task.Result, clients[0]);
                     Assert.IsTrue(second.IsOpen);
                 }
+            }
+        }
+
+        [Test]
+        public void SecureListenerAcceptsTerminalsOverTls()
+        {
+            // A self-signed test certificate for localhost, made for this test only.
+            var certificate = new X509Certificate2(System.IO.Path.Combine(TestContext.CurrentContext.TestDirectory, "data", "Api", "localhost.pfx"), "test");
+            var securePort = ServerFixture.FreePort();
+            var secureBroker = new TiaraBroker(new TiaraTcpCommunicationLayer(securePort, true, certificate, TiaraSslProtocols.TLSv1_2, Wait, null, null), TiaraSettings.Instance, new TiaraUacManager());
+            var connected = new TaskCompletionSource<TiaraClient>();
+            secureBroker.TiaraConnected += client => connected.TrySetResult(client);
+            secureBroker.Start();
+            try
+            {
+                using (var tcp = new TcpClient("127.0.0.1", securePort))
+                using (var tls = new SslStream(tcp.GetStream(), false, (sender, cert, chain, errors) => true))
+                {
+                    tls.AuthenticateAsClient("localhost");
+                    var connect = MqttPacket.ConnectRequest("secure1", null, null, 60).ToBytes();
+                    tls.Write(connect, 0, connect.Length);
+                    tls.ReadTimeout = Wait;
+                    Assert.AreEqual(0, MqttPacket.Read(tls).Body[1]);
+                    Assert.IsTrue(connected.Task.Wait(Wait));
+                    Assert.AreEqual("secure1", connected.Task.Result.ClientId);
+                }
+            }
+            finally
+            {
+                secureBroker.Stop();
             }
         }
     }
