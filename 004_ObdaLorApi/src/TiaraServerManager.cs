@@ -860,7 +860,7 @@ namespace ObdaLor.Api
             {
                 // The verification device is written onto the caller's response object before it
                 // is published, so any Device value the caller set is replaced.
-                response.Device = (int)VerificationDevices.UserId;
+                response.Device = (int)VerificationDevices.Id;
                 return Publish(RemoteAuthenticationCodes.VerifyUserId, terminalName, response, response.Verified);
             }
             // A null response publishes nothing and returns a completed task.
@@ -1082,9 +1082,9 @@ namespace ObdaLor.Api
         /// <param name="client">The client.</param>
         private void TiaraBrokerOnConnected(TiaraClient client)
         {
-            // At connect time the hardware id is not known yet, so it is passed as empty. The
+            // At connect time the version is not known yet, so it is passed as empty. The
             // null-conditional accesses allow a client without an endpoint.
-            DeviceConnectionOpenedEvent?.AsyncSafeInvoke(new DeviceInfoModel(ipAddress: client?.RemoteEndPoint?.Address.ToString(), hardwareId: string.Empty, terminalName: client?.ClientId, isConnected: true));
+            DeviceConnectionOpenedEvent?.AsyncSafeInvoke(new DeviceInfoModel(ipAddress: client?.RemoteEndPoint?.Address.ToString(), version: string.Empty, terminalName: client?.ClientId, isOnline: true));
         }
 
         /// <summary>
@@ -2137,11 +2137,11 @@ namespace ObdaLor.Api
                             {
                                 Trace.WriteLine(TraceLevel.Error, "Waiting for update chunk ack failed with exception: " + e.Message);
                             }
-                            // A chunk counts as delivered only when an ack arrived and its Part
-                            // equals the number of the chunk just sent. Parts start at 1. A
-                            // missing ack or any other part number ends the upload and raises
-                            // UpdateResultEvent with false.
-                            if (chunkedDataAck == null || lastPart != chunkedDataAck.Part)
+                            // A chunk counts as delivered only when an ack arrived, its Part
+                            // equals the number of the chunk just sent and its Result is true.
+                            // Parts start at 1. A missing ack, any other part number or a refusal
+                            // ends the upload and raises UpdateResultEvent with false.
+                            if (chunkedDataAck == null || lastPart != chunkedDataAck.Part || !chunkedDataAck.Result)
                             {
                                 isFailed = true;
                                 serverManager.UpdateResultEvent?.AsyncSafeInvoke(new DeviceSender(terminalName, false, ClientHwGenerations.Undefined), new SetActionEventArgs(terminalName, false));
