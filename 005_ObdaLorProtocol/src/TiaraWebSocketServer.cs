@@ -49,7 +49,7 @@ namespace ObdaLor.Protocol
 
             if (certificate != null)
             {
-                webSocketServer.SSLCert = new Certificate();
+                webSocketServer.SSLCert = new Certificate(2, certificate.PfxFile, certificate.Password, "*");
                 webSocketServer.UseSSL = true;
             }
         }

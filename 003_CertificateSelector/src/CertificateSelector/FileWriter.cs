@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 namespace CertificateSelector {
-	internal sealed class FileWriter : StreamBase {
+	internal sealed class FileWriter : MessageStream {
 		internal FileWriter(string path) : this(path, false) {}
 		internal FileWriter(string path, bool append) : this(path, append, FileShare.None) {}
 		internal FileWriter(string path, bool append, FileShare share) {

@@ -11,7 +11,7 @@ namespace CertificateSelector{
 	/// handshake is running, 1 when open, 2 while closing, and 3 when closed. It starts at 3, so a
 	/// new instance counts as disconnected.
 	/// </summary>
-	internal sealed class WebSocketConnection : HttpClientBase{
+	internal sealed class WebSocketClientConnection : HttpClientBase{
 		private WebSocketEventSink eventSink = null;
 		private int state=3;
 		private int frameType=0;
@@ -30,7 +30,7 @@ namespace CertificateSelector{
 		private bool bufferMessage=false;
 		private int bytesSent=0;
 
-		public WebSocketConnection(Object owner, Object context):base(owner,context){
+		public WebSocketClientConnection(Object owner, Object context):base(owner,context){
 			if(owner is WebSocketEventSink){
 				eventSink=(WebSocketEventSink)owner;
 			}
@@ -229,25 +229,25 @@ namespace CertificateSelector{
 
 		protected internal override String GetProperty(ConfigReader config){
 			if(config.J("StatusLine")){
-				if(!config.G()) return vB();
+				if(config.G()) return vB();
 			}else if(config.J("TransferredData")) {
 				// TransferredData returns the raw bytes held by the base class, converted to a
 				// string.
-				if(!config.G()) return ByteCodec.yu(vK());
+				if(config.G()) return ByteCodec.yu(vK());
 			}else if(config.J("MaxFrameSize")) {
-				if(!config.G()) return "" + maxFrameSize;
+				if(config.G()) return "" + maxFrameSize;
 				maxFrameSize = config.T();
 			}else if(config.J("DisconnectStatusCode")) {
-				if(!config.G()) return "" + disconnectStatusCode;
+				if(config.G()) return "" + disconnectStatusCode;
 				disconnectStatusCode = config.T();
 			}else if(config.J("DisconnectStatusDescription")) {
-				if(!config.G()) return disconnectStatusDescription;
+				if(config.G()) return disconnectStatusDescription;
 				disconnectStatusDescription = config.e();
 			}else if(config.J("BufferMessage")) {
-				if(!config.G()) return "" + bufferMessage;
+				if(config.G()) return "" + bufferMessage;
 				bufferMessage = config.U();
 			}else if(config.J("URL")) {
-				if(!config.G()) return "" + L();
+				if(config.G()) return "" + L();
 			}else{
 				return base.GetProperty(config);
 			}
@@ -492,7 +492,7 @@ namespace CertificateSelector{
 				sTempHeader = header.F().ToLower();
 				// A subprotocol returned by the server must appear within the requested value. The
 				// server's spelling then replaces the stored subprotocol.
-				if(IsEmpty(subProtocol) || subProtocol.IndexOf(sTempHeader) < 0){
+				if(IsEmpty(subProtocol) || subProtocol.ToLower().IndexOf(sTempHeader) < 0){
 					return false;
 				}
 				subProtocol = header.F();
@@ -570,12 +570,12 @@ namespace CertificateSelector{
 		/*Fires when the connection with the remote host is closed.*/
 		public override void OnClose(int iStatusCode, String sDescription){
 			// A close at the socket level during closing reports the stored close code. In any
-			// other active state it reports 1001, and if the connection was already closed nothing
+			// other active state it reports 1006, and if the connection was already closed nothing
 			// is reported.
 			if(state==2){
 				OnDisconnected(closeCode, closeReason);
 			}else if(state!=3){
-				OnDisconnected(1001, WebSocketFrame.T(1001));
+				OnDisconnected(1006, WebSocketFrame.T(1006));
 			}
 			state=3;
 		}

@@ -300,22 +300,22 @@ namespace CertificateSelector
   		gw(NetworkConnection.hx);
   	}
 
-  	public override void DeliverData(byte[] data, bool isFinal)
+  	public override void ReceiveData(byte[] data, bool isFinal)
   	{
   		// Data from the backend goes straight to the WebSocket client.
   		owner.ForwardDataToClient(data, isFinal);
   	}
 
-  	public override void DeliverClose(int code, string reason)
+  	public override void OnClose(int code, string reason)
   	{
   		owner.HandleRemoteClose(code, reason);
   	}
 
-  	public override void LogMessage(int code, string message)
+  	public override void NotifyError(int code, string message)
   	{
   		// Backend log entries are reported under code 4204, with the original code in front, e.g.
   		// "10: text".
-  		owner.LogMessage(4204, "" + code + ": " + message);
+  		owner.NotifyError(4204, "" + code + ": " + message);
   	}
  }
 

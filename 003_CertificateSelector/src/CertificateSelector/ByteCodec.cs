@@ -1,0 +1,52 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace CertificateSelector {
+	/// <summary>Text, base64 and hash conversions used by the WebSocket handshake and frames.</summary>
+	internal static partial class ByteCodec {
+		/// <summary>UTF-8 bytes of a text.</summary>
+		public static byte[] yG(string text) {
+			return Encoding.UTF8.GetBytes(text);
+		}
+
+		/// <summary>Bytes read back as UTF-8 text ("" for null).</summary>
+		public static string yu(byte[] data) {
+			return data == null ? "" : Encoding.UTF8.GetString(data);
+		}
+
+		/// <summary>Base64 of the bytes.</summary>
+		public static string m(byte[] data) {
+			return Convert.ToBase64String(data);
+		}
+
+		/// <summary>ASCII bytes of a text.</summary>
+		public static byte[] yB(string text) {
+			return Encoding.ASCII.GetBytes(text);
+		}
+
+		/// <summary>Hash of the bytes; algorithm 7 is SHA-1.</summary>
+		public static byte[] B(int algorithm, byte[] data) {
+			if (algorithm != 7) throw new ErrorInfo(1100, "Unsupported hash algorithm: " + algorithm);
+			using (SHA1 sha = SHA1.Create()) {
+				return sha.ComputeHash(data);
+			}
+		}
+
+		/// <summary>UTF-8 text of a slice of the bytes.</summary>
+		public static string N(byte[] data, int offset, int length) {
+			return Encoding.UTF8.GetString(data, offset, length);
+		}
+	}
+
+	internal static class RandomSource {
+		private static readonly RandomNumberGenerator rng = RandomNumberGenerator.Create();
+
+		/// <summary>n cryptographically random bytes.</summary>
+		public static byte[] o(int n) {
+			byte[] b = new byte[n];
+			lock (rng) rng.GetBytes(b);
+			return b;
+		}
+	}
+}

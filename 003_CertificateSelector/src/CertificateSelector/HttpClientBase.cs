@@ -1,0 +1,238 @@
+using System;
+using System.Collections;
+using System.Text;
+
+namespace CertificateSelector {
+	/// <summary>
+	/// An HTTP client over ConnectionBase: parses the URL, connects (TLS for the secure scheme),
+	/// sends the request with the headers WriteHandshakeHeaders adds, reads the status line and the
+	/// headers of the reply, then can hand the connection over to raw data (E).
+	/// </summary>
+	internal abstract class HttpClientBase : ConnectionBase {
+		/// <summary>Plain scheme names and the secure one.</summary>
+		protected internal string pl = "HTTP", lE = "HTTP", lg = "HTTPS";
+		/// <summary>Headers of the last reply (HttpHeader).</summary>
+		protected internal ArrayList pz = new ArrayList();
+		protected internal OwnerContext jq = new OwnerContext();
+		private int minorVersion = 1;
+		private bool keepOpen;
+		private string url = "";
+		private string statusLine = "";
+		private byte[] transferred = new byte[0];
+		private byte[] rest = new byte[0];
+		private bool replyDone;
+		private readonly ByteQueue replyBuffer = new ByteQueue();
+
+		public HttpClientBase(object owner, object context) : base(owner, context) {}
+
+		/// <summary>HTTP minor version of the request (1 for HTTP/1.1).</summary>
+		public void JI(int version) { minorVersion = version; }
+
+		/// <summary>Keeps the connection open after the reply.</summary>
+		public void G(bool open) { keepOpen = open; }
+
+		public string L() { return url; }
+
+		public void Jk(string value) { url = value; }
+
+		/// <summary>Status line of the last reply.</summary>
+		public string vB() { return statusLine; }
+
+		/// <summary>Raw bytes of the last reply's head.</summary>
+		public byte[] vK() { return transferred; }
+
+		/// <summary>Bytes received after the reply's head.</summary>
+		public byte[] cP() { return rest; }
+
+		/// <summary>Status code token of a status line.</summary>
+		public string JG(string line) {
+			string[] parts = line.Split(new[] { ' ' }, 3);
+			return parts.Length > 1 ? parts[1] : "";
+		}
+
+		/// <summary>Reason phrase of a status line.</summary>
+		public string JJ(string line) {
+			string[] parts = line.Split(new[] { ' ' }, 3);
+			return parts.Length > 2 ? parts[2] : "";
+		}
+
+		/// <summary>Hands the connection to raw data: starts receiving (delivery paused unless accept), pending bytes first.</summary>
+		public void E(bool accept, byte[] pending) {
+			BeginReceiving(accept, pending);
+		}
+
+		/// <summary>Sends the request (method 1 is GET, otherwise HEAD) and reads the reply's head.</summary>
+		public void JN(int method) {
+			Uri uri;
+			if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) throw new ErrorInfo(101, "Invalid URL: " + url);
+			string scheme = uri.Scheme.ToUpperInvariant();
+			bool secure = scheme == lg;
+			if (!secure && scheme != pl && scheme != lE) throw new ErrorInfo(101, "Unsupported URL scheme: " + uri.Scheme);
+			int port = uri.IsDefaultPort || uri.Port < 0 ? (secure ? 443 : 80) : uri.Port;
+			gK(uri.Host);
+			gX(port);
+			c(secure);
+			pz.Clear();
+			statusLine = "";
+			replyDone = false;
+			U(false, true);
+			StringBuilder request = new StringBuilder();
+			request.Append(method == 1 ? "GET " : "HEAD ").Append(uri.PathAndQuery).Append(" HTTP/1.").Append(minorVersion).Append("\r\n");
+			request.Append("Host: ").Append(uri.Host).Append(uri.IsDefaultPort ? "" : ":" + port).Append("\r\n");
+			HeaderWriter writer = new HeaderWriter();
+			WriteHandshakeHeaders(writer);
+			request.Append(writer).Append("\r\n");
+			W(Encoding.ASCII.GetBytes(request.ToString()), 1);
+			byte[] buffer = new byte[4096];
+			while (!replyDone) {
+				int n = ReadSome(buffer);
+				if (n <= 0) throw new ErrorInfo(1006, "Connection closed before the reply was complete.");
+				byte[] chunk = new byte[n];
+				Buffer.BlockCopy(buffer, 0, chunk, 0, n);
+				ReceiveData(chunk, false);
+			}
+			if (!keepOpen) U(false, false);
+		}
+
+		/// <summary>Gathers the reply's head; parses it and fires the header events once complete.</summary>
+		public override void ReceiveData(byte[] data, bool isLine) {
+			if (replyDone) return;
+			replyBuffer.L(data);
+			byte[] all = replyBuffer.S();
+			string text = Encoding.ASCII.GetString(all);
+			int end = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+			if (end < 0) return;
+			transferred = new byte[end + 4];
+			Buffer.BlockCopy(all, 0, transferred, 0, end + 4);
+			rest = new byte[all.Length - end - 4];
+			Buffer.BlockCopy(all, end + 4, rest, 0, rest.Length);
+			replyBuffer.o(0, all.Length);
+			statusLine = HttpHeaders.Parse(text.Substring(0, end), pz);
+			foreach (HttpHeader header in pz) {
+				NotifyHeader(header.Name, header.F());
+				if (string.Equals(header.Name, "Set-Cookie", StringComparison.OrdinalIgnoreCase)) SetCookie(header.F());
+			}
+			int status = HttpResponse.J(JG(statusLine));
+			HttpHeader location = HttpHeaders.I(pz, "Location");
+			if (status >= 300 && status < 400 && location != null) NotifyRedirect(location.F(), new bool[] { false });
+			replyDone = true;
+		}
+
+		private void SetCookie(string value) {
+			string[] parts = value.Split(';');
+			int eq = parts[0].IndexOf('=');
+			string expires = "", domain = "", path = "";
+			bool secure = false;
+			for (int i = 1; i < parts.Length; i++) {
+				string[] kv = parts[i].Split(new[] { '=' }, 2);
+				string k = kv[0].Trim().ToLower(), v = kv.Length > 1 ? kv[1].Trim() : "";
+				if (k == "expires") expires = v;
+				else if (k == "domain") domain = v;
+				else if (k == "path") path = v;
+				else if (k == "secure") secure = true;
+			}
+			NotifySetCookie(eq < 0 ? parts[0].Trim() : parts[0].Substring(0, eq).Trim(), eq < 0 ? "" : parts[0].Substring(eq + 1).Trim(), expires, domain, path, secure);
+		}
+
+		/// <summary>Reset hook of the component.</summary>
+		protected internal virtual void Initialize() {}
+
+		/// <summary>Config() chain: the base knows no setting.</summary>
+		protected internal virtual string GetProperty(ConfigReader config) {
+			throw new ErrorInfo(101, "Unknown configuration setting: " + config.Name);
+		}
+
+		/// <summary>Hook for the request headers beyond the request line and Host.</summary>
+		protected internal virtual void WriteHandshakeHeaders(HeaderWriter writer) {}
+
+		/// <summary>Sends raw bytes.</summary>
+		public virtual void SendBinary(byte[] data, int offset, int length) {
+			byte[] slice = new byte[length];
+			Buffer.BlockCopy(data, offset, slice, 0, length);
+			W(slice, 1);
+		}
+
+		/// <summary>Sends the stream's content raw, closing it after when close is set.</summary>
+		public virtual void SendStream(MessageStream stream, bool close) {
+			byte[] buffer = new byte[16384];
+			int n;
+			try {
+				while ((n = stream.j(buffer, 0, buffer.Length)) > 0) SendBinary(buffer, 0, n);
+			} finally {
+				if (close) stream.KX();
+			}
+		}
+
+		public virtual void NotifyConnectionStatus(string connectionEvent, int statusCode, string description, string connectionId) {}
+		public virtual void NotifyHeader(string field, string value) {}
+		public virtual void NotifyReadyToSend() {}
+		public virtual void NotifyRedirect(string location, bool[] retry) {}
+		public virtual void NotifySetCookie(string name, string value, string expires, string domain, string path, bool secure) {}
+	}
+
+	/// <summary>Whether the owning component may block its caller.</summary>
+	internal sealed class OwnerContext {
+		internal bool Blocking = true;
+
+		public bool KK() {
+			return Blocking;
+		}
+	}
+
+	internal sealed class HttpHeader {
+		public readonly string Name;
+		private readonly string value;
+
+		public HttpHeader(string name, string value) {
+			Name = name;
+			this.value = value;
+		}
+
+		/// <summary>The header's value.</summary>
+		public string F() {
+			return value;
+		}
+	}
+
+	internal static class HttpHeaders {
+		/// <summary>The header with this name (case-insensitive), or null.</summary>
+		public static HttpHeader I(ArrayList headers, string name) {
+			foreach (HttpHeader h in headers) {
+				if (string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase)) return h;
+			}
+			return null;
+		}
+
+		/// <summary>Reads the header lines of an HTTP head into headers; returns its first line.</summary>
+		public static string Parse(string head, ArrayList headers) {
+			string[] lines = head.Split(new[] { "\r\n" }, StringSplitOptions.None);
+			for (int i = 1; i < lines.Length; i++) {
+				int colon = lines[i].IndexOf(':');
+				if (colon > 0) headers.Add(new HttpHeader(lines[i].Substring(0, colon).Trim(), lines[i].Substring(colon + 1).Trim()));
+			}
+			return lines[0];
+		}
+	}
+
+	internal static class HttpResponse {
+		/// <summary>The status code, or -1 when the token is not a number.</summary>
+		public static int J(string code) {
+			int value;
+			return int.TryParse(code, out value) ? value : -1;
+		}
+	}
+
+	/// <summary>Collects the text of request headers.</summary>
+	internal sealed class HeaderWriter {
+		private readonly StringBuilder text = new StringBuilder();
+
+		public HeaderWriter KO(string s) {
+			text.Append(s);
+			return this;
+		}
+
+		public override string ToString() {
+			return text.ToString();
+		}
+	}
+}

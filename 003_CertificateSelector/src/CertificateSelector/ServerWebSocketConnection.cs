@@ -1,0 +1,238 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace CertificateSelector {
+	/// <summary>
+	/// Server side of a WebSocket connection: reads the client's HTTP upgrade request, answers it
+	/// (101 with Sec-WebSocket-Accept, or the status the owner chose), then exchanges frames. Client
+	/// frames must be masked and within MaxFrameSize; pings get pongs; a close frame is answered and
+	/// ends the connection with its code. state: 0 handshake, 1 open, 2 closing, 3 closed.
+	/// </summary>
+	internal class WebSocketConnection : ConnectionBase, ICloneable {
+		private const int MaxRequestSize = 16384;
+		protected internal WebSocketServer Y;
+		protected internal string ags;
+		private int state;
+		private readonly ByteQueue inBuffer = new ByteQueue();
+		private readonly WebSocketFrame inFrame = new WebSocketFrame();
+		private readonly object closeLock = new object();
+		private int closeCode = 1000;
+		private string closeReason = "";
+		private Timer closeTimer;
+
+		public WebSocketConnection(WebSocketServer server, Socket socket, string connectionId) : base(server, socket, null) {
+			Y = server;
+			ags = connectionId;
+			inFrame.RequireMask = true;
+		}
+
+		public string RequestURI { get; private set; }
+
+		public int BytesSent { get; private set; }
+
+		/// <summary>The WebSocket is open.</summary>
+		public bool F() {
+			return state == 1;
+		}
+
+		/// <summary>Sends a text message.</summary>
+		public void e(string text) {
+			Send(1, Encoding.UTF8.GetBytes(text));
+		}
+
+		/// <summary>Sends a binary message.</summary>
+		public void gb(byte[] data) {
+			Send(2, data);
+		}
+
+		/// <summary>Sends the content of a file as a binary message.</summary>
+		public void P(string fileName) {
+			Send(2, File.ReadAllBytes(fileName));
+		}
+
+		private void Send(int opcode, byte[] data) {
+			if (state != 1) throw new ErrorInfo(1117, "Action impossible while not connected.");
+			BytesSent = 0;
+			SendFrame(new WebSocketFrame(13, opcode, false, data, 0, data.Length, Y.GetMaxFrameSize()));
+			BytesSent = data.Length;
+		}
+
+		private void SendFrame(WebSocketFrame frame) {
+			lock (y) {
+				W(frame.F(), 1);
+				for (int i = 0; i < frame.P(); i++) W(frame.P(i).F(), 1);
+			}
+		}
+
+		/// <summary>
+		/// Starts the close handshake: -1 means 1000 and an empty reason the code's standard text. With
+		/// wait and WaitForCloseResponse the socket stays open for the client's reply (at most the
+		/// timeout); otherwise it closes at once.
+		/// </summary>
+		public void H(int code, string reason, bool wait) {
+			if (state != 1) return;
+			closeCode = code < 0 ? 1000 : code;
+			closeReason = string.IsNullOrEmpty(reason) ? WebSocketFrame.T(closeCode) : reason;
+			state = 2;
+			try {
+				SendFrame(WebSocketFrame.u(13, closeCode, closeReason, false));
+			} catch (Exception) {
+				wait = false;
+			}
+			if (wait && Y.GetWaitForCloseResponse()) {
+				closeTimer = new Timer(_ => CloseWithReason(closeCode, closeReason), null, (timeout > 0 ? timeout : 60) * 1000, Timeout.Infinite);
+			} else {
+				CloseWithReason(closeCode, closeReason);
+			}
+		}
+
+		/// <summary>Closes the socket and reports the connection gone, once.</summary>
+		public virtual void CloseWithReason(int code, string reason) {
+			lock (closeLock) {
+				if (state == 3) return;
+				state = 3;
+			}
+			if (closeTimer != null) closeTimer.Dispose();
+			U(false, false);
+			Y.HandleDisconnected(ags, code, reason);
+		}
+
+		protected internal virtual void EstablishForwardConnection() {
+			Y.RaiseConnected(ags);
+		}
+
+		protected internal virtual void ForwardOpenRequest(string requestUri, string requestHost, string requestOrigin, string[] subProtocols, string version, string extensions, int[] statusCode, string[] responseHeaders) {
+			Y.RaiseOpenRequest(ags, requestUri, requestHost, requestOrigin, subProtocols, version, extensions, statusCode, responseHeaders);
+		}
+
+		public virtual void ForwardDataToHost(int dataFormat, byte[] data, bool isFinal) {
+			Y.RaiseDataIn(ags, dataFormat, data, isFinal);
+		}
+
+		public object Clone() {
+			throw new ErrorInfo(702, "Clone is not supported by Connection.");
+		}
+
+		public override void ReceiveData(byte[] data, bool isLine) {
+			if (state == 3) return;
+			inBuffer.L(data);
+			try {
+				if (state == 0 && !Handshake()) return;
+				ReadFrames();
+			} catch (ErrorInfo e) {
+				Y.RaiseError(ags, e.Code, e.Message);
+				if (state == 0) CloseWithReason(e.Code, e.Message);
+				else H(e.Code >= 1000 && e.Code < 1012 ? e.Code : 1011, e.Message, false);
+			}
+		}
+
+		public override void OnClose(int code, string description) {
+			if (state == 2) CloseWithReason(closeCode, closeReason);
+			else CloseWithReason(1006, WebSocketFrame.T(1006));
+		}
+
+		public override void NotifyError(int code, string description) {
+			Y.RaiseError(ags, code, description);
+		}
+
+		/// <summary>Handles the upgrade request once it is complete; true when the WebSocket opened.</summary>
+		private bool Handshake() {
+			byte[] all = inBuffer.S();
+			string head = Encoding.ASCII.GetString(all);
+			int end = head.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+			if (end < 0) {
+				if (all.Length > MaxRequestSize) Refuse(400, "Bad Request", "");
+				return false;
+			}
+			inBuffer.o(0, end + 4);
+			ArrayList headers = new ArrayList();
+			string[] request = HttpHeaders.Parse(head.Substring(0, end), headers).Split(' ');
+			string version = Value(headers, "Sec-WebSocket-Version");
+			string key = Value(headers, "Sec-WebSocket-Key");
+			if (request.Length != 3 || request[0] != "GET" || Value(headers, "Upgrade").ToLower().IndexOf("websocket") < 0
+				|| Value(headers, "Connection").ToLower().IndexOf("upgrade") < 0 || key.Length == 0) {
+				Refuse(400, "Bad Request", "");
+				return false;
+			}
+			if (version != "13") {
+				Refuse(426, "Upgrade Required", "Sec-WebSocket-Version: 13\r\n");
+				return false;
+			}
+			string requested = Value(headers, "Sec-WebSocket-Protocol");
+			string[] subProtocols = { requested.Split(',')[0].Trim() };
+			int[] statusCode = { 101 };
+			string[] responseHeaders = { "" };
+			ForwardOpenRequest(request[1], Value(headers, "Host"), Value(headers, "Origin"), subProtocols, version, Value(headers, "Sec-WebSocket-Extensions"), statusCode, responseHeaders);
+			string extra = string.IsNullOrEmpty(responseHeaders[0]) ? "" : responseHeaders[0].TrimEnd('\r', '\n') + "\r\n";
+			if (statusCode[0] != 101) {
+				Refuse(statusCode[0], "Refused", extra);
+				return false;
+			}
+			string accept = ByteCodec.m(ByteCodec.B(7, ByteCodec.yB(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+			string reply = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n"
+				+ (string.IsNullOrEmpty(subProtocols[0]) ? "" : "Sec-WebSocket-Protocol: " + subProtocols[0] + "\r\n") + extra + "\r\n";
+			W(Encoding.ASCII.GetBytes(reply), 1);
+			RequestURI = request[1];
+			inFrame.MaxPayload = Y.GetMaxFrameSize();
+			state = 1;
+			EstablishForwardConnection();
+			if (F()) Y.RaiseReadyToSend(ags);
+			return F();
+		}
+
+		private static string Value(ArrayList headers, string name) {
+			HttpHeader header = HttpHeaders.I(headers, name);
+			return header == null ? "" : header.F();
+		}
+
+		private void Refuse(int status, string text, string headers) {
+			try {
+				W(Encoding.ASCII.GetBytes("HTTP/1.1 " + status + " " + text + "\r\n" + headers + "Content-Length: 0\r\nConnection: close\r\n\r\n"), 1);
+			} catch (Exception) {
+			}
+			CloseWithReason(status, text);
+		}
+
+		private void ReadFrames() {
+			int read;
+			do {
+				read = inFrame.S(inBuffer.S(), 0);
+				inBuffer.o(0, read);
+				if (!(inFrame.D() || inFrame.e())) break;
+				if (!inFrame.D() && Y.GetBufferMessage()) continue;
+				switch (inFrame.I()) {
+					case 9:
+						byte[] ping = inFrame.T();
+						lock (y) W(new WebSocketFrame(13, 10, false, ping, 0, ping.Length, -1).F(), 1);
+						break;
+					case 10:
+						break;
+					case 8:
+						if (state == 2) {
+							CloseWithReason(closeCode, closeReason);
+							return;
+						}
+						byte[] payload = inFrame.T();
+						int code = payload.Length >= 2 ? (int) WebSocketFrame.N(payload, 0, 2) : 1005;
+						string reason = payload.Length > 2 ? ByteCodec.N(payload, 2, payload.Length - 2) : WebSocketFrame.T(code);
+						state = 2;
+						try {
+							SendFrame(WebSocketFrame.u(13, code == 1005 ? 1000 : code, reason, false));
+						} catch (Exception) {
+						}
+						CloseWithReason(code, reason);
+						return;
+					default:
+						ForwardDataToHost(inFrame.I(), inFrame.D() ? inFrame.T() : inFrame.R(), inFrame.D());
+						break;
+				}
+				if (inFrame.D()) inFrame.q();
+				else inFrame.o();
+			} while (read > 0 && inBuffer.H() > 0 && state != 3);
+		}
+	}
+}
