@@ -91,7 +91,8 @@ namespace CertificateSelector {
 				Buffer.BlockCopy(buffer, 0, chunk, 0, n);
 				ReceiveData(chunk, false);
 			}
-			if (!keepOpen) U(false, false);
+			HttpHeader connection = HttpHeaders.I(pz, "Connection");
+			if (!keepOpen || (connection != null && connection.F().ToLower().IndexOf("close") >= 0)) U(false, false);
 		}
 
 		/// <summary>Gathers the reply's head; parses it and fires the header events once complete.</summary>

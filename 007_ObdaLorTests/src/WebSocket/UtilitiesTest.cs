@@ -1,0 +1,57 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using CertificateSelector;
+using NUnit.Framework;
+
+namespace ObdaLor.Tests.WebSocket
+{
+    [TestFixture]
+    public class UtilitiesTest
+    {
+        [Test]
+        public void ReplaceMatchesReplacesEveryMatchAndLeavesTextWithoutOne()
+        {
+            Assert.That(RegexMatcher.ReplaceMatches("a1b22c", "[0-9]+", "<$0>"), Is.EqualTo("a<1>b<22>c"));
+            Assert.That(RegexMatcher.ReplaceMatches("abc", "[0-9]+", "#"), Is.EqualTo("abc"));
+        }
+
+        [Test]
+        public void FileWriterAppendsOrCreatesAnew()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                Write(new FileWriter(path), "ab");
+                Write(new FileWriter(path, true), "cd");
+                Assert.That(File.ReadAllText(path), Is.EqualTo("abcd"));
+                Write(new FileWriter(path), "x");
+                Assert.That(File.ReadAllText(path), Is.EqualTo("x"));
+                Assert.That(() => new FileWriter(Path.Combine(path, "under-a-file")), Throws.InstanceOf<IOException>());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        private static void Write(FileWriter writer, string text)
+        {
+            writer.Kh(System.Text.Encoding.ASCII.GetBytes(text));
+            writer.KX();
+        }
+
+        [Test]
+        public void TheEnumeratorTransformsValuesButNotNull()
+        {
+            var seen = new List<object>();
+            var table = new Hashtable { { "a", 2 }, { "b", null } };
+            var e = new TransformedDictionaryEnumerator(table.GetEnumerator(), v => { seen.Add(v); return (int)v * 10; });
+            var values = new Dictionary<object, object>();
+            while (e.MoveNext()) values[e.Key] = ((DictionaryEntry)e.Current).Value;
+            Assert.That(values["a"], Is.EqualTo(20));
+            Assert.That(values["b"], Is.Null);
+            Assert.That(seen, Is.EqualTo(new object[] { 2 }));
+        }
+    }
+}
