@@ -64,6 +64,7 @@ namespace CertificateSelector {
 
 		public ConnectionBase(object owner, Socket accepted, object context) : this(owner, context) {
 			socket = accepted;
+			socket.SendTimeout = timeout * 1000;
 			stream = new NetworkStream(accepted, true);
 			open = true;
 		}
