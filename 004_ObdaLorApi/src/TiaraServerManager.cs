@@ -519,6 +519,17 @@ namespace ObdaLor.Api
         }
 
         /// <summary>
+        /// Requests device date and time to get set in one request.
+        /// </summary>
+        /// <param name="date">The date and time, in epoch milliseconds.</param>
+        /// <param name="terminalName">Device name</param>
+        /// <returns>Task</returns>
+        public Task SetDateTimeAsyncTask(DateModel date, string terminalName)
+        {
+            return SendCommand(RequestCodes.SetDateTime, terminalName, date);
+        }
+
+        /// <summary>
         /// Requests device clock type to get set.
         /// </summary>
         /// <param name="clock">The clock.</param>

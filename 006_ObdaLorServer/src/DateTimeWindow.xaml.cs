@@ -136,9 +136,9 @@ namespace ObdaLor.Server
             // IsChecked is a nullable bool, so a null value counts as unchecked. If neither radio
             // is checked, nothing is sent.
             if (DigitalClockRadio.IsChecked != null && DigitalClockRadio.IsChecked.Value)
-                type.SetClockType(ClockTypes.Digital);
+                type.SetClockType(ClockTypes.DIGITAL);
             else if (AnalogClockRadio.IsChecked != null && AnalogClockRadio.IsChecked.Value)
-                type.SetClockType(ClockTypes.Analog);
+                type.SetClockType(ClockTypes.ANALOG);
             else
                 return;
             foreach (DeviceListBoxModel device in deviceList)
@@ -150,11 +150,11 @@ namespace ObdaLor.Server
         {
             var type = new DateTypeModel();
 
-            // The Persian radio maps to Jalali and the Gregorian radio maps to Miladi.
+            // The Persian radio maps to PersianCalendar and the Gregorian radio to GregorianCalendar.
             if (PersianDateRadio.IsChecked != null && PersianDateRadio.IsChecked.Value)
-                type.SetDateType(DateTypes.Jalali);
+                type.SetDateType(DateTypes.PersianCalendar);
             else if (GregorianDateRadio.IsChecked != null && GregorianDateRadio.IsChecked.Value)
-                type.SetDateType(DateTypes.Miladi);
+                type.SetDateType(DateTypes.GregorianCalendar);
             else
                 return;
             foreach (DeviceListBoxModel device in deviceList)

@@ -57,7 +57,7 @@ namespace ObdaLor.Server
                 await serverManager.BatchMarkFailLogSyncedTask(((DeviceSender)sender).TerminalName,
                     new TrafficLogSyncMarkModel
                     {
-                        LogsId = ids
+                        Ids = ids
                     }).ConfigureAwait(false);
             }
         }

@@ -119,7 +119,7 @@ namespace ObdaLor.Api.Helpers
         /// Reads the DateTime as Tehran wall-clock time whatever its Kind and returns Unix
         /// milliseconds. A time in a gap or overlap there is logged and yields 0, not an exception.
         /// </summary>
-        public static long GetEpochTime(DateTime dateTime)
+        public static long GetEpochTime(this DateTime dateTime)
         {
             try
             {
@@ -133,6 +133,15 @@ namespace ObdaLor.Api.Helpers
                 Trace.WriteLine(TraceLevel.Error, "Error converting date/time, Exception: " + er.Message);
                 return 0;
             }
+        }
+
+        /// <summary>
+        /// Reads the DateTime as wall-clock time in the given Windows zone (the machine's zone when
+        /// null) and returns Unix milliseconds.
+        /// </summary>
+        public static long GetEpochTime(this DateTime dateTime, TimeZoneInfo timeZone)
+        {
+            return GetZonedDateTime(dateTime, GetTimeZoneMappingOrDefault(timeZone)).ToInstant().ToUnixTimeMilliseconds();
         }
 
         /// <summary>
