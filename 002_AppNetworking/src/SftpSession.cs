@@ -242,7 +242,7 @@ namespace App.Networking
 
         public void UploadFile()
         {
-            Execute(5);
+            Execute(4);
         }
 
         public void DeleteFile(string path)
@@ -291,17 +291,17 @@ namespace App.Networking
 
         public void SetUploadStream(IFileStream stream)
         {
-            outputStream = stream;
+            inputStream = stream;
         }
 
         public void ResumeUpload()
         {
-            Execute(4);
+            Execute(5);
         }
 
         public void SetDownloadStream(IFileStream stream)
         {
-            inputStream = stream;
+            outputStream = stream;
         }
 
         public void UpdateFileProperties()
@@ -565,7 +565,7 @@ namespace App.Networking
         {
             lock (fd)
             {
-                return currentAction == 3 || currentAction == 4 || currentAction == 8;
+                return currentAction == 3 || currentAction == 4 || currentAction == 5 || currentAction == 8;
             }
         }
 
@@ -1396,8 +1396,8 @@ namespace App.Networking
             request.x(path, c());
             // A "no such file" status means the link target is missing and is turned into error
             // 1106.
-            SftpPacket reply = SendAndReceive(request, (byte)104, 5, "Read link.");
-            if (lastStatus == 5)
+            SftpPacket reply = SendAndReceive(request, (byte)104, 2, "Read link.");
+            if (lastStatus == 2)
             {
                 throw new SftpException(1106, "Cannot resolve symbol link \"" + path + "\": link target does not exist.");
             }
@@ -2210,9 +2210,8 @@ namespace App.Networking
         {
             for (int index = 0; index < ignoredEntries.Length; index++)
             {
-                // The entry's e field is compared against the lower-cased ignore list, so entries
-                // must match exactly as stored.
-                if (entry.e.Equals(ignoredEntries[index].ToLower()))
+                // Both sides are lower-cased, so the ignore list matches in any casing.
+                if (entry.e.ToLower().Equals(ignoredEntries[index].ToLower()))
                 {
                     return;
                 }

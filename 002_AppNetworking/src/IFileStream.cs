@@ -1,0 +1,41 @@
+using System.IO;
+
+namespace App.Networking
+{
+    /// <summary>
+    /// A local stream as the transfers use it. A class despite its name: FileWriter derives from
+    /// it and sets Stream, and an upload source is one of these around a file opened for reading.
+    /// </summary>
+    internal class IFileStream
+    {
+        protected internal Stream Stream;
+
+        internal void k(byte[] data)
+        {
+            Stream.Write(data, 0, data.Length);
+        }
+
+        internal void x(byte[] data, int offset, int count)
+        {
+            Stream.Write(data, offset, count);
+        }
+
+        internal int p(byte[] buffer, int offset, int count)
+        {
+            return Stream.Read(buffer, offset, count);
+        }
+
+        internal void g()
+        {
+            Stream.Close();
+        }
+    }
+
+    internal static class FileOpener
+    {
+        internal static Stream Open(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            return new FileStream(path, mode, access, share);
+        }
+    }
+}

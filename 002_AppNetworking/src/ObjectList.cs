@@ -1,0 +1,32 @@
+using System.Collections;
+
+namespace App.Networking
+{
+    internal class ObjectList : ArrayList
+    {
+        internal int v()
+        {
+            return Count;
+        }
+
+        internal object h(int index)
+        {
+            return this[index];
+        }
+
+        internal object F(int index)
+        {
+            return this[index];
+        }
+
+        internal void E(int index)
+        {
+            RemoveAt(index);
+        }
+
+        internal void y(object item)
+        {
+            Add(item);
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Runtime.ExceptionServices;
+
+namespace App.Networking
+{
+    /// <summary>
+    /// Root of the connection classes: the shared constants, the charset of text on the wire and
+    /// what happens between and after the steps of an action.
+    /// </summary>
+    internal abstract class ProtocolBase
+    {
+        /// <summary>No handle.</summary>
+        internal static readonly byte[] er = new byte[0];
+        /// <summary>Line ending of the server: LF.</summary>
+        internal static byte[] ex = { 10 };
+        /// <summary>Line ending of local files: CR LF.</summary>
+        internal static byte[] o = { 13, 10 };
+        /// <summary>Root of remote paths.</summary>
+        internal static string G = "/";
+        protected string charset = "UTF-8";
+
+        internal void W(string charset)
+        {
+            this.charset = charset;
+        }
+
+        /// <summary>
+        /// Hands on what has arrived meanwhile.
+        /// </summary>
+        internal virtual void v()
+        {
+        }
+
+        /// <summary>
+        /// The error of an action goes to the caller of the action.
+        /// </summary>
+        internal void i(SftpException error)
+        {
+            ExceptionDispatchInfo.Capture(error).Throw();
+        }
+    }
+}

@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+
+namespace App.Networking
+{
+    /// <summary>
+    /// One open remote file in a transfer: its handle, its local side, the current remote offset,
+    /// the bytes moved, the expected size and, for real-time uploads, the time to give up waiting
+    /// for more local data.
+    /// </summary>
+    internal class RemoteFileHandle
+    {
+        private readonly string remoteName;
+        private readonly byte[] handle;
+        private string localName = "";
+        private IFileStream target;
+        private IFileStream source;
+        private bool closeWhenDone = true;
+        private long offset;
+        private long transferred;
+        private long size;
+        private bool finished;
+        private DateValue deadline;
+
+        public RemoteFileHandle(string remotePath, byte[] handle)
+        {
+            remoteName = remotePath;
+            this.handle = handle;
+        }
+
+        internal byte[] s()
+        {
+            return handle;
+        }
+
+        /// <summary>
+        /// Opens the local file a download writes to: appended to when the download starts past
+        /// the beginning, else created, which is refused for an existing file unless overwrite.
+        /// </summary>
+        internal void s(string localFile, bool overwrite)
+        {
+            if (!overwrite && offset == 0 && File.Exists(localFile))
+            {
+                throw new SftpException(304, "Cannot write LocalFile: \"" + localFile + "\" already exists.");
+            }
+            try
+            {
+                target = new FileWriter(localFile, offset > 0);
+            }
+            catch (Exception error)
+            {
+                throw new SftpException(304, "Cannot write LocalFile: " + SftpException.s(error));
+            }
+            localName = localFile;
+            closeWhenDone = true;
+        }
+
+        internal void r(IFileStream stream, bool closeWhenDone)
+        {
+            target = stream;
+            this.closeWhenDone = closeWhenDone;
+        }
+
+        internal void j(string localFile, IFileStream stream, bool closeWhenDone)
+        {
+            localName = localFile;
+            source = stream;
+            this.closeWhenDone = closeWhenDone;
+        }
+
+        internal IFileStream u()
+        {
+            return target;
+        }
+
+        internal IFileStream m()
+        {
+            return source;
+        }
+
+        internal string C()
+        {
+            return localName;
+        }
+
+        internal string n()
+        {
+            return remoteName;
+        }
+
+        internal long y()
+        {
+            return offset;
+        }
+
+        internal void d(long value)
+        {
+            offset = value;
+        }
+
+        internal long d()
+        {
+            return transferred;
+        }
+
+        internal void l(long value)
+        {
+            transferred = value;
+        }
+
+        internal long l()
+        {
+            return size;
+        }
+
+        internal void o(long value)
+        {
+            size = value;
+        }
+
+        internal bool i()
+        {
+            return finished;
+        }
+
+        /// <summary>
+        /// Marks the transfer finished and closes its local stream unless the caller keeps it.
+        /// </summary>
+        internal void b()
+        {
+            finished = true;
+            if (!closeWhenDone) return;
+            try
+            {
+                if (target != null) target.g();
+                if (source != null) source.g();
+            }
+            catch (IOException error)
+            {
+                throw new SftpException(304, "Cannot write LocalFile: " + SftpException.s(error));
+            }
+        }
+
+        internal DateValue G()
+        {
+            return deadline;
+        }
+
+        internal void E(DateValue value)
+        {
+            deadline = value;
+        }
+
+        /// <summary>
+        /// Opens a local file for an upload at offset, sharing it with writers so that a growing
+        /// file can be sent; size[0] receives its length.
+        /// </summary>
+        internal static IFileStream U(string localFile, long[] size, long offset)
+        {
+            try
+            {
+                IFileStream stream = new IFileStream();
+                stream.Stream = FileOpener.Open(localFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                size[0] = stream.Stream.Length;
+                stream.Stream.Seek(offset, SeekOrigin.Begin);
+                return stream;
+            }
+            catch (Exception error)
+            {
+                throw new SftpException(305, "Cannot read LocalFile: " + SftpException.s(error));
+            }
+        }
+    }
+}
