@@ -357,6 +357,18 @@ namespace ObdaLor.Tests.Networking
             Assert.That(ErrorOf(() => Setting("NoSuchSetting")), Is.EqualTo(202));
         }
 
+        [Test]
+        public void Diagnostics_LogPacketsAndSendRawPackets()
+        {
+            Setting("LogPackets=true");
+            session.OpenSession();
+            Assert.That(events.Lines, Has.Member("status [SFTP] Outgoing packet type (16)SSH_FXP_REALPATH"));
+
+            string path = BitConverter.ToString(Encoding.ASCII.GetBytes(remote)).Replace("-", "");
+            string reply = Setting("SendSFTPPacket=11" + "00000000" + remote.Length.ToString("X8") + path);
+            Assert.That(reply, Does.StartWith("69"));
+        }
+
         private sealed class Recorder : TransferEventSink
         {
             public readonly List<string> Lines = new List<string>();
@@ -369,6 +381,7 @@ namespace ObdaLor.Tests.Networking
 
             public void FireConnectionStatus(string connectionEvent, int statusCode, string description)
             {
+                Lines.Add("status " + description);
             }
 
             public void FireDirList(string dirEntry, string fileName, bool isDir, long fileSize, string fileTime)
