@@ -39,7 +39,7 @@ namespace Solmevel
 
             for (int i = 0; i < number.Length - 1; i++)
             {
-                int minNumber = number[number.Length - i - 1] - '0';
+                int minNumber = number[i] - '0';
                 if (minNumber > 0)
                 {
                     if (minNumber == 1)
@@ -51,8 +51,8 @@ namespace Solmevel
                 }
             }
 
-            if (number[number.Length - 1] != '0')
-                result.Append("|[0-").Append(number[number.Length - 1]).Append("])");
+            result.Append("|").Append(number.Substring(0, number.Length - 1)).Append("[0-")
+                .Append(number[number.Length - 1]).Append("])");
 
             return result.ToString();
         }
@@ -77,7 +77,7 @@ namespace Solmevel
 
         public static readonly string XmlNameString = "[" + XmlFirstChar + "][" + XmlMiddleChar + "]*";
 
-        public static readonly string FileNameInvalidChars = @"\u0000-\u0019\<\>\:\""\/\\\|\?\*";
+        public static readonly string FileNameInvalidChars = @"\u0000-\u001F\<\>\:\""\/\\\|\?\*";
 
         /// <summary>
         /// Needs at least two characters, cannot begin with a space or a dot, and cannot end with a

@@ -24,6 +24,10 @@ namespace Solmevel
 			prvBytes = copy ? (Byte[])bytes.Clone() : bytes;
 		}
 
+		/// <summary>
+		/// Accepts only the dotted form ToString gives (no spaces, no leading zeros), so text
+		/// converted to IPv4 and back is the same text.
+		/// </summary>
 		public static bool TryParse( String text, out IPv4 result )
 		{
 			result = null;
@@ -31,7 +35,7 @@ namespace Solmevel
 			{
 				return false;
 			}
-			String[] parts = text.Trim().Split( '.' );
+			String[] parts = text.Split( '.' );
 			if ( parts.Length != 4 )
 			{
 				return false;
@@ -39,7 +43,7 @@ namespace Solmevel
 			Byte[] bs = new Byte[4];
 			for ( int i = 0; i < 4; i++ )
 			{
-				if ( parts[i].Length == 0 || parts[i].Length > 3 || !Byte.TryParse( parts[i], NumberStyles.None, CultureInfo.InvariantCulture, out bs[i] ) )
+				if ( parts[i].Length == 0 || ( parts[i].Length > 1 && parts[i][0] == '0' ) || !Byte.TryParse( parts[i], NumberStyles.None, CultureInfo.InvariantCulture, out bs[i] ) )
 				{
 					return false;
 				}

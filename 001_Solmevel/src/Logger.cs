@@ -86,7 +86,7 @@ namespace Solmevel
                 
                 // Only names fully matching the timestamp pattern count. Other files that share
                 // the prefix are ignored.
-                var lst = files.Select(n => FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = int.Parse(n.Groups[2].Value) });
+                var lst = files.Select(n => FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = int.Parse(n.Groups[3].Value) });
                 if (lst.Count()>0)
                 {
                     prvIndex = lst.Max(n => n.index);
@@ -254,11 +254,9 @@ namespace Solmevel
                 try
                 {
                     prvQueue.Enqueue(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ": " + log + "\r\n");
-                    // On an auto-reset handle the zero-timeout check consumes any pending signal,
-                    // so the Set that follows leaves the handle signaled either way and the writer
-                    // wakes for this line.
-                    if (!prvWaitHandle.WaitOne(0, true))
-                        prvWaitHandle.Set();
+                    // Set leaves the auto-reset handle signaled whether or not it already was, so
+                    // the writer wakes for this line.
+                    prvWaitHandle.Set();
                 }
                 catch
                 {
