@@ -356,8 +356,9 @@ namespace Solmevel
 
                 // Dispose clears the continue flag before signaling, so the woken loop drains once
                 // more and then leaves.
+                if (!prvContinueThread) break;
                 prvWaitHandle.WaitOne();
-            } while (prvContinueThread);
+            } while (true);
         }
 
         public void Dispose()

@@ -167,6 +167,10 @@ namespace TerminalStandIn
                     date = date - date % DayMs + ((time.Hour * 60L + time.Minute) * 60 + time.Second) * 1000;
                     Respond(command, true, null);
                     break;
+                case RequestCodes.SetDateTime:
+                    date = Read<DateModel>(payload).Date;
+                    Respond(command, true, null);
+                    break;
                 case RequestCodes.SetDateType:
                     dateType = Read<DateTypeModel>(payload).DateType;
                     Respond(command, true, null);

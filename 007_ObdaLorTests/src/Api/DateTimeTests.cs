@@ -34,5 +34,15 @@ namespace ObdaLor.Tests.Api
             Assert.AreEqual("Etc/UTC", info.TimeZoneModel.TimeZone);
             Assert.AreEqual(new DateModel(new DateTime(2025, 1, 2, 1, 2, 3)).Date, info.DateModel.Date);
         }
+
+        [Test]
+        public void DateAndTimeGoInOneSetDateTimeRequest()
+        {
+            StartTerminal(Name + "b");
+            var date = new DateModel(new DateTime(2023, 7, 8, 9, 10, 11));
+            Assert.IsTrue(Reply<SetActionEventArgs>("SetDateTimeEvent", () => Server.SetDateTimeAsyncTask(date, Name + "b")).Result);
+            var info = Reply<DeviceDateTimeInfoEventArgs>("GetDateTimeInfoEvent", () => Server.GetDateTimeInfoAsyncTask(Name + "b")).DeviceDateTimeInfoModel;
+            Assert.AreEqual(date.Date, info.DateModel.Date);
+        }
     }
 }

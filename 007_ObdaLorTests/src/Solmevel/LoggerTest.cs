@@ -36,7 +36,7 @@ namespace ObdaLor.Tests.Solmevel
                 return reader.ReadToEnd().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
         }
 
-        // The writer thread drops its queue on Dispose, so wait (at most 5 s) for every line.
+        // The writer thread writes in the background, so wait (at most 5 s) for every line.
         private string[] WaitForLines(int count)
         {
             var watch = Stopwatch.StartNew();
