@@ -1,5 +1,6 @@
 namespace ObdaLor.Tests
 {
+    using System.IO;
     using System.Threading.Tasks;
     using NUnit.Framework;
     using ObdaLor.Api;
@@ -7,7 +8,10 @@ namespace ObdaLor.Tests
     [TestFixture]
     public class TiaraEncryptionManagerTest
     {
-        
+        // The text of the logs in TestData/Encryption: log.pgp is encrypted for the server key and signed
+        // with the terminal key, log-other-signer.pgp is signed with a key the manager does not know.
+        private const string LogText = "2026-12-13 12:00:00 INFO terminal started\n2026-12-13 12:00:05 WARN door open\n";
+
         private readonly TiaraEncryptionManager tiaraEncryptionManager;
 
         public TiaraEncryptionManagerTest()
@@ -19,14 +23,44 @@ namespace ObdaLor.Tests
         [Test]
         public async Task LogFileDecryptionTest()
         {
-            // Both paths are absolute on drive D, so this test only passes on a machine where the
-            // encrypted log exists there and the output can be written.
+            // Absolute paths on drive D under Windows; under Mono with MONO_IOMAP=all they name D:/log.pgp and
+            // D:/log.txt in the working directory, the test output folder, where the build copies the log.
             var inputFilePath = @"D:\log.pgp";
             var outputFilePath = @"D:\log.txt";
 
             var result = await tiaraEncryptionManager.DecryptLogFileAsync(inputFilePath, outputFilePath);
 
             Assert.IsTrue(result);
+            Assert.AreEqual(LogText, File.ReadAllText(outputFilePath));
+        }
+
+        [Test]
+        public async Task LogStreamDecryptionLeavesOutputOpenTest()
+        {
+            using (var input = File.OpenRead(DataPath("log.pgp")))
+            using (var output = new MemoryStream())
+            {
+                Assert.IsTrue(await tiaraEncryptionManager.DecryptLogStreamAsync(input, output));
+                Assert.AreEqual(LogText, System.Text.Encoding.UTF8.GetString(output.ToArray()));
+                Assert.IsTrue(output.CanWrite);
+            }
+        }
+
+        [Test]
+        public async Task UnverifiableLogsGiveFalseTest()
+        {
+            Assert.IsFalse(await tiaraEncryptionManager.DecryptLogFileAsync(DataPath("log-other-signer.pgp"), @"D:\log.txt"));
+            Assert.IsFalse(await tiaraEncryptionManager.DecryptLogFileAsync(DataPath("missing.pgp"), @"D:\log.txt"));
+            Assert.IsFalse(await tiaraEncryptionManager.DecryptLogFileAsync("", @"D:\log.txt"));
+
+            var tampered = File.ReadAllBytes(DataPath("log.pgp"));
+            tampered[tampered.Length / 2] ^= 1;
+            Assert.IsFalse(await tiaraEncryptionManager.DecryptLogStreamAsync(new MemoryStream(tampered), new MemoryStream()));
+        }
+
+        private static string DataPath(string name)
+        {
+            return Path.Combine(TestContext.CurrentContext.TestDirectory, "TestData", "Encryption", name);
         }
 
     }
