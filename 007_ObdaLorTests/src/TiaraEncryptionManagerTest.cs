@@ -8,7 +8,7 @@ namespace ObdaLor.Tests
     [TestFixture]
     public class TiaraEncryptionManagerTest
     {
-        // The text of the logs in TestData/Encryption: log.pgp is encrypted for the server key and signed
+        // The text of the logs in data/Encryption: log.pgp is encrypted for the server key and signed
         // with the terminal key, log-other-signer.pgp is signed with a key the manager does not know.
         private const string LogText = "2026-12-13 12:00:00 INFO terminal started\n2026-12-13 12:00:05 WARN door open\n";
 
@@ -60,7 +60,7 @@ namespace ObdaLor.Tests
 
         private static string DataPath(string name)
         {
-            return Path.Combine(TestContext.CurrentContext.TestDirectory, "TestData", "Encryption", name);
+            return Path.Combine(TestContext.CurrentContext.TestDirectory, "data", "Encryption", name);
         }
 
     }
