@@ -30,12 +30,4 @@ namespace App.Networking
             Stream.Close();
         }
     }
-
-    internal static class FileOpener
-    {
-        internal static Stream Open(string path, FileMode mode, FileAccess access, FileShare share)
-        {
-            return new FileStream(path, mode, access, share);
-        }
-    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CertificateSelector;
 
 namespace App.Networking {
 	internal sealed class FileWriter : IFileStream {

@@ -160,7 +160,7 @@ namespace App.Networking
             try
             {
                 IFileStream stream = new IFileStream();
-                stream.Stream = FileOpener.Open(localFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                stream.Stream = CertificateSelector.FileOpener.Open(localFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 size[0] = stream.Stream.Length;
                 stream.Stream.Seek(offset, SeekOrigin.Begin);
                 return stream;

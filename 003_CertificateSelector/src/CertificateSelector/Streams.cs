@@ -86,6 +86,15 @@ namespace CertificateSelector {
 			}
 			return sb.Append(input, at, input.Length - at).ToString();
 		}
+
+		/// <summary>I() and o() under the names App.Networking's PatternMatcher calls.</summary>
+		public bool Success() {
+			return I();
+		}
+
+		public string ReplaceWith(string replacement) {
+			return o(replacement);
+		}
 	}
 
 	internal delegate object ValueTransform(object value);
