@@ -24,13 +24,10 @@ namespace App.Networking
     internal abstract class ISessionControl : ProtocolBase, IConnectionControl
     {
         protected object owner;
-        protected object state;
         private readonly Socket socket;
         private readonly string description = "";
         private volatile Stream input;
         private volatile Stream output;
-        private bool keepAlive;
-        private bool noDelay;
         private DateTime deadline = DateTime.MaxValue;
         /// <summary>Seconds a blocking operation waits without progress.</summary>
         internal int Timeout = 60;
@@ -41,7 +38,6 @@ namespace App.Networking
         {
             this.owner = owner;
             this.socket = socket;
-            this.state = state;
             if (socket != null)
             {
                 description = socket.RemoteEndPoint.ToString();
@@ -53,12 +49,7 @@ namespace App.Networking
         /// </summary>
         protected internal void Begin(Stream input, Stream output)
         {
-            if (socket != null)
-            {
-                socket.NoDelay = noDelay;
-                socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, keepAlive);
-                input = output = new NetworkStream(socket, true);
-            }
+            if (socket != null) input = output = new NetworkStream(socket, true);
             this.input = input;
             this.output = output;
             NotifyStatus(0, "Connected.");
@@ -172,14 +163,15 @@ namespace App.Networking
             return DateTime.UtcNow > deadline;
         }
 
+        /// <summary>
+        /// Only the SFTP session turns these on, and its pipes have neither switch.
+        /// </summary>
         void IConnectionControl.J(bool value)
         {
-            keepAlive = value;
         }
 
         void IConnectionControl.h(bool value)
         {
-            noDelay = value;
         }
 
         public abstract void NotifyStatus(int code, string text);
