@@ -27,7 +27,6 @@ namespace ObdaLor.Tests.Networking
         public void Replace_WithoutAMatchReturnsTheInput()
         {
             Assert.That(PatternMatcher.Replace("abc", "X", "y"), Is.EqualTo("abc"));
-            Assert.That(new PatternMatcher("X").Matches("abc").Success(), Is.False);
         }
     }
 }

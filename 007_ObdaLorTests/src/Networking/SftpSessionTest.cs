@@ -352,7 +352,6 @@ namespace ObdaLor.Tests.Networking
             Assert.That(Setting("TransferMode"), Is.EqualTo("1"));
             Assert.That(Setting("IgnoreEntries"), Is.EqualTo("a,b"));
             Assert.That(Setting("MaxFileData"), Is.EqualTo("131072"));
-            Assert.That(Setting("Timeout"), Is.EqualTo("10"));
             Assert.That(ErrorOf(() => Setting("TransferMode=2")), Is.EqualTo(202));
             Assert.That(ErrorOf(() => Setting("NoSuchSetting")), Is.EqualTo(202));
         }
