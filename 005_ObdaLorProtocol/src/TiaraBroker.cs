@@ -15,7 +15,8 @@ namespace ObdaLor.Protocol
     /// <summary>
     /// MQTT 3.1.1 broker for the terminals. Each terminal connects with its terminal name as client
     /// id; the server publishes to the terminals through PublishRequest and hears what they publish
-    /// through TiaraMsgReceived. Outgoing messages are delivered at QoS 0 and are not retained.
+    /// through TiaraMsgReceived, at QoS 0 or 1. Outgoing messages are delivered at QoS 0 and are not
+    /// retained.
     /// </summary>
     public class TiaraBroker
     {
@@ -25,7 +26,6 @@ namespace ObdaLor.Protocol
         private const int ConnectWait = 30000;
 
         private readonly ITiaraCommunicationLayer commLayer;
-        private readonly TiaraSettings settings;
         private readonly TiaraUacManager uacManager;
         private readonly Dictionary<string, TiaraClient> clients = new Dictionary<string, TiaraClient>();
 
@@ -36,7 +36,6 @@ namespace ObdaLor.Protocol
         public TiaraBroker(ITiaraCommunicationLayer commLayer, TiaraSettings settings, TiaraUacManager uacManager)
         {
             this.commLayer = commLayer;
-            this.settings = settings;
             this.uacManager = uacManager;
             commLayer.ClientConnected += client => Run(client);
         }
@@ -217,15 +216,8 @@ namespace ObdaLor.Protocol
                     {
                         client.Send(MqttPacket.Ack(MqttPacket.PubAck, publish.MessageId));
                     }
-                    else if (publish.QosLevel == 2)
-                    {
-                        client.Send(MqttPacket.Ack(MqttPacket.PubRec, publish.MessageId));
-                    }
                     TiaraMsgReceived?.Invoke(client, publish);
                     Deliver(new TiaraMsgPublish(publish.Topic, publish.Message).ToPacket(), publish.Topic);
-                    break;
-                case MqttPacket.PubRel:
-                    client.Send(MqttPacket.Ack(MqttPacket.PubComp, MqttPacket.ReadUInt16(packet.Body, ref offset)));
                     break;
                 case MqttPacket.Subscribe:
                     {

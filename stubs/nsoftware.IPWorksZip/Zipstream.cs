@@ -7,12 +7,11 @@ namespace nsoftware.IPWorksZip
 {
     public class Zipstream : IDisposable
     {
-        private readonly string runtimeLicense;
         private GZipStream gzipStream;
 
+        // The runtime licence belongs to the vendor's component; this replacement has none to check.
         public Zipstream(string runtimeLicense)
         {
-            this.runtimeLicense = runtimeLicense;
             // The gzip stream writes compressed bytes to an in-memory buffer until disposed.
             gzipStream = new GZipStream(new MemoryStream(), CompressionMode.Compress);
         }

@@ -5,7 +5,7 @@ using ObdaLor.Protocol.Net;
 namespace ObdaLor.Protocol.Messages
 {
     /// <summary>
-    /// An MQTT PUBLISH: topic, payload, QoS, retain and duplicate flags and, from QoS 1, its packet
+    /// An MQTT PUBLISH: topic, payload, QoS, the duplicate flag and, from QoS 1, its packet
     /// id.
     /// </summary>
     public class TiaraMsgPublish
@@ -22,7 +22,6 @@ namespace ObdaLor.Protocol.Messages
         public byte[] Message { get; }
         public byte QosLevel { get; }
         public int MessageId { get; }
-        public bool Retain { get; private set; }
         public bool DupFlag { get; private set; }
 
         public static TiaraMsgPublish Parse(MqttPacket packet)
@@ -35,7 +34,6 @@ namespace ObdaLor.Protocol.Messages
             Buffer.BlockCopy(packet.Body, offset, message, 0, message.Length);
             return new TiaraMsgPublish(topic, message, qos, messageId)
             {
-                Retain = (packet.Flags & 0x01) != 0,
                 DupFlag = (packet.Flags & 0x08) != 0
             };
         }

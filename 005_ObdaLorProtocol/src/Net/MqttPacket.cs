@@ -15,9 +15,6 @@ namespace ObdaLor.Protocol.Net
         public const byte ConnAck = 2;
         public const byte Publish = 3;
         public const byte PubAck = 4;
-        public const byte PubRec = 5;
-        public const byte PubRel = 6;
-        public const byte PubComp = 7;
         public const byte Subscribe = 8;
         public const byte SubAck = 9;
         public const byte Unsubscribe = 10;
@@ -122,13 +119,13 @@ namespace ObdaLor.Protocol.Net
         }
 
         /// <summary>
-        /// PUBACK, PUBREC, PUBREL, PUBCOMP and UNSUBACK: a packet id and nothing else.
+        /// PUBACK and UNSUBACK: a packet id and nothing else.
         /// </summary>
         public static MqttPacket Ack(byte type, int packetId)
         {
             var body = new MemoryStream();
             WriteUInt16(body, packetId);
-            return new MqttPacket(type, (byte)(type == PubRel ? 2 : 0), body.ToArray());
+            return new MqttPacket(type, 0, body.ToArray());
         }
 
         public static MqttPacket ConnectAck(byte returnCode)

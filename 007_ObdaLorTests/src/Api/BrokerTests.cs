@@ -116,6 +116,28 @@ namespace ObdaLor.Tests.Api
         }
 
         [Test]
+        public void PingIsAnsweredAndSilencePastTheKeepAliveDropsTheTerminal()
+        {
+            var dropped = new TaskCompletionSource<TiaraClient>();
+            broker.TiaraDisconnected += client => { if (client.ClientId == "idle1") dropped.TrySetResult(client); };
+            using (var tcp = new TcpClient("127.0.0.1", port))
+            {
+                var stream = tcp.GetStream();
+                stream.ReadTimeout = Wait;
+                foreach (var packet in new[] { MqttPacket.ConnectRequest("idle1", "terminal", "secret", 1), new MqttPacket(MqttPacket.PingReq, 0, null) })
+                {
+                    var bytes = packet.ToBytes();
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+                Assert.AreEqual(MqttPacket.ConnAck, MqttPacket.Read(stream).Type);
+                Assert.AreEqual(MqttPacket.PingResp, MqttPacket.Read(stream).Type);
+                // A keep-alive of 1 s: nothing more within 1.5 s and the broker closes the connection.
+                Assert.IsNull(MqttPacket.Read(stream));
+                Assert.IsTrue(dropped.Task.Wait(Wait));
+            }
+        }
+
+        [Test]
         public void SecureListenerAcceptsTerminalsOverTls()
         {
             // A self-signed test certificate for localhost, made for this test only.
