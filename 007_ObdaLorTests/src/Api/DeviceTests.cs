@@ -17,7 +17,7 @@ namespace ObdaLor.Tests.Api
         {
             var first = new TaskCompletionSource<DeviceSender>();
             Server.DeviceInfoEvent += (sender, e) => first.TrySetResult((DeviceSender)sender);
-            StartTerminal(Name, "Amin 2.1");
+            var terminal = StartTerminal(Name, "Amin 2.1");
             Assert.AreEqual(ClientHwGenerations.Amin, Await(first).TerminalGeneration);
             Assert.AreEqual("Amin 2.1", Reply<DeviceInfoEventArgs>("DeviceInfoEvent", () => Server.GetDeviceInfoAsyncTask(Name)).DeviceInfo.Version);
             Assert.AreEqual("Amin 2.1", Reply<VersionInfoEventArgs>("VersionInfoEvent", () => Server.GetVersionInfoAsyncTask(Name)).VersionInfoModel.SoftwareVersionName);
@@ -35,7 +35,11 @@ namespace ObdaLor.Tests.Api
 
             var live = Reply<LiveTrafficEventArgs>("LiveTrafficLogEvent", () => Server.GetLiveTrafficLogAsyncTask(Name)).LiveTraffic;
             Assert.AreEqual(4, live.Id);
-            Server.StopLiveTrafficLogAsyncTask(Name).Wait(Wait);
+            // Once the terminal has handled the stop, a live message already on its way may still arrive.
+            var stopped = new TaskCompletionSource<string>();
+            terminal.Handled += (t, what) => { if (what == "request StopRealTimeTrafficLog") stopped.TrySetResult(what); };
+            Server.StopLiveTrafficLogAsyncTask(Name);
+            Await(stopped);
             Thread.Sleep(300);
             var count = CountEvents();
             Thread.Sleep(1000);

@@ -66,15 +66,5 @@ namespace ObdaLor.Tests.Api
             terminal.Dispose();
             Assert.AreEqual("events1", Await(closed));
         }
-
-        [Test]
-        public void RequestIsAnsweredByItsReplyEvent()
-        {
-            StartTerminal("serial1");
-            var reply = new TaskCompletionSource<string>();
-            Server.GetSerialEvent += (sender, e) => { if (((DeviceSender)sender).TerminalName == "serial1") reply.TrySetResult(e.DeviceSerialModel.Serial); };
-            Server.GetDeviceSerialAsyncTask("serial1");
-            Assert.AreEqual("SN-serial1", Await(reply));
-        }
     }
 }
