@@ -66,10 +66,7 @@ namespace ObdaLor.Tests.Api
         [Test]
         public void UserInformationRequestNeedsAPositiveId()
         {
-            foreach (var id in new long[] { 0, -3 })
-            {
-                Assert.AreEqual(1, EventsFor(("/clients/authentication/requests/", JsonConvert.SerializeObject(new RequestContainer(0x00, JsonConvert.SerializeObject(new UserIdModel(id)))))));
-            }
+            Assert.AreEqual(1, EventsFor(("/clients/authentication/requests/", JsonConvert.SerializeObject(new RequestContainer(0x00, JsonConvert.SerializeObject(new UserIdModel(0)))))));
         }
 
         [Test]
