@@ -116,10 +116,32 @@ namespace ObdaLor.Tests.Api
         }
 
         [Test]
+        public void PingIsAnsweredAndSilencePastTheKeepAliveDropsTheTerminal()
+        {
+            var dropped = new TaskCompletionSource<TiaraClient>();
+            broker.TiaraDisconnected += client => { if (client.ClientId == "idle1") dropped.TrySetResult(client); };
+            using (var tcp = new TcpClient("127.0.0.1", port))
+            {
+                var stream = tcp.GetStream();
+                stream.ReadTimeout = Wait;
+                foreach (var packet in new[] { MqttPacket.ConnectRequest("idle1", "terminal", "secret", 1), new MqttPacket(MqttPacket.PingReq, 0, null) })
+                {
+                    var bytes = packet.ToBytes();
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+                Assert.AreEqual(MqttPacket.ConnAck, MqttPacket.Read(stream).Type);
+                Assert.AreEqual(MqttPacket.PingResp, MqttPacket.Read(stream).Type);
+                // A keep-alive of 1 s: nothing more within 1.5 s and the broker closes the connection.
+                Assert.IsNull(MqttPacket.Read(stream));
+                Assert.IsTrue(dropped.Task.Wait(Wait));
+            }
+        }
+
+        [Test]
         public void SecureListenerAcceptsTerminalsOverTls()
         {
-            // A self-signed test certificate for localhost, made for this test only.
-            var certificate = new X509Certificate2(System.IO.Path.Combine(TestContext.CurrentContext.TestDirectory, "data", "Api", "localhost.pfx"), "test");
+            // The self-signed test certificate for localhost that the WebSocket tests use too.
+            var certificate = new X509Certificate2(System.IO.Path.Combine(TestContext.CurrentContext.TestDirectory, "TestData", "websocket-localhost.pfx"), "test");
             var securePort = ServerFixture.FreePort();
             var secureBroker = new TiaraBroker(new TiaraTcpCommunicationLayer(securePort, true, certificate, TiaraSslProtocols.TLSv1_2, Wait, null, null), TiaraSettings.Instance, new TiaraUacManager());
             var connected = new TaskCompletionSource<TiaraClient>();
