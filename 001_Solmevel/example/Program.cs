@@ -36,8 +36,8 @@ namespace Solmevel.Example
             logger.AddLog("Dropped: Level4 is above the configured Level3", LoggingLevel.Level4);
             logger.AddLog("Example done");
 
-            // A background thread writes the lines, and it stops on Dispose without draining its
-            // queue: wait (at most 5 s) for the last line first.
+            // A background thread writes the lines and ends with the process: wait (at most 5 s)
+            // for the last line.
             string file = null;
             var watch = Stopwatch.StartNew();
             while (file == null && watch.ElapsedMilliseconds < 5000)

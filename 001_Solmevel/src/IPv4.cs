@@ -17,10 +17,6 @@ namespace Solmevel
 		/// <param name="copy">True to keep a copy of the array rather than the array itself.</param>
 		public IPv4( Byte[] bytes, bool copy )
 		{
-			if ( null == bytes || bytes.Length != 4 )
-			{
-				throw new ArgumentException( "An IPv4 address has four bytes.", "bytes" );
-			}
 			prvBytes = copy ? (Byte[])bytes.Clone() : bytes;
 		}
 
@@ -31,10 +27,6 @@ namespace Solmevel
 		public static bool TryParse( String text, out IPv4 result )
 		{
 			result = null;
-			if ( null == text )
-			{
-				return false;
-			}
 			String[] parts = text.Split( '.' );
 			if ( parts.Length != 4 )
 			{

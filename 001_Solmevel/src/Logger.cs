@@ -184,7 +184,7 @@ namespace Solmevel
             AddLog("\tTrace: " + ee.StackTrace, loggingLevel);
             if (ee.InnerException != null)
             {
-                AddLog("\tInner Exception", ee.InnerException);
+                AddLog("\tInner Exception", ee.InnerException, loggingLevel);
             }
 
             var type = ee.GetType();
@@ -212,12 +212,12 @@ namespace Solmevel
 
                 if (value is Exception)
                 {
-                    AddLog("\tDetail", property.GetValue(ee, null) as Exception);
+                    AddLog("\tDetail", property.GetValue(ee, null) as Exception, loggingLevel);
                 }
                 else
                 if (value is ExceptionDetail)
                 {
-                    AddLog("\tException Detail:", value as ExceptionDetail);
+                    AddLog("\tException Detail:", value as ExceptionDetail, loggingLevel);
                 }
                 else
                 {
@@ -322,6 +322,8 @@ namespace Solmevel
                     try
                     {
                         sw.Write(buffer);
+                        // Flushed, so the stream's length below counts this line.
+                        sw.Flush();
                     }
                     catch (Exception ee)
                     {

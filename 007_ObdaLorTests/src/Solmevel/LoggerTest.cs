@@ -68,9 +68,8 @@ namespace ObdaLor.Tests.Solmevel
             Assert.IsTrue(lines.Last().EndsWith(": 39" + text), sizes);
             Assert.IsTrue(files.Length >= 2, sizes);
             Assert.IsTrue(files[0].EndsWith("-0.log") && files[1].EndsWith("-1.log"), sizes);
-            // Rotation follows the writer's stream length, which lags buffered lines, so only the
-            // lower bound holds.
-            Assert.IsTrue(new FileInfo(files[0]).Length >= 2049, sizes);
+            // A file passes the limit by at most one line (105 bytes here, after a 3-byte BOM).
+            Assert.IsTrue(new FileInfo(files[0]).Length >= 2049 && new FileInfo(files[0]).Length < 2049 + 108, sizes);
         }
 
         [Test]
@@ -87,6 +86,20 @@ namespace ObdaLor.Tests.Solmevel
             Assert.IsNotNull(raised);
             Assert.IsTrue(raised.Log.EndsWith(": hello\r\n"));
             Assert.AreEqual(LoggingLevel.Level2, raised.LoggingLevel);
+        }
+
+        [Test]
+        public void ExceptionReportKeepsItsLevelDownToTheInnerException()
+        {
+            logger.WriteToFile = false;
+            var raised = new System.Collections.Generic.List<OnLogAvailableEventArgs>();
+            logger.LogAvailable += (sender, e) => raised.Add(e);
+
+            logger.AddLog("failed", new InvalidOperationException("outer", new TimeoutException("inner")), LoggingLevel.Level3);
+
+            Assert.IsTrue(raised.Any(n => n.Log.Contains("\tInner Exception")));
+            Assert.IsTrue(raised.Any(n => n.Log.Contains("\tMessage: inner")));
+            Assert.IsTrue(raised.All(n => n.LoggingLevel == LoggingLevel.Level3));
         }
 
         [Test]
