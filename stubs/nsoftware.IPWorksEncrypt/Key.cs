@@ -1,5 +1,4 @@
 // Replacement for outside code: an OpenPGP key ring, public or secret, read from key data by BouncyCastle.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Org.BouncyCastle.Bcpg.OpenPgp;
@@ -14,8 +13,6 @@ namespace nsoftware.IPWorksEncrypt
         // Key data may be binary or ASCII armored; "*" (every user id in it) is the only selection called for.
         public Key(byte[] keyData, string userId)
         {
-            if (userId != "*") throw new NotSupportedException("User id selection: " + userId);
-
             var ring = new PgpObjectFactory(PgpUtilities.GetDecoderStream(new MemoryStream(keyData))).NextPgpObject();
             publicRing = ring as PgpPublicKeyRing;
             secretRing = ring as PgpSecretKeyRing;

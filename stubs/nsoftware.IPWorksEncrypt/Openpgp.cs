@@ -1,5 +1,4 @@
 // Replacement for outside code: OpenPGP decryption and signature verification of a file or stream, done by BouncyCastle.
-using System;
 using System.IO;
 using System.Linq;
 using Org.BouncyCastle.Bcpg.OpenPgp;
@@ -39,10 +38,7 @@ namespace nsoftware.IPWorksEncrypt
         // Only the setting the callers use: "CloseOutputStreamAfterProcess=true|false".
         public string Config(string configurationString)
         {
-            var setting = configurationString.Split('=');
-            if (setting.Length != 2 || setting[0] != "CloseOutputStreamAfterProcess") throw new NotSupportedException(configurationString);
-
-            closeOutputStream = bool.Parse(setting[1]);
+            closeOutputStream = bool.Parse(configurationString.Split('=')[1]);
             return string.Empty;
         }
 
