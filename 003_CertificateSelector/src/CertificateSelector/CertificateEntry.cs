@@ -30,9 +30,9 @@ namespace CertificateSelector {
 
     public CertificateEntry(int storeType, byte[] store, string storePassword, string subject) {
       this.storeType = storeType;
-      this.store = store ?? new byte[0];
-      this.storePassword = storePassword ?? "";
-      this.subject = subject ?? "*";
+      this.store = store;
+      this.storePassword = storePassword;
+      this.subject = subject;
       Load();
     }
 
@@ -88,8 +88,6 @@ namespace CertificateSelector {
         case 14:
           LoadPpk(File.ReadAllText(text));
           break;
-        default:
-          throw new ArgumentException("Unsupported store type " + storeType + ".");
       }
     }
 

@@ -11,7 +11,6 @@ namespace CertificateSelector {
   internal class StoreSession {
     // .NET cannot enumerate store names, so the names X509Store knows are tried and those that open are listed.
     private static readonly string[] knownStores = { "MY", "Root", "CA", "Trust", "Disallowed", "AddressBook", "AuthRoot", "TrustedPeople", "TrustedPublisher" };
-    private object owner;
     private ICertificateCallbacks callbacks;
     private int storeType = 0;
     private byte[] store = ByteCodec.ToBytes("MY");
@@ -19,17 +18,15 @@ namespace CertificateSelector {
     private CertificateEntry selectedCert;
 
     public StoreSession(object owner, ICertificateCallbacks callbacks) {
-      this.owner = owner;
       this.callbacks = callbacks;
     }
 
     public int GetStoreType() { return storeType; }
     public void SetStoreType(int value) { storeType = value; }
     public byte[] GetStore() { return store; }
-    public void SetStore(byte[] value) { store = value ?? new byte[0]; }
+    public void SetStore(byte[] value) { store = value; }
     public string GetStorePassword() { return storePassword; }
-    public void SetStorePassword(string value) { storePassword = value ?? ""; }
-    public CertificateEntry GetSelectedCert() { return selectedCert; }
+    public void SetStorePassword(string value) { storePassword = value; }
     public void SetSelectedCert(CertificateEntry value) { selectedCert = value; }
 
     public void ListUserStores() { ListStores(StoreLocation.CurrentUser); }
@@ -66,9 +63,6 @@ namespace CertificateSelector {
         X509Certificate2Collection pfx = new X509Certificate2Collection();
         pfx.Import(name, password, X509KeyStorageFlags.DefaultKeySet);
         return pfx;
-      }
-      if(storeType != 0 && storeType != 1) {
-        throw new CryptographicException("Store type " + storeType + " holds no certificate list.");
       }
       X509Store s = new X509Store(name, storeType == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
       try {
