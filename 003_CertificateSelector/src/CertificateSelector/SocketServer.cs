@@ -116,7 +116,10 @@ namespace CertificateSelector {
 		/// <summary>Stops listening and closes every connection.</summary>
 		public void Shutdown() {
 			I(3);
-			foreach (object connection in new ArrayList(rz.Values)) {
+			ArrayList connections;
+			// Copied under the table's lock: a connection that closes meanwhile removes itself from rz.
+			lock (rz.SyncRoot) connections = new ArrayList(rz.Values);
+			foreach (object connection in connections) {
 				ReleaseConnection(connection);
 			}
 		}
