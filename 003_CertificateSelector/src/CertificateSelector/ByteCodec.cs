@@ -7,12 +7,12 @@ namespace CertificateSelector {
 	internal static partial class ByteCodec {
 		/// <summary>UTF-8 bytes of a text.</summary>
 		public static byte[] yG(string text) {
-			return Encoding.UTF8.GetBytes(text);
+			return ToBytes(text);
 		}
 
 		/// <summary>Bytes read back as UTF-8 text ("" for null).</summary>
 		public static string yu(byte[] data) {
-			return data == null ? "" : Encoding.UTF8.GetString(data);
+			return ToText(data);
 		}
 
 		/// <summary>Base64 of the bytes.</summary>

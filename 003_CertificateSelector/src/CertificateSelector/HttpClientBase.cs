@@ -61,7 +61,7 @@ namespace CertificateSelector {
 			BeginReceiving(accept, pending);
 		}
 
-		/// <summary>Sends the request (method 1 is GET, otherwise HEAD) and reads the reply's head.</summary>
+		/// <summary>Sends the GET request (method 1) and reads the reply's head.</summary>
 		public void JN(int method) {
 			Uri uri;
 			if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) throw new ErrorInfo(101, "Invalid URL: " + url);
@@ -77,7 +77,7 @@ namespace CertificateSelector {
 			replyDone = false;
 			U(false, true);
 			StringBuilder request = new StringBuilder();
-			request.Append(method == 1 ? "GET " : "HEAD ").Append(uri.PathAndQuery).Append(" HTTP/1.").Append(minorVersion).Append("\r\n");
+			request.Append("GET ").Append(uri.PathAndQuery).Append(" HTTP/1.").Append(minorVersion).Append("\r\n");
 			request.Append("Host: ").Append(uri.Host).Append(uri.IsDefaultPort ? "" : ":" + port).Append("\r\n");
 			HeaderWriter writer = new HeaderWriter();
 			WriteHandshakeHeaders(writer);
@@ -95,7 +95,7 @@ namespace CertificateSelector {
 			if (!keepOpen || (connection != null && connection.F().ToLower().IndexOf("close") >= 0)) U(false, false);
 		}
 
-		/// <summary>Gathers the reply's head; parses it and fires the header events once complete.</summary>
+		/// <summary>Gathers the reply's head and parses it once complete.</summary>
 		public override void ReceiveData(byte[] data, bool isLine) {
 			if (replyDone) return;
 			replyBuffer.L(data);
@@ -109,30 +109,7 @@ namespace CertificateSelector {
 			Buffer.BlockCopy(all, end + 4, rest, 0, rest.Length);
 			replyBuffer.o(0, all.Length);
 			statusLine = HttpHeaders.Parse(text.Substring(0, end), pz);
-			foreach (HttpHeader header in pz) {
-				NotifyHeader(header.Name, header.F());
-				if (string.Equals(header.Name, "Set-Cookie", StringComparison.OrdinalIgnoreCase)) SetCookie(header.F());
-			}
-			int status = HttpResponse.J(JG(statusLine));
-			HttpHeader location = HttpHeaders.I(pz, "Location");
-			if (status >= 300 && status < 400 && location != null) NotifyRedirect(location.F(), new bool[] { false });
 			replyDone = true;
-		}
-
-		private void SetCookie(string value) {
-			string[] parts = value.Split(';');
-			int eq = parts[0].IndexOf('=');
-			string expires = "", domain = "", path = "";
-			bool secure = false;
-			for (int i = 1; i < parts.Length; i++) {
-				string[] kv = parts[i].Split(new[] { '=' }, 2);
-				string k = kv[0].Trim().ToLower(), v = kv.Length > 1 ? kv[1].Trim() : "";
-				if (k == "expires") expires = v;
-				else if (k == "domain") domain = v;
-				else if (k == "path") path = v;
-				else if (k == "secure") secure = true;
-			}
-			NotifySetCookie(eq < 0 ? parts[0].Trim() : parts[0].Substring(0, eq).Trim(), eq < 0 ? "" : parts[0].Substring(eq + 1).Trim(), expires, domain, path, secure);
 		}
 
 		/// <summary>Reset hook of the component.</summary>
@@ -173,10 +150,8 @@ namespace CertificateSelector {
 
 	/// <summary>Whether the owning component may block its caller.</summary>
 	internal sealed class OwnerContext {
-		internal bool Blocking = true;
-
 		public bool KK() {
-			return Blocking;
+			return true;
 		}
 	}
 

@@ -30,8 +30,6 @@ namespace CertificateSelector {
 	/// CreateClient, keyed by a new id in rz, and runs it (over TLS when UseSSL is set).
 	/// </summary>
 	internal abstract class SocketServer : ServerInfo {
-		protected internal object owner;
-		protected internal object context;
 		/// <summary>Receive buffer size given to each new connection.</summary>
 		protected internal int ry = 16384;
 		protected internal ConnectionIdList u = new ConnectionIdList();
@@ -46,10 +44,7 @@ namespace CertificateSelector {
 		public bool UseSSL;
 		public X509Certificate2 SSLCert;
 
-		public SocketServer(object owner, object context) {
-			this.owner = owner;
-			this.context = context;
-		}
+		public SocketServer(object owner, object context) {}
 
 		public void k(int seconds) {
 			defaultTimeout = seconds;

@@ -4,8 +4,8 @@ using CertificateSelector;
 
 namespace nsoftware.IPWorksWS {
 	/// <summary>
-	/// A certificate with its private key, taken from a store. Store type 2 is a PFX file: store is
-	/// its path, subject "*" (or empty) takes the first certificate that has a private key.
+	/// A certificate with its private key, taken from a store: 0 user or 1 machine store by name, 2 PFX
+	/// file by path. Subject "*" (or empty) takes the first certificate that has a private key.
 	/// </summary>
 	public class Certificate {
 		internal X509Certificate2 Cert;
@@ -13,10 +13,7 @@ namespace nsoftware.IPWorksWS {
 		public Certificate() {}
 
 		public Certificate(int storeType, string store, string storePassword, string subject) {
-			if (storeType != 2) throw new IPWorksWSException(new ErrorInfo(1501, "Unsupported certificate store type: " + storeType));
-			X509Certificate2Collection all = new X509Certificate2Collection();
-			all.Import(store, storePassword, X509KeyStorageFlags.Exportable);
-			foreach (X509Certificate2 c in all) {
+			foreach (X509Certificate2 c in StoreSession.OpenCertificates(storeType, ByteCodec.ToBytes(store), storePassword)) {
 				if (c.HasPrivateKey && (string.IsNullOrEmpty(subject) || subject == "*" || c.Subject.IndexOf(subject, StringComparison.OrdinalIgnoreCase) >= 0)) {
 					Cert = c;
 					return;
@@ -24,13 +21,9 @@ namespace nsoftware.IPWorksWS {
 			}
 			throw new IPWorksWSException(new ErrorInfo(1502, "No certificate with a private key matches '" + subject + "' in " + store));
 		}
-
-		public string Subject { get { return Cert == null ? "" : Cert.Subject; } }
 	}
 
 	public class WsserverDataInEventArgs : EventArgs {
-		internal string Charset = null;
-
 		internal string _ConnectionId = null;
 		public string ConnectionId { get { return _ConnectionId; } }
 
@@ -41,8 +34,8 @@ namespace nsoftware.IPWorksWS {
 		internal byte[] _TextB = null;
 		public byte[] TextB { get { return _TextB; } }
 
-		/// <summary>The text is decoded from the bytes with Charset each time it is read.</summary>
-		public string Text { get { return EncodingHelper.A(TextB, Charset); } }
+		/// <summary>The text is decoded from the bytes (UTF-8) each time it is read.</summary>
+		public string Text { get { return EncodingHelper.A(TextB, null); } }
 
 		/// <summary>The data ends the message.</summary>
 		internal bool _EOM = false;
@@ -56,23 +49,12 @@ namespace nsoftware.IPWorksWS {
 
 	/// <summary>
 	/// A client asks to open a WebSocket. The handler may choose the subprotocol, refuse with another
-	/// StatusCode than 101, or add ResponseHeaders ("Name: value" lines).
+	/// StatusCode than 101.
 	/// </summary>
 	public class WsserverWebSocketOpenRequestEventArgs : EventArgs {
-		internal string _ConnectionId = null;
-		public string ConnectionId { get { return _ConnectionId; } }
-
-		internal string _RequestURI = null;
-		public string RequestURI { get { return _RequestURI; } }
-
-		internal string _Origin = null;
-		public string Origin { get { return _Origin; } }
-
 		public string SubProtocols { get; set; }
 
 		public int StatusCode { get; set; }
-
-		public string ResponseHeaders { get; set; }
 	}
 
 	/// <summary>One client connection of a Wsserver.</summary>
@@ -88,8 +70,6 @@ namespace nsoftware.IPWorksWS {
 		private CertificateSelector.WebSocketConnection Engine() {
 			return (CertificateSelector.WebSocketConnection) server.engine.c(id);
 		}
-
-		public string ConnectionId { get { return id; } }
 
 		public bool Connected { get { CertificateSelector.WebSocketConnection c = Engine(); return c != null && c.F(); } }
 
@@ -119,15 +99,11 @@ namespace nsoftware.IPWorksWS {
 	}
 
 	/// <summary>A WebSocket server (ws:, or wss: with UseSSL and SSLCert).</summary>
-	public class Wsserver : IDisposable, ServerEventHandler {
+	public class Wsserver : ServerEventHandler {
 		internal readonly WebSocketServer engine;
-		private readonly string runtimeLicense;
 		private Certificate sslCert = new Certificate();
 
-		public Wsserver() : this(null) {}
-
 		public Wsserver(string runtimeLicense) {
-			this.runtimeLicense = runtimeLicense;
 			engine = new WebSocketServer(this, null);
 			Connections = new WSConnectionMap(this);
 		}
@@ -170,10 +146,6 @@ namespace nsoftware.IPWorksWS {
 			engine.Shutdown();
 		}
 
-		public void Dispose() {
-			Shutdown();
-		}
-
 		internal void Call(Action action) {
 			try {
 				action();
@@ -183,11 +155,10 @@ namespace nsoftware.IPWorksWS {
 		}
 
 		void ServerEventHandler.FireWebSocketOpenRequest(string connectionId, string requestUri, string requestHost, string requestOrigin, string[] subProtocols, string version, string extensions, int[] statusCode, string[] responseHeaders) {
-			WsserverWebSocketOpenRequestEventArgs e = new WsserverWebSocketOpenRequestEventArgs { _ConnectionId = connectionId, _RequestURI = requestUri, _Origin = requestOrigin, SubProtocols = subProtocols[0], StatusCode = statusCode[0], ResponseHeaders = responseHeaders[0] };
+			WsserverWebSocketOpenRequestEventArgs e = new WsserverWebSocketOpenRequestEventArgs { SubProtocols = subProtocols[0], StatusCode = statusCode[0] };
 			if (OnWebSocketOpenRequest != null) OnWebSocketOpenRequest(this, e);
 			subProtocols[0] = e.SubProtocols;
 			statusCode[0] = e.StatusCode;
-			responseHeaders[0] = e.ResponseHeaders;
 		}
 
 		void ServerEventHandler.FireConnected(string connectionId) {
