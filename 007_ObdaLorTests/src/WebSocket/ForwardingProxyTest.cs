@@ -72,21 +72,16 @@ namespace ObdaLor.Tests.WebSocket
             echo.Stop();
         }
 
-        private static CancellationToken Cancel()
-        {
-            return new CancellationTokenSource(WebSocketTestKit.Timeout).Token;
-        }
-
         [Test]
         public void AClientIsRelayedToTheTargetTheOpenRequestChose()
         {
             owner.TargetPort = ((IPEndPoint)echo.LocalEndpoint).Port;
             using (var client = new ClientWebSocket())
             {
-                client.ConnectAsync(new Uri("ws://127.0.0.1:" + proxy.LocalPort + "/"), Cancel()).Wait();
-                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("round trip")), WebSocketMessageType.Text, true, Cancel()).Wait();
+                client.ConnectAsync(new Uri("ws://127.0.0.1:" + proxy.LocalPort + "/"), WebSocketTestKit.Cancel()).Wait();
+                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("round trip")), WebSocketMessageType.Text, true, WebSocketTestKit.Cancel()).Wait();
                 var buffer = new byte[64];
-                var result = client.ReceiveAsync(new ArraySegment<byte>(buffer), Cancel()).Result;
+                var result = client.ReceiveAsync(new ArraySegment<byte>(buffer), WebSocketTestKit.Cancel()).Result;
                 Assert.That(Encoding.UTF8.GetString(buffer, 0, result.Count), Is.EqualTo("round trip"));
                 string toHost, toClient;
                 Assert.That(owner.Events.TryTake(out toHost, WebSocketTestKit.Timeout));
@@ -101,8 +96,8 @@ namespace ObdaLor.Tests.WebSocket
             owner.TargetPort = WebSocketTestKit.FreePort();
             using (var client = new ClientWebSocket())
             {
-                client.ConnectAsync(new Uri("ws://127.0.0.1:" + proxy.LocalPort + "/"), Cancel()).Wait();
-                var result = client.ReceiveAsync(new ArraySegment<byte>(new byte[64]), Cancel()).Result;
+                client.ConnectAsync(new Uri("ws://127.0.0.1:" + proxy.LocalPort + "/"), WebSocketTestKit.Cancel()).Wait();
+                var result = client.ReceiveAsync(new ArraySegment<byte>(new byte[64]), WebSocketTestKit.Cancel()).Result;
                 Assert.That(result.CloseStatus, Is.EqualTo(WebSocketCloseStatus.InternalServerError));
                 string error;
                 Assert.That(owner.Events.TryTake(out error, WebSocketTestKit.Timeout));

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.WebSockets;
 using System.Text;
-using System.Threading;
 using NUnit.Framework;
 using ObdaLor.Protocol;
 using ObdaLor.Protocol.Intermediates;
@@ -40,20 +39,15 @@ namespace ObdaLor.Tests.WebSocket
         private ClientWebSocket Connect(string terminal)
         {
             var client = new ClientWebSocket();
-            client.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/" + terminal), Cancel()).Wait();
+            client.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/" + terminal), WebSocketTestKit.Cancel()).Wait();
             Assert.That(WebSocketTestKit.Until(() => server.GetBytesSent(terminal).Result == 0), "terminal known by its name");
             return client;
-        }
-
-        private static CancellationToken Cancel()
-        {
-            return new CancellationTokenSource(WebSocketTestKit.Timeout).Token;
         }
 
         private static string ReceiveText(ClientWebSocket client, out WebSocketMessageType type)
         {
             var buffer = new byte[65536];
-            var result = client.ReceiveAsync(new ArraySegment<byte>(buffer), Cancel()).Result;
+            var result = client.ReceiveAsync(new ArraySegment<byte>(buffer), WebSocketTestKit.Cancel()).Result;
             type = result.MessageType;
             return Encoding.UTF8.GetString(buffer, 0, result.Count);
         }
@@ -70,8 +64,8 @@ namespace ObdaLor.Tests.WebSocket
         {
             using (var client = Connect("t1"))
             {
-                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("héllo")), WebSocketMessageType.Text, true, Cancel()).Wait();
-                client.SendAsync(new ArraySegment<byte>(new byte[] { 0, 1, 255 }), WebSocketMessageType.Binary, true, Cancel()).Wait();
+                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("héllo")), WebSocketMessageType.Text, true, WebSocketTestKit.Cancel()).Wait();
+                client.SendAsync(new ArraySegment<byte>(new byte[] { 0, 1, 255 }), WebSocketMessageType.Binary, true, WebSocketTestKit.Cancel()).Wait();
 
                 var text = Next();
                 Assert.That(text.DataFormat, Is.EqualTo(1));
@@ -104,7 +98,7 @@ namespace ObdaLor.Tests.WebSocket
 
                     Assert.That(server.SendFile(file, "t2").Result, Is.True);
                     var buffer = new byte[16];
-                    var result = client.ReceiveAsync(new ArraySegment<byte>(buffer), Cancel()).Result;
+                    var result = client.ReceiveAsync(new ArraySegment<byte>(buffer), WebSocketTestKit.Cancel()).Result;
                     Assert.That(buffer.Take(result.Count), Is.EqualTo(new byte[] { 7, 8, 9, 10 }));
                 }
             }
@@ -136,7 +130,7 @@ namespace ObdaLor.Tests.WebSocket
                 var buffer = new byte[16];
                 try
                 {
-                    client.ReceiveAsync(new ArraySegment<byte>(buffer), Cancel()).Wait(WebSocketTestKit.Timeout);
+                    client.ReceiveAsync(new ArraySegment<byte>(buffer), WebSocketTestKit.Cancel()).Wait(WebSocketTestKit.Timeout);
                 }
                 catch (AggregateException)
                 {
@@ -151,7 +145,7 @@ namespace ObdaLor.Tests.WebSocket
         {
             server.Stop();
             port = WebSocketTestKit.FreePort();
-            string pfx = Path.Combine(TestContext.CurrentContext.TestDirectory, "TestData", "websocket-localhost.pfx");
+            string pfx = Path.Combine(TestContext.CurrentContext.TestDirectory, "data", "Api", "localhost.pfx");
             server = new TiaraWebSocketServer(new ServerCertificate(pfx, "test"), port);
             server.GetWebSocketObservable().Subscribe(m => received.Add(m));
             server.Start();

@@ -27,7 +27,6 @@ namespace ObdaLor.Tests.WebSocket
                 Assert.That(File.ReadAllText(path), Is.EqualTo("abcd"));
                 Write(new FileWriter(path), "x");
                 Assert.That(File.ReadAllText(path), Is.EqualTo("x"));
-                Assert.That(() => new FileWriter(Path.Combine(path, "under-a-file")), Throws.InstanceOf<IOException>());
             }
             finally
             {

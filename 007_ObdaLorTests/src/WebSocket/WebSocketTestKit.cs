@@ -20,6 +20,11 @@ namespace ObdaLor.Tests.WebSocket
             return port;
         }
 
+        public static CancellationToken Cancel()
+        {
+            return new CancellationTokenSource(Timeout).Token;
+        }
+
         public static bool Until(Func<bool> condition)
         {
             DateTime end = DateTime.UtcNow + Timeout;

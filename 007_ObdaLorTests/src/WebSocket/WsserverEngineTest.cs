@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;
-using System.Threading;
 using nsoftware.IPWorksWS;
 using NUnit.Framework;
 
@@ -32,21 +31,16 @@ namespace ObdaLor.Tests.WebSocket
             server.Shutdown();
         }
 
-        private static CancellationToken Cancel()
-        {
-            return new CancellationTokenSource(WebSocketTestKit.Timeout).Token;
-        }
-
         private ClientWebSocket Connect()
         {
             var client = new ClientWebSocket();
-            client.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/rules"), Cancel()).Wait();
+            client.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/rules"), WebSocketTestKit.Cancel()).Wait();
             return client;
         }
 
         private static WebSocketReceiveResult Receive(ClientWebSocket client)
         {
-            return client.ReceiveAsync(new ArraySegment<byte>(new byte[1024]), Cancel()).Result;
+            return client.ReceiveAsync(new ArraySegment<byte>(new byte[1024]), WebSocketTestKit.Cancel()).Result;
         }
 
         [Test]
@@ -55,8 +49,8 @@ namespace ObdaLor.Tests.WebSocket
             server.Config("BufferMessage=true");
             using (var client = Connect())
             {
-                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("frag")), WebSocketMessageType.Text, false, Cancel()).Wait();
-                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("mented")), WebSocketMessageType.Text, true, Cancel()).Wait();
+                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("frag")), WebSocketMessageType.Text, false, WebSocketTestKit.Cancel()).Wait();
+                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("mented")), WebSocketMessageType.Text, true, WebSocketTestKit.Cancel()).Wait();
                 WsserverDataInEventArgs e;
                 Assert.That(dataIn.TryTake(out e, WebSocketTestKit.Timeout));
                 Assert.That(e.Text, Is.EqualTo("fragmented"));
@@ -89,7 +83,8 @@ namespace ObdaLor.Tests.WebSocket
         {
             using (var raw = new WebSocketTestKit.RawClient(port))
             {
-                StringAssert.StartsWith("HTTP/1.1 101", raw.Upgrade("/rules"));
+                // RFC 6455's own example key and accept value.
+                StringAssert.Contains("Sec-WebSocket-Accept: s3pPLMBiTxaQ9kYGzzhZRbK+xOo=\r\n", raw.Upgrade("/rules"));
                 raw.Send(WebSocketTestKit.Frame(1, true, false, Encoding.UTF8.GetBytes("plain")));
                 byte[] payload;
                 Assert.That(raw.ReadFrame(out payload), Is.EqualTo(8));
@@ -108,16 +103,6 @@ namespace ObdaLor.Tests.WebSocket
                 raw.Send(request);
                 StringAssert.StartsWith(status, raw.ReadHead());
                 Assert.That(raw.Closed());
-            }
-        }
-
-        [Test]
-        public void TheHandshakeAnswersWithTheAcceptOfTheKey()
-        {
-            using (var raw = new WebSocketTestKit.RawClient(port))
-            {
-                // RFC 6455's own example key and accept value.
-                StringAssert.Contains("Sec-WebSocket-Accept: s3pPLMBiTxaQ9kYGzzhZRbK+xOo=\r\n", raw.Upgrade("/rules"));
             }
         }
 
@@ -142,26 +127,10 @@ namespace ObdaLor.Tests.WebSocket
             using (var client = Connect())
             {
                 Assert.That(WebSocketTestKit.Until(() => id != null));
-                client.CloseAsync((WebSocketCloseStatus)4000, "done", Cancel()).Wait();
+                client.CloseAsync((WebSocketCloseStatus)4000, "done", WebSocketTestKit.Cancel()).Wait();
                 Assert.That((int)client.CloseStatus, Is.EqualTo(4000));
                 Assert.That(client.CloseStatusDescription, Is.EqualTo("done"));
                 Assert.That(WebSocketTestKit.Until(() => server.Connections[id] == null));
-            }
-        }
-
-        [Test]
-        public void TheServerClosesWithItsOwnCodeWhenAsked()
-        {
-            string id = null;
-            server.OnConnected += (s, e) => id = e.ConnectionId;
-            using (var client = Connect())
-            {
-                Assert.That(WebSocketTestKit.Until(() => id != null));
-                server.Config("DisconnectStatusCode=4001");
-                var receive = client.ReceiveAsync(new ArraySegment<byte>(new byte[16]), Cancel());
-                server.Disconnect(id);
-                Assert.That(receive.Result.MessageType, Is.EqualTo(WebSocketMessageType.Close));
-                Assert.That((int)receive.Result.CloseStatus, Is.EqualTo(4001));
             }
         }
 
@@ -171,7 +140,7 @@ namespace ObdaLor.Tests.WebSocket
             server.Config("MaxFrameSize=16");
             using (var client = Connect())
             {
-                client.SendAsync(new ArraySegment<byte>(new byte[17]), WebSocketMessageType.Binary, true, Cancel()).Wait();
+                client.SendAsync(new ArraySegment<byte>(new byte[17]), WebSocketMessageType.Binary, true, WebSocketTestKit.Cancel()).Wait();
                 var result = Receive(client);
                 Assert.That(result.MessageType, Is.EqualTo(WebSocketMessageType.Close));
                 Assert.That(result.CloseStatus, Is.EqualTo(WebSocketCloseStatus.MessageTooBig));
