@@ -435,10 +435,10 @@ namespace CertificateSelector{
 							SendFrame(frame);
 							bytesSent += iFrameLen;
 						}
-						// The frame refers to the shared buffer, so it must be sent before the
-						// next read overwrites that buffer. The lagged send above does this inside
-						// the loop.
+						// The frame refers to the buffer and the next read comes before its
+						// lagged send, so that read goes into a new buffer.
 						frame=new WebSocketFrame(13, iType, true, barrBuffer, 0, iRead, -1);
+						barrBuffer=new byte[barrBuffer.Length];
 						iFrameLen=iRead;
 						iType=0;
 					}

@@ -42,6 +42,11 @@ namespace ObdaLor.Tests.WebSocket
             }
         }
 
+        private sealed class Bytes : MessageStream
+        {
+            public Bytes(byte[] data) { InnerStream = new System.IO.MemoryStream(data); }
+        }
+
         [SetUp]
         public void SetUp()
         {
@@ -89,6 +94,19 @@ namespace ObdaLor.Tests.WebSocket
             Assert.That(Encoding.UTF8.GetString(first.Item2), Is.EqualTo("hi client"));
             Assert.That(second.Item1, Is.EqualTo(2));
             Assert.That(second.Item2, Is.EqualTo(new byte[] { 0, 255 }));
+        }
+
+        [Test]
+        public void AStreamLongerThanAFrameArrivesWholeAndInOrder()
+        {
+            server.Config("BufferMessage=true");
+            client.Connect(url);
+            client.GetProperty(new ConfigReader("MaxFrameSize=4"));
+            client.SendStream(new Bytes(new byte[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 }), true);
+            WsserverDataInEventArgs e;
+            Assert.That(serverIn.TryTake(out e, WebSocketTestKit.Timeout));
+            Assert.That(e.TextB, Is.EqualTo(new byte[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 }));
+            Assert.That(e.DataFormat, Is.EqualTo(2));
         }
 
         [Test]
