@@ -123,23 +123,11 @@ namespace CertificateSelector {
 		/// <summary>Hook for the request headers beyond the request line and Host.</summary>
 		protected internal virtual void WriteHandshakeHeaders(HeaderWriter writer) {}
 
-		/// <summary>Sends raw bytes.</summary>
-		public virtual void SendBinary(byte[] data, int offset, int length) {
-			byte[] slice = new byte[length];
-			Buffer.BlockCopy(data, offset, slice, 0, length);
-			W(slice, 1);
-		}
+		/// <summary>Sends the bytes, as the protocol above HTTP frames them.</summary>
+		public abstract void SendBinary(byte[] data, int offset, int length);
 
-		/// <summary>Sends the stream's content raw, closing it after when close is set.</summary>
-		public virtual void SendStream(MessageStream stream, bool close) {
-			byte[] buffer = new byte[16384];
-			int n;
-			try {
-				while ((n = stream.j(buffer, 0, buffer.Length)) > 0) SendBinary(buffer, 0, n);
-			} finally {
-				if (close) stream.KX();
-			}
-		}
+		/// <summary>Sends the stream's content, closing it after when close is set.</summary>
+		public abstract void SendStream(MessageStream stream, bool close);
 
 		public virtual void NotifyConnectionStatus(string connectionEvent, int statusCode, string description, string connectionId) {}
 		public virtual void NotifyHeader(string field, string value) {}

@@ -54,7 +54,6 @@ namespace CertificateSelector {
 		private string remoteHost = "";
 		private int remotePort;
 		private string localHost = "";
-		private byte[] eol = hx;
 		private int bufferSize = 16384;
 		private byte[] pending;
 
@@ -83,8 +82,8 @@ namespace CertificateSelector {
 		public void gX(int port) { remotePort = port; }
 		/// <summary>Local address an outgoing connection binds to; empty for any.</summary>
 		public void gD(string host) { localHost = host; }
-		/// <summary>End-of-line marker; the empty marker delivers raw data.</summary>
-		public void gw(byte[] marker) { eol = marker ?? hx; }
+		/// <summary>End-of-line marker; only the empty one is used: data is delivered raw, as it arrives.</summary>
+		public void gw(byte[] marker) {}
 		/// <summary>Whether an outgoing connection runs TLS.</summary>
 		public void c(bool tls) { useTls = tls; }
 		/// <summary>Size of the receive buffer.</summary>
@@ -203,27 +202,8 @@ namespace CertificateSelector {
 			lock (gate) {
 				while (!acceptData && open) Monitor.Wait(gate, 100);
 			}
-			if (eol.Length == 0) {
-				ReceiveData(data, false);
-				return;
-			}
-			lineBuffer.L(data);
-			byte[] all = lineBuffer.S();
-			int start = 0;
-			for (int i = 0; i + eol.Length <= all.Length; i++) {
-				int k = 0;
-				while (k < eol.Length && all[i + k] == eol[k]) k++;
-				if (k < eol.Length) continue;
-				byte[] line = new byte[i - start];
-				Buffer.BlockCopy(all, start, line, 0, line.Length);
-				ReceiveData(line, true);
-				start = i + eol.Length;
-				i = start - 1;
-			}
-			lineBuffer.o(0, start);
+			ReceiveData(data, false);
 		}
-
-		private readonly ByteQueue lineBuffer = new ByteQueue();
 
 		/// <summary>Writes the bytes, blocking at most the timeout; mode 1 flushes after writing.</summary>
 		public void W(byte[] data, int mode) {
@@ -246,7 +226,7 @@ namespace CertificateSelector {
 			NotifyError(info != null ? info.Code : 0, e.Message);
 		}
 
-		/// <summary>Data read from the socket (a line without its marker when eol is set).</summary>
+		/// <summary>Data read from the socket.</summary>
 		public virtual void ReceiveData(byte[] data, bool isLine) {}
 
 		/// <summary>The socket has closed.</summary>

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using CertificateSelector;
+using nsoftware.IPWorksWS;
 using NUnit.Framework;
 
 namespace ObdaLor.Tests.WebSocket
@@ -38,6 +39,14 @@ namespace ObdaLor.Tests.WebSocket
         {
             writer.Kh(System.Text.Encoding.ASCII.GetBytes(text));
             writer.KX();
+        }
+
+        [Test]
+        public void CertmgrArgsDecodeTheirBytesWithTheirCharset()
+        {
+            Assert.That(new CertmgrCertListEventArgs { _CertEncodedB = new byte[] { 0xE9 }, Charset = "iso-8859-1" }.CertEncoded, Is.EqualTo("é"));
+            Assert.That(new CertmgrCertListEventArgs { _CertEncodedB = new byte[] { 0xC3, 0xA9 } }.CertEncoded, Is.EqualTo("é"));
+            Assert.That(new CertmgrCertListEventArgs().CertEncoded, Is.Null);
         }
 
         [Test]
