@@ -141,7 +141,7 @@ namespace ObdaLor.Tests.Api
         public void SecureListenerAcceptsTerminalsOverTls()
         {
             // The self-signed test certificate for localhost that the WebSocket tests use too.
-            var certificate = new X509Certificate2(System.IO.Path.Combine(TestContext.CurrentContext.TestDirectory, "TestData", "websocket-localhost.pfx"), "test");
+            var certificate = new X509Certificate2(System.IO.Path.Combine(TestContext.CurrentContext.TestDirectory, "data", "Api", "localhost.pfx"), "test");
             var securePort = ServerFixture.FreePort();
             var secureBroker = new TiaraBroker(new TiaraTcpCommunicationLayer(securePort, true, certificate, TiaraSslProtocols.TLSv1_2, Wait, null, null), TiaraSettings.Instance, new TiaraUacManager());
             var connected = new TaskCompletionSource<TiaraClient>();
