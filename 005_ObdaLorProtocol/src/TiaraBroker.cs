@@ -26,6 +26,7 @@ namespace ObdaLor.Protocol
         private const int ConnectWait = 30000;
 
         private readonly ITiaraCommunicationLayer commLayer;
+        private readonly TiaraSettings settings;
         private readonly TiaraUacManager uacManager;
         private readonly Dictionary<string, TiaraClient> clients = new Dictionary<string, TiaraClient>();
 
@@ -36,13 +37,14 @@ namespace ObdaLor.Protocol
         public TiaraBroker(ITiaraCommunicationLayer commLayer, TiaraSettings settings, TiaraUacManager uacManager)
         {
             this.commLayer = commLayer;
+            this.settings = settings;
             this.uacManager = uacManager;
             commLayer.ClientConnected += client => Run(client);
         }
 
         public void Start()
         {
-            commLayer.Start();
+            commLayer.Start(settings.ListenAddress);
         }
 
         public void Stop()
@@ -144,10 +146,21 @@ namespace ObdaLor.Protocol
             finally
             {
                 client.Close();
-                if (accepted)
+                if (accepted && !IsReplaced(client))
                 {
                     TiaraDisconnected?.Invoke(client);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A connection that another one replaced under its id reports no disconnect.
+        /// </summary>
+        private bool IsReplaced(TiaraClient client)
+        {
+            lock (clients)
+            {
+                return clients.TryGetValue(client.ClientId, out var current) && current != client;
             }
         }
 

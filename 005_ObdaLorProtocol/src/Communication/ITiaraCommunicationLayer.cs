@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 
 namespace ObdaLor.Protocol.Communication
 {
@@ -9,7 +10,7 @@ namespace ObdaLor.Protocol.Communication
     {
         event Action<TiaraClient> ClientConnected;
 
-        void Start();
+        void Start(IPAddress listenAddress);
 
         void Stop();
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
@@ -10,7 +11,7 @@ using ObdaLor.Protocol.Utility;
 namespace ObdaLor.Protocol.Communication
 {
     /// <summary>
-    /// TCP listener on TiaraSettings.Instance.ListenAddress, plain or TLS through SslStream.
+    /// TCP listener on the address Start is given, plain or TLS through SslStream.
     /// </summary>
     public class TiaraTcpCommunicationLayer : ITiaraCommunicationLayer
     {
@@ -41,9 +42,9 @@ namespace ObdaLor.Protocol.Communication
             this.userCertificateSelectionCallback = userCertificateSelectionCallback;
         }
 
-        public void Start()
+        public void Start(IPAddress listenAddress)
         {
-            var tcpListener = new TcpListener(TiaraSettings.Instance.ListenAddress, port);
+            var tcpListener = new TcpListener(listenAddress, port);
             tcpListener.Start();
             listener = tcpListener;
             new Thread(() => Accept(tcpListener)) { IsBackground = true }.Start();

@@ -95,8 +95,6 @@ namespace ObdaLor.Tests.Api
         [Test]
         public void SecondConnectWithSameIdReplacesTheFirst()
         {
-            var disconnected = new TaskCompletionSource<TiaraClient>();
-            broker.TiaraDisconnected += client => { if (client.ClientId == "twice1") disconnected.TrySetResult(client); };
             var firstClosed = new TaskCompletionSource<bool>();
             using (var first = Link("twice1", out _))
             {
@@ -105,11 +103,9 @@ namespace ObdaLor.Tests.Api
                 {
                     Assert.AreEqual(0, code);
                     Assert.IsTrue(firstClosed.Task.Wait(Wait));
-                    Assert.IsTrue(disconnected.Task.Wait(Wait));
                     var clients = broker.GetClients().Where(c => c.ClientId == "twice1").ToList();
                     Assert.AreEqual(1, clients.Count);
                     Assert.IsTrue(clients[0].IsConnected);
-                    Assert.AreNotSame(disconnected.Task.Result, clients[0]);
                     Assert.IsTrue(second.IsOpen);
                 }
             }

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using NUnit.Framework;
@@ -14,16 +15,18 @@ namespace ObdaLor.Tests.Api
         [Test]
         public void StartAcceptsTerminalsAndStopRefusesThem()
         {
-            var port = FreePort();
-            var server = new TiaraServerManager(TiaraSettings.Instance);
+            // Settings of the caller's own: the server listens on their address, not on the shared one.
+            var settings = new TiaraSettings { Port = FreePort(), ListenAddress = IPAddress.Parse("127.0.0.2") };
+            var server = new TiaraServerManager(settings);
             server.Start();
-            using (var terminal = new TerminalStandIn.Terminal("start1", "127.0.0.1", port))
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", settings.Port).Close());
+            using (var terminal = new TerminalStandIn.Terminal("start1", "127.0.0.2", settings.Port))
             {
                 terminal.Start();
                 Assert.IsTrue(terminal.IsConnected);
             }
             server.Stop();
-            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port).Close());
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.2", settings.Port).Close());
             server.Dispose();
         }
 
@@ -65,6 +68,20 @@ namespace ObdaLor.Tests.Api
             Assert.IsTrue(info.IsOnline);
             terminal.Dispose();
             Assert.AreEqual("events1", Await(closed));
+        }
+
+        [Test]
+        public void TerminalConnectingAgainIsReportedClosedOnlyWhenItsNewConnectionEnds()
+        {
+            var closed = new TaskCompletionSource<object>();
+            Server.DeviceConnectionClosedEvent += name => { if ((string)name == "again1") closed.TrySetResult(name); };
+            var firstClosed = new TaskCompletionSource<bool>();
+            Link("again1").Closed += () => firstClosed.TrySetResult(true);
+            var second = Link("again1");
+            Await(firstClosed);
+            Assert.IsFalse(closed.Task.Wait(1000), "The replaced connection was reported closed");
+            second.Dispose();
+            Assert.AreEqual("again1", Await(closed));
         }
     }
 }
