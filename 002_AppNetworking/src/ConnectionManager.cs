@@ -50,9 +50,9 @@ namespace App.Networking
                     connection.Begin(null, null);
                 }
             }
-            catch (Exception error) when (error is SocketException || error is ObjectDisposedException)
+            catch (Exception error) when (error is SocketException || error is ObjectDisposedException || accepting != listener)
             {
-                // Stop() closed the listener.
+                // Stop() closed the listener; whatever the closed listener throws then ends the loop.
             }
         }
 
@@ -71,7 +71,9 @@ namespace App.Networking
         /// </summary>
         internal void Stop()
         {
-            listener.Stop();
+            TcpListener stopping = listener;
+            listener = null;
+            stopping.Stop();
             lock (connections)
             {
                 foreach (ClientConnection connection in connections.Values)

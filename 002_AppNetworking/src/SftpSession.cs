@@ -258,7 +258,7 @@ namespace App.Networking
 
         public override void Connect()
         {
-            Execute(0);
+            Execute(1);
         }
 
         public void ListDirectory()

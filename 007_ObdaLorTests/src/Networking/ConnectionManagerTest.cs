@@ -1,8 +1,10 @@
 namespace ObdaLor.Tests.Networking
 {
+    using System;
     using System.Collections.Concurrent;
     using System.Net.Sockets;
     using System.Text;
+    using System.Threading;
     using App.Networking;
     using NUnit.Framework;
 
@@ -68,6 +70,31 @@ namespace ObdaLor.Tests.Networking
             Assert.That(Next(), Is.EqualTo("disconnected " + firstId));
             second.Close();
             Assert.That(Next(), Is.EqualTo("disconnected " + secondId));
+        }
+
+        [Test]
+        public void StopRightAfterStart_EndsTheAcceptLoopQuietly()
+        {
+            // A listener closed before its accept thread waited made that thread throw, which ends a
+            // program; the test host lives on, so what the threads leave unhandled is counted here.
+            ConcurrentQueue<object> unhandled = new ConcurrentQueue<object>();
+            UnhandledExceptionEventHandler record = (sender, args) => unhandled.Enqueue(args.ExceptionObject);
+            AppDomain.CurrentDomain.UnhandledException += record;
+            try
+            {
+                for (int i = 0; i < 1000; i++)
+                {
+                    ConnectionManager quick = new ConnectionManager();
+                    quick.Start("127.0.0.1", 0);
+                    quick.Stop();
+                }
+                Thread.Sleep(500);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.UnhandledException -= record;
+            }
+            Assert.That(unhandled, Is.Empty);
         }
 
         [Test]

@@ -81,6 +81,15 @@ namespace ObdaLor.Tests.Networking
         }
 
         [Test]
+        public void Connect_OpensTheSessionAndReportsIt()
+        {
+            session.Connect();
+
+            Assert.That(events.Lines, Has.Member("connected 0"));
+            Assert.That(session.ee(), Is.True);
+        }
+
+        [Test]
         public void ListDirectory_ReportsEntriesMatchingTheMask()
         {
             File.WriteAllText(remote + "a.txt", "12345");
