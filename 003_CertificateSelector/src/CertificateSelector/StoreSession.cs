@@ -10,10 +10,10 @@ namespace CertificateSelector {
   /// </summary>
   internal class StoreSession {
     // .NET cannot enumerate store names, so the names X509Store knows are tried and those that open are listed.
-    private static readonly string[] knownStores = { "MY", "Root", "CA", "Trust", "Disallowed", "AddressBook", "AuthRoot", "TrustedPeople", "TrustedPublisher" };
+    private static readonly string[] knownStores = { "My", "Root", "CA", "Trust", "Disallowed", "AddressBook", "AuthRoot", "TrustedPeople", "TrustedPublisher" };
     private ICertificateCallbacks callbacks;
     private int storeType = 0;
-    private byte[] store = ByteCodec.ToBytes("MY");
+    private byte[] store = ByteCodec.ToBytes("My");
     private string storePassword = "";
     private CertificateEntry selectedCert;
 
@@ -67,7 +67,8 @@ namespace CertificateSelector {
       X509Store s = new X509Store(name, storeType == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
       try {
         s.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
-        return s.Certificates;
+        // A collection of their own: closing the store empties the store's collection under Mono.
+        return new X509Certificate2Collection(s.Certificates);
       }
       finally {
         s.Close();

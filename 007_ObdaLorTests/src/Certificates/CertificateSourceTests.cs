@@ -64,6 +64,36 @@ namespace ObdaLor.Tests.Certificates
         }
 
         [Test]
+        public void UserStoreListsTheCertificatesItHolds()
+        {
+            // A store of the test's own name in the current user's location, so no store of the machine changes.
+            var name = "ObdaLorTest" + Guid.NewGuid().ToString("N");
+            var certificate = new X509Certificate2(DataFile("test.pfx"), Password);
+            var store = new X509Store(name, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(certificate);
+            try
+            {
+                var listing = new Listing();
+                var session = new StoreSession(null, listing);
+                session.SetStore(ByteCodec.ToBytes(name));
+                session.ListCertificates();
+                Assert.That(listing.Subjects, Is.EqualTo(new[] { Subject }));
+            }
+            finally
+            {
+                store.Remove(certificate);
+                store.Close();
+                // Mono keeps a user store as a folder of its own; the test's store goes with it.
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "certs", name);
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Test]
         public void PemKeyOpensWithItsPasswordOnly()
         {
             var entry = new CertificateEntry(6, DataFile("test-key.pem"), Password, "*");
