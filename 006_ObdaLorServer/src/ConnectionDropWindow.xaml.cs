@@ -39,7 +39,7 @@ namespace ObdaLor.Server
         /// </summary>
         private async void DeviceListBox_OnLoaded(object sender, RoutedEventArgs e)
         {
-            var deviceStatusList = await serverManager.GetStatusAsyncTask().ConfigureAwait(false);
+            var deviceStatusList = await serverManager.GetStatusAsyncTask();
             foreach (var deviceStatus in deviceStatusList) deviceList.Add(new DeviceListBoxModel(deviceStatus.TerminalName, false));
         }
     }

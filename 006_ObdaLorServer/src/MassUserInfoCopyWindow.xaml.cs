@@ -48,9 +48,9 @@ namespace ObdaLor.Server
         /// </summary>
         private async void MassUserInfoCopyWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            // ConfigureAwait(false) lets the rest of this method and the handlers run off the UI
-            // thread, which is why Log marshals through the dispatcher.
-            List<DeviceStatusModel> devices = await serverManager.GetStatusAsyncTask().ConfigureAwait(false);
+            // The bound lists are filled back on the UI thread; the handlers run on the manager's
+            // threads, which is why Log marshals through the dispatcher.
+            List<DeviceStatusModel> devices = await serverManager.GetStatusAsyncTask();
             foreach (DeviceStatusModel item in devices)
             {
                 sourceDeviceList.Add(new DeviceListBoxModel(item.TerminalName, false));

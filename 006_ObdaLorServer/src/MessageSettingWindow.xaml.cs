@@ -119,7 +119,7 @@ namespace ObdaLor.Server
 
         private async void DeviceListBox_OnLoaded(object sender, RoutedEventArgs e)
         {
-            List<DeviceStatusModel> devices = await serverManager.GetStatusAsyncTask().ConfigureAwait(false);
+            List<DeviceStatusModel> devices = await serverManager.GetStatusAsyncTask();
             foreach (DeviceStatusModel item in devices)
             {
                 deviceList.Add(new DeviceListBoxModel(item.TerminalName, false));
