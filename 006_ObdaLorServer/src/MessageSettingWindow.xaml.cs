@@ -87,12 +87,22 @@ namespace ObdaLor.Server
             var hiddenDuration = 0;
             if (!string.IsNullOrEmpty(DisplayDurationTextBox.Text))
             {
-                displayDuration = int.Parse(DisplayDurationTextBox.Text);
+                if (!int.TryParse(DisplayDurationTextBox.Text, out displayDuration))
+                {
+                    StatusTextBlock.Text = "Invalid Duration.";
+                    StatusTextBlock.Foreground = System.Windows.Media.Brushes.Red;
+                    return;
+                }
             }
 
             if (!string.IsNullOrEmpty(HiddenDurationTextBox.Text))
             {
-                hiddenDuration = int.Parse(HiddenDurationTextBox.Text);
+                if (!int.TryParse(HiddenDurationTextBox.Text, out hiddenDuration))
+                {
+                    StatusTextBlock.Text = "Invalid Duration.";
+                    StatusTextBlock.Foreground = System.Windows.Media.Brushes.Red;
+                    return;
+                }
             }
 
             var message = new MessageDataModel
