@@ -71,13 +71,16 @@ namespace ObdaLor.Server
                 {
                     try
                     {
-                        // An entry that fails to parse is logged to the console and keeps its
-                        // default of 0 in the array.
+                        // An entry that fails to parse, or is empty as after a trailing comma,
+                        // is logged to the console and nothing is sent.
                         users[i] = long.Parse(userIds[i]);
                     }
                     catch (Exception exception)
                     {
                         Console.WriteLine(exception);
+                        StatusTextBlock.Text = "Invalid User Id.";
+                        StatusTextBlock.Foreground = System.Windows.Media.Brushes.Red;
+                        return;
                     }
                 }
             }
