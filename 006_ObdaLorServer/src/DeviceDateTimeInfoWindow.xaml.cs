@@ -56,7 +56,7 @@ namespace ObdaLor.Server
                 deviceDateTimeInfoCollection.Add(new DeviceDateTimeInfoViewModel(deviceSender.TerminalName, args.DeviceDateTimeInfoModel.DateModel.Date,
                                                                                  args.DeviceDateTimeInfoModel.DateTypeModel.GetDateType(),
                                                                                  args.DeviceDateTimeInfoModel.ClockTypeModel.GetClockType(),
-                                                                                 args.DeviceDateTimeInfoModel.TimeZoneModel.TimeZone));
+                                                                                 args.DeviceDateTimeInfoModel.TimeZoneModel?.TimeZone));
             });
         }
 
