@@ -43,11 +43,11 @@ namespace Solmevel
 					case TypeCode.Int64:
 					case TypeCode.UInt64:
 					{
-						// Convert.ToUInt32 throws OverflowException for a negative value or one
-						// above UInt32.MaxValue, so only 0 to 4294967295 convert. GetBytes uses
-						// machine byte order, so on little-endian Windows 0x0100007F gives bytes
-						// 7F 00 00 01.
-						Byte[] bs = BitConverter.GetBytes( Convert.ToUInt32( value ) );
+						// An Int32 is taken bit for bit, as ConvertTo gives it, so a negative one
+						// round-trips. Convert.ToUInt32 throws OverflowException for other negative
+						// values or one above UInt32.MaxValue. GetBytes uses machine byte order, so
+						// on little-endian Windows 0x0100007F gives bytes 7F 00 00 01.
+						Byte[] bs = BitConverter.GetBytes( value is Int32 ? unchecked( (UInt32)(Int32)value ) : Convert.ToUInt32( value ) );
 						return new IPv4( bs, true );
 					}
 					case TypeCode.String:

@@ -86,7 +86,7 @@ namespace Solmevel
                 
                 // Only names fully matching the timestamp pattern count. Other files that share
                 // the prefix are ignored.
-                var lst = files.Select(n => FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = int.Parse(n.Groups[3].Value) });
+                var lst = files.Select(n => FilePattern.Match(n)).Where(n => n.Success).Select(n => new { Value = n.Value, index = n.Groups[3].Success ? int.Parse(n.Groups[3].Value) : 0 });
                 if (lst.Count()>0)
                 {
                     prvIndex = lst.Max(n => n.index);
@@ -239,6 +239,8 @@ namespace Solmevel
 
             if (loggingLevel > LoggingLevel) return;
 
+            log = prvPrefix + log;
+
             try
             {
                 // Copied to a local so an unsubscribe between the check and the call cannot leave
@@ -329,6 +331,7 @@ namespace Solmevel
                     {
                         EnableLogging = false;
                         AddEventLog(string.Format("Solmevel.Logger Exception: {0}", ee.Message));
+                        try { sw.Dispose(); } catch { }
                         return;
                     }
                     // Rotation is checked only after a write, so a file can pass the limit by up

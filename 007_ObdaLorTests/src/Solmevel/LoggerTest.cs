@@ -73,6 +73,19 @@ namespace ObdaLor.Tests.Solmevel
         }
 
         [Test]
+        public void DisposeStillWritesTheLineLoggedJustBefore()
+        {
+            logger.AddLog("first");
+            WaitForLines(1);
+            // The writer is waiting for work again when the last line comes.
+            Thread.Sleep(100);
+            logger.AddLog("last");
+            logger.Dispose();
+
+            Assert.AreEqual(2, WaitForLines(2).Sum(n => ReadLines(n).Length));
+        }
+
+        [Test]
         public void LogAvailableIsRaised()
         {
             // No file here: a writer still opening one after TearDown deletes the folder would
