@@ -53,92 +53,99 @@ namespace ObdaLor.Api
             // throw.
             if (string.IsNullOrEmpty(encFilename) || string.IsNullOrEmpty(decFilename)) return Task.FromResult(false);
 
-            // Reset clears the input, output, keys and signer keys left by the previous call;
-            // without it keys from earlier calls would pile up. The shared Openpgp instance is not
-            // locked, so concurrent calls on Instance would overwrite each other's settings.
-            openPgp.Reset();
-
-            openPgp.InputFile = encFilename;
-            openPgp.OutputFile = decFilename;
-
-            Key privateKey = null;
-            Key senderPublicKey = null;
-
-            byte[] encKey = null;
-            byte[] decKey = null;
-            try
+            lock (openPgp)
             {
-                var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PrivateKeyFileName);
-                if (s == null) return Task.FromResult(false);
+                // Reset clears the input, output, keys and signer keys left by the previous call;
+                // without it keys from earlier calls would pile up. The shared Openpgp instance is
+                // locked, so concurrent calls on Instance do not overwrite each other's settings.
+                openPgp.Reset();
 
-                encKey = new byte[s.Length];
-                var result = s.Read(encKey, 0, (int)s.Length);
+                openPgp.InputFile = encFilename;
+                openPgp.OutputFile = decFilename;
 
-                // A read of zero bytes from an empty resource is treated as a missing key rather
-                // than passed to Key.
-                if (result == 0) return Task.FromResult(false);
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                Key privateKey = null;
+                Key senderPublicKey = null;
 
-            try
-            {
-                // "*" selects every user id in the key data.
-                privateKey = new Key(encKey, "*")
+                byte[] encKey = null;
+                byte[] decKey = null;
+                try
                 {
-                    Passphrase = KeyPass
-                };
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                    using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PrivateKeyFileName))
+                    {
+                        if (s == null) return Task.FromResult(false);
 
-            try
-            {
-                var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PublicKeyFileName);
-                if (s == null) return Task.FromResult(false);
+                        encKey = new byte[s.Length];
+                        var result = s.Read(encKey, 0, (int)s.Length);
 
-                decKey = new byte[s.Length];
-                var result = s.Read(decKey, 0, (int)s.Length);
+                        // A read of zero bytes from an empty resource is treated as a missing key rather
+                        // than passed to Key.
+                        if (result == 0) return Task.FromResult(false);
+                    }
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
 
-                if (result == 0) return Task.FromResult(false);
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                try
+                {
+                    // "*" selects every user id in the key data.
+                    privateKey = new Key(encKey, "*")
+                    {
+                        Passphrase = KeyPass
+                    };
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
 
-            try
-            {
-                senderPublicKey = new Key(decKey, "*");
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                try
+                {
+                    using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PublicKeyFileName))
+                    {
+                        if (s == null) return Task.FromResult(false);
 
-            // Signer keys verify the sender's signature, while Keys must hold the private key,
-            // with its passphrase, that decrypts the data; swapping them makes decryption fail.
-            openPgp.SignerKeys.Add(senderPublicKey);
-            openPgp.Keys.Add(privateKey);
+                        decKey = new byte[s.Length];
+                        var result = s.Read(decKey, 0, (int)s.Length);
 
-            try
-            {
-                // Either a decryption or a signature failure throws here, so a false result does
-                // not tell which step failed.
-                openPgp.DecryptAndVerifySignature();
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                        if (result == 0) return Task.FromResult(false);
+                    }
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
 
-            // The work runs synchronously on the calling thread; the Task is already completed
-            // when returned.
-            return Task.FromResult(true);
+                try
+                {
+                    senderPublicKey = new Key(decKey, "*");
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
+
+                // Signer keys verify the sender's signature, while Keys must hold the private key,
+                // with its passphrase, that decrypts the data; swapping them makes decryption fail.
+                openPgp.SignerKeys.Add(senderPublicKey);
+                openPgp.Keys.Add(privateKey);
+
+                try
+                {
+                    // Either a decryption or a signature failure throws here, so a false result does
+                    // not tell which step failed.
+                    openPgp.DecryptAndVerifySignature();
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
+
+                // The work runs synchronously on the calling thread; the Task is already completed
+                // when returned.
+                return Task.FromResult(true);
+            }
         }
 
         public Task<bool> DecryptLogStreamAsync(Stream encStream, Stream decStream)
@@ -147,83 +154,90 @@ namespace ObdaLor.Api
             // key loading or processing.
             if (encStream == null || decStream == null || !encStream.CanRead || !decStream.CanWrite) return Task.FromResult(false);
 
-            openPgp.Reset();
-
-            // Without this setting the component may close the caller's output stream when it
-            // finishes, so the caller could no longer read or rewind the decrypted data.
-            openPgp.Config("CloseOutputStreamAfterProcess=false");
-            openPgp.SetInputStream(encStream);
-            openPgp.SetOutputStream(decStream);
-
-            Key privateKey = null;
-            Key senderPublicKey = null;
-
-            byte[] encKey = null;
-            byte[] decKey = null;
-            try
+            lock (openPgp)
             {
-                var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PrivateKeyFileName);
-                if (s == null) return Task.FromResult(false);
+                openPgp.Reset();
 
-                encKey = new byte[s.Length];
-                var result = s.Read(encKey, 0, (int)s.Length);
+                // Without this setting the component may close the caller's output stream when it
+                // finishes, so the caller could no longer read or rewind the decrypted data.
+                openPgp.Config("CloseOutputStreamAfterProcess=false");
+                openPgp.SetInputStream(encStream);
+                openPgp.SetOutputStream(decStream);
 
-                if (result == 0) return Task.FromResult(false);
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                Key privateKey = null;
+                Key senderPublicKey = null;
 
-            try
-            {
-                privateKey = new Key(encKey, "*")
+                byte[] encKey = null;
+                byte[] decKey = null;
+                try
                 {
-                    Passphrase = KeyPass
-                };
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                    using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PrivateKeyFileName))
+                    {
+                        if (s == null) return Task.FromResult(false);
 
-            try
-            {
-                var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PublicKeyFileName);
-                if (s == null) return Task.FromResult(false);
+                        encKey = new byte[s.Length];
+                        var result = s.Read(encKey, 0, (int)s.Length);
 
-                decKey = new byte[s.Length];
-                var result = s.Read(decKey, 0, (int)s.Length);
+                        if (result == 0) return Task.FromResult(false);
+                    }
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
 
-                if (result == 0) return Task.FromResult(false);
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                try
+                {
+                    privateKey = new Key(encKey, "*")
+                    {
+                        Passphrase = KeyPass
+                    };
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
 
-            try
-            {
-                senderPublicKey = new Key(decKey, "*");
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                try
+                {
+                    using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PublicKeyFileName))
+                    {
+                        if (s == null) return Task.FromResult(false);
 
-            openPgp.SignerKeys.Add(senderPublicKey);
-            openPgp.Keys.Add(privateKey);
+                        decKey = new byte[s.Length];
+                        var result = s.Read(decKey, 0, (int)s.Length);
 
-            try
-            {
-                openPgp.DecryptAndVerifySignature();
-            }
-            catch (Exception)
-            {
-                return Task.FromResult(false);
-            }
+                        if (result == 0) return Task.FromResult(false);
+                    }
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
 
-            return Task.FromResult(true);
+                try
+                {
+                    senderPublicKey = new Key(decKey, "*");
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
+
+                openPgp.SignerKeys.Add(senderPublicKey);
+                openPgp.Keys.Add(privateKey);
+
+                try
+                {
+                    openPgp.DecryptAndVerifySignature();
+                }
+                catch (Exception)
+                {
+                    return Task.FromResult(false);
+                }
+
+                return Task.FromResult(true);
+            }
         }
 
         // Workaround for .net 4.6.2 managed dlls

@@ -41,6 +41,7 @@ namespace ObdaLor.Api
         private readonly Regex remoteAuthRequestsRegex;
         private readonly Zipstream zipStream;
         private readonly Subject<ChunkDataAckContainer> chunkedDataAckPublisher;
+        private readonly TiaraSettings settings;
         #endregion
 
         #region Events
@@ -368,6 +369,7 @@ namespace ObdaLor.Api
             tiaraBroker.TiaraConnected += TiaraBrokerOnConnected;
             tiaraBroker.TiaraDisconnected += TiaraBrokerOnDisconnected;
             chunkedDataAckPublisher = new Subject<ChunkDataAckContainer>();
+            this.settings = settings;
         }
         #endregion
 
@@ -515,7 +517,7 @@ namespace ObdaLor.Api
             return SetDateAsyncTask(date, terminalName).ContinueWith(task =>
             {
                 return SetTimeAsyncTask(time, terminalName);
-            });
+            }).Unwrap();
         }
 
         /// <summary>
@@ -2140,9 +2142,10 @@ namespace ObdaLor.Api
                             {
                                 // Monitor.Wait gives up the mutex while it waits. That lets OnNext
                                 // or SetChunkedAck on another thread take the lock, store the ack
-                                // and call PulseAll. The loop only goes on after one of those
-                                // pulses, and it holds the mutex again when it does.
-                                Monitor.Wait(mutex);
+                                // and call PulseAll. The loop goes on after one of those pulses,
+                                // or with no ack after the settings' UpdateAckTimeout, and it
+                                // holds the mutex again when it does.
+                                Monitor.Wait(mutex, serverManager.settings.UpdateAckTimeout);
                             }
                             catch (Exception e)
                             {
@@ -2166,6 +2169,8 @@ namespace ObdaLor.Api
                     catch (Exception e)
                     {
                         Trace.WriteLine(TraceLevel.Error, "Error opening update file, Exception: " + e.Message);
+                        isFailed = true;
+                        serverManager.UpdateResultEvent?.AsyncSafeInvoke(new DeviceSender(terminalName, false, ClientHwGenerations.Undefined), new SetActionEventArgs(terminalName, false));
                     }
                     finally
                     {

@@ -18,5 +18,10 @@ namespace ObdaLor.Protocol
         /// Address the listeners bind to; every interface unless set.
         /// </summary>
         public IPAddress ListenAddress { get; set; } = IPAddress.Any;
+
+        /// <summary>
+        /// Milliseconds an update waits for the terminal to acknowledge a chunk before it fails.
+        /// </summary>
+        public int UpdateAckTimeout { get; set; } = 60000;
     }
 }

@@ -47,6 +47,20 @@ namespace ObdaLor.Tests
         }
 
         [Test]
+        public void ConcurrentDecryptionsEachGetTheirLogTest()
+        {
+            var log = File.ReadAllBytes(DataPath("log.pgp"));
+            var texts = new string[40];
+            Parallel.For(0, texts.Length, i =>
+            {
+                var output = new MemoryStream();
+                if (tiaraEncryptionManager.DecryptLogStreamAsync(new MemoryStream(log), output).Result)
+                    texts[i] = System.Text.Encoding.UTF8.GetString(output.ToArray());
+            });
+            Assert.That(texts, Is.All.EqualTo(LogText));
+        }
+
+        [Test]
         public async Task UnverifiableLogsGiveFalseTest()
         {
             Assert.IsFalse(await tiaraEncryptionManager.DecryptLogFileAsync(DataPath("log-other-signer.pgp"), @"D:\log.txt"));

@@ -31,8 +31,10 @@ namespace ObdaLor.Api.Helpers
                 Trace.WriteLine(TraceLevel.Error, "Error converting date/time, Exception: " + er.Message);
 
                 // Fallback: an ambiguous or skipped time is pinned to the zone's minimum offset
-                // rather than rejected, so callers always get a value.
-                return new ZonedDateTime(localDateTime, timeZone, timeZone.MinOffset);
+                // rather than rejected, so callers always get a value. ZonedDateTime's own
+                // constructor would reject that offset for such a time, so it goes through
+                // OffsetDateTime.
+                return new OffsetDateTime(localDateTime, timeZone.MinOffset).InZone(timeZone);
             }
         }
 

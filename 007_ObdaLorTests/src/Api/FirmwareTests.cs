@@ -5,6 +5,7 @@ using System.Threading;
 using NUnit.Framework;
 using ObdaLor.Api;
 using ObdaLor.Api.CallBacks;
+using ObdaLor.Protocol;
 
 namespace ObdaLor.Tests.Api
 {
@@ -52,6 +53,30 @@ namespace ObdaLor.Tests.Api
             Assert.IsFalse(result.Result);
             Assert.IsTrue(worker.IsFailed());
             CollectionAssert.IsEmpty(progress);
+        }
+
+        [Test]
+        public void MissingFileOrAckFailsTheUpdate()
+        {
+            TiaraServerManager.UpdateWorker worker = null;
+            var result = Reply<SetActionEventArgs>("UpdateResultEvent", () => worker = Server.UpdateSoftwareAsyncTask("update3", file + ".missing", null).Result);
+            Assert.IsFalse(result.Result);
+            Assert.IsTrue(worker.IsFailed());
+
+            // No terminal "update4" is connected, so nothing acknowledges the first chunk.
+            TiaraSettings.Instance.UpdateAckTimeout = 500;
+            try
+            {
+                result = Reply<SetActionEventArgs>("UpdateResultEvent", () => worker = Server.UpdateSoftwareAsyncTask("update4", file, null).Result);
+                Assert.IsFalse(result.Result);
+                Assert.IsTrue(SpinWait.SpinUntil(() => !worker.IsRunning(), Wait));
+                Assert.IsTrue(worker.IsFailed());
+                using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            }
+            finally
+            {
+                TiaraSettings.Instance.UpdateAckTimeout = new TiaraSettings().UpdateAckTimeout;
+            }
         }
     }
 }

@@ -17,6 +17,11 @@ namespace ObdaLor.Tests.Api
             Assert.AreEqual(new DateTime(2024, 7, 1, 8, 30, 0), StaticHelpers.GetDateTimeFromEpoch(epoch, "Etc/UTC"));
             // 2022-03-22 00:30 did not exist in Tehran (clocks went forward), so it gives 0.
             Assert.AreEqual(0, StaticHelpers.GetEpochTime(new DateTime(2022, 3, 22, 0, 30, 0)));
+            // 2024-03-31 02:30 did not exist in Berlin: the given-zone form falls back to Berlin's
+            // smallest offset (+00:53:28, its old local mean time) instead of throwing.
+            var berlin = TimeZoneInfo.CreateCustomTimeZone("W. Europe Standard Time", TimeSpan.FromHours(1), "Berlin", "Berlin");
+            Assert.AreEqual(new DateTimeOffset(2024, 3, 31, 2, 30, 0, TimeSpan.Zero).AddSeconds(-(53 * 60 + 28)).ToUnixTimeMilliseconds(),
+                new DateTime(2024, 3, 31, 2, 30, 0).GetEpochTime(berlin));
         }
 
         [Test]
