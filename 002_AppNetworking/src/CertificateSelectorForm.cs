@@ -1043,9 +1043,12 @@ namespace App.Networking {
                 if (entry != null) {
                     switch (entry.GetMode()) {
                         case 0:
+                            // Picking the entry's store in the combo loads that store's list.
+                            UserStoreCombo.SelectedItem = CertificateHelper.ToText(entry.GetStore());
                             SelectCertificateInList(UserCertList, entry);
                             break;
                         case 1:
+                            SystemStoreCombo.SelectedItem = CertificateHelper.ToText(entry.GetStore());
                             SelectCertificateInList(SystemCertList, entry);
                             break;
                         case 2:
