@@ -1344,7 +1344,17 @@ namespace App.Networking
                         if (currentAction == 3)
                         {
                             handle = OpenRemoteFile(remoteName, 0L);
-                            handle.s(localName, overwrite);
+                            try
+                            {
+                                handle.s(localName, overwrite);
+                            }
+                            catch (SftpException)
+                            {
+                                // The remote file is closed again when the local one cannot be
+                                // written.
+                                CloseFileHandle(handle.s());
+                                throw;
+                            }
                             RaiseStartTransfer(1, handle.C(), handle.n());
                         }
                         else
