@@ -2171,8 +2171,8 @@ namespace App.Networking
                             throw new SftpException(1105, "Received invalid packet length from server: " + packetLength + ".");
                         }
                         // The buffer only grows, and it is reused across packets. The packet built
-                        // below is handed the shared buffer, so any change to buffer reuse must be
-                        // checked against how long queued packets keep referring to it.
+                        // below keeps its own copy of the bytes, so a queued packet is not
+                        // overwritten by the next one.
                         if (packetLength > packetBuffer.Length)
                         {
                             packetBuffer = new byte[packetLength];
