@@ -233,8 +233,6 @@ namespace ObdaLor.Protocol
             catch (Exception ex)
             {
                 Trace.WriteLine(TraceLevel.Error, ex.Message);
-
-                webSocketPublisher.OnError(ex);
             }
         }
 

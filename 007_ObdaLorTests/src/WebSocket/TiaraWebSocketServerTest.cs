@@ -77,6 +77,19 @@ namespace ObdaLor.Tests.WebSocket
         }
 
         [Test]
+        public void ASubscriberFailingOnOneMessageLosesNoLaterMessages()
+        {
+            server.GetWebSocketObservable().Subscribe(m => { if (m.Text == "first") throw new InvalidOperationException("subscriber failed"); });
+            using (var client = Connect("t5"))
+            {
+                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("first")), WebSocketMessageType.Text, true, WebSocketTestKit.Cancel()).Wait();
+                Assert.That(Next().Text, Is.EqualTo("first"));
+                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("second")), WebSocketMessageType.Text, true, WebSocketTestKit.Cancel()).Wait();
+                Assert.That(Next().Text, Is.EqualTo("second"));
+            }
+        }
+
+        [Test]
         public void TextBinaryAndFileReachTheTerminalAndBytesSentTellsTheSize()
         {
             string file = Path.GetTempFileName();
