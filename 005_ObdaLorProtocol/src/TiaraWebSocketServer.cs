@@ -87,6 +87,9 @@ namespace ObdaLor.Protocol
         public void Stop()
         {
             webSocketServer.Shutdown();
+            webSocketServer.OnDataIn -= WebSocketServerOnDataIn;
+            webSocketServer.OnConnected -= WebSocketServerOnConnected;
+            webSocketServer.OnWebSocketOpenRequest -= WebSocketServerOnWebSocketOpenRequest;
         }
 
         public void Dispose()
