@@ -94,6 +94,7 @@ namespace ObdaLor.Protocol
 
         public void Dispose()
         {
+            Stop();
             webSocketPublisher.OnCompleted();
             webSocketPublisher.Dispose();
         }
