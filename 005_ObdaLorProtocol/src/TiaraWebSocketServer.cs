@@ -81,6 +81,7 @@ namespace ObdaLor.Protocol
             {
                 Trace.WriteLine(TraceLevel.Error,
                     String.Format("Unable To Start WebSocket Server, Exception: {0}", exception.Message));
+                throw;
             }
         }
 
