@@ -81,16 +81,21 @@ namespace ObdaLor.Protocol
             {
                 Trace.WriteLine(TraceLevel.Error,
                     String.Format("Unable To Start WebSocket Server, Exception: {0}", exception.Message));
+                throw;
             }
         }
 
         public void Stop()
         {
             webSocketServer.Shutdown();
+            webSocketServer.OnDataIn -= WebSocketServerOnDataIn;
+            webSocketServer.OnConnected -= WebSocketServerOnConnected;
+            webSocketServer.OnWebSocketOpenRequest -= WebSocketServerOnWebSocketOpenRequest;
         }
 
         public void Dispose()
         {
+            Stop();
             webSocketPublisher.OnCompleted();
             webSocketPublisher.Dispose();
         }
@@ -233,8 +238,6 @@ namespace ObdaLor.Protocol
             catch (Exception ex)
             {
                 Trace.WriteLine(TraceLevel.Error, ex.Message);
-
-                webSocketPublisher.OnError(ex);
             }
         }
 
