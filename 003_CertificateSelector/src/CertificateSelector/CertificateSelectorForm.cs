@@ -1112,9 +1112,12 @@ namespace CertificateSelector {
         if(value != null) {
           switch(value.GetStoreType()) {
             case 0:
+              // Picking the entry's store in the combo loads that store's list.
+              UserStoreComboBox.SelectedItem = ByteCodec.ToText(value.GetStore());
               updateSelectedCert(UserCertificateList, value);
               break;
             case 1:
+              SystemStoreComboBox.SelectedItem = ByteCodec.ToText(value.GetStore());
               updateSelectedCert(SystemCertificateList, value);
               break;
             // A PFX file is reloaded from the saved path and password, so a moved file or a

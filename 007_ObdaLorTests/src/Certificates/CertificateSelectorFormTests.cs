@@ -17,6 +17,12 @@ namespace ObdaLor.Tests.Certificates
                 ShowEntry(new CertificateSelector.CertificateEntry(2, path, CertificateSourceTests.Password, CertificateSourceTests.Subject));
                 return CurrentEntry().GetSubject();
             }
+
+            public string ReloadUserStoreEntry(string store)
+            {
+                ShowEntry(new CertificateSelector.CertificateEntry(0, store, "", CertificateSourceTests.Subject));
+                return CertificateSelector.ByteCodec.ToText(CurrentEntry().GetStore());
+            }
         }
 
         private sealed class NetworkingSelectorOwner : App.Networking.CertificateSelectorForm
@@ -53,7 +59,7 @@ namespace ObdaLor.Tests.Certificates
         }
 
         [Test]
-        public void NetworkingSelectorReloadsAUserStoreEntryFromItsOwnStore()
+        public void BothSelectorsReloadAUserStoreEntryFromItsOwnStore()
         {
             // The same certificate in the first store the dialog lists ("My") and in a later one.
             var certificate = new X509Certificate2(CertificateSourceTests.DataFile("test.pfx"), CertificateSourceTests.Password);
@@ -72,6 +78,10 @@ namespace ObdaLor.Tests.Certificates
             try
             {
                 using (var form = new NetworkingSelectorOwner())
+                {
+                    Assert.That(form.ReloadUserStoreEntry("TrustedPeople"), Is.EqualTo("TrustedPeople"));
+                }
+                using (var form = new SelectorOwner())
                 {
                     Assert.That(form.ReloadUserStoreEntry("TrustedPeople"), Is.EqualTo("TrustedPeople"));
                 }
