@@ -44,7 +44,7 @@ namespace ObdaLor.Tests
                 terminal.Start();
                 Assert.IsTrue(eventRaised.WaitOne(5000));
 
-                serverManager.DeleteUserByIdAsyncTask("tiara1", new UserIdModel(1));
+                Assert.IsTrue(serverManager.DeleteUserByIdAsyncTask("tiara1", new UserIdModel(1)).Wait(5000));
                 Assert.IsTrue(deleted.Task.Wait(5000));
                 Assert.AreEqual("tiara1", deleted.Task.Result.TerminalName);
                 Assert.AreEqual(1, deleted.Task.Result.UserId.UserId);
