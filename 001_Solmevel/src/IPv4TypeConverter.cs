@@ -98,31 +98,31 @@ namespace Solmevel
 		{
 			if ( ( null != value ) && ( value is IPv4 ) )
 			{
-				IPv4 Obj = (IPv4)value;
+				IPv4 address = (IPv4)value;
 				switch ( Type.GetTypeCode( destinationType ) )
 				{
 					case TypeCode.UInt32:
 					{
-						return Obj.ToUInt32();
+						return address.ToUInt32();
 					}
 					case TypeCode.UInt64:
 					{
 						// Widening keeps the value, so the result never exceeds UInt32.MaxValue.
-						return (UInt64)( Obj.ToUInt32() );
+						return (UInt64)( address.ToUInt32() );
 					}
 					case TypeCode.Int32:
 					{
 						// In the default unchecked context, values above Int32.MaxValue wrap
 						// negative, e.g. 0x80000000 becomes -2147483648.
-						return (Int32)( Obj.ToUInt32() );
+						return (Int32)( address.ToUInt32() );
 					}
 					case TypeCode.Int64:
 					{
-						return (Int64)( Obj.ToUInt32() );
+						return (Int64)( address.ToUInt32() );
 					}
 					case TypeCode.String:
 					{
-						return Obj.ToString();
+						return address.ToString();
 					}
 					default:
 					{
