@@ -85,12 +85,12 @@ namespace ObdaLor.Server
 
 		private async void GetSerialButton_OnClick(object sender, RoutedEventArgs e)
 		{
-			foreach (var i in deviceList)
+			foreach (var device in deviceList)
 			{
-				if (i.IsChecked)
+				if (device.IsChecked)
 				{
 					// Replies come back through GetSerialEvent, not from this call.
-					await serverManager.GetDeviceSerialAsyncTask(i.Name).ConfigureAwait(false);
+					await serverManager.GetDeviceSerialAsyncTask(device.Name).ConfigureAwait(false);
 				}
 			}
 		}
@@ -98,7 +98,7 @@ namespace ObdaLor.Server
 		private async void SendButton_OnClick(object sender, RoutedEventArgs e)
 		{
 			// An empty serial box stops here before any terminal is contacted.
-			if (string.IsNullOrEmpty(SerialTexBox.Text))
+			if (string.IsNullOrEmpty(SerialTextBox.Text))
 			{
 				MessageTextBlock.Foreground = Brushes.Red;
 				MessageTextBlock.Text = "Please Enter Serial Number";
@@ -108,14 +108,14 @@ namespace ObdaLor.Server
 			MessageTextBlock.Foreground = Brushes.Black;
 			MessageTextBlock.Text = "Sending...";
 
-			foreach (var i in deviceList)
+			foreach (var device in deviceList)
 			{
-				if (i.IsChecked)
+				if (device.IsChecked)
 				{
 					// The same serial text is sent to every checked terminal, one at a time; each
 					// per-terminal outcome arrives later through SetSerialEvent and may overwrite
 					// the status text.
-					await serverManager.SetDeviceSerialAsyncTask(i.Name, new DeviceSerialModel(SerialTexBox.Text));
+					await serverManager.SetDeviceSerialAsyncTask(device.Name, new DeviceSerialModel(SerialTextBox.Text));
 				}
 			}
 
