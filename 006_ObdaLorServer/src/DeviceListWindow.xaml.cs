@@ -20,8 +20,7 @@ namespace ObdaLor.Server
 		/// </summary>
 		private async void DeviceListDockPanel_OnLoaded(object sender, RoutedEventArgs e)
 		{
-			var status = await serverManager.GetStatusAsyncTask();
-			DeviceListDataGrid.ItemsSource = status;
+			DeviceListDataGrid.ItemsSource = await serverManager.GetStatusAsyncTask();
 		}
 	}
 }
