@@ -32,11 +32,11 @@ namespace ObdaLor.Server
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
-            serverManager.SetTimeEvent -= ServerManagerOnSetTimeEvent;
-            serverManager.SetDateEvent -= ServerManagerOnSetTimeEvent;
-            serverManager.SetDateTimeEvent -= ServerManagerOnSetTimeEvent;
-            serverManager.SetClockTypeEvent -= ServerManagerOnSetTimeEvent;
-            serverManager.SetDateTypeEvent -= ServerManagerOnSetTimeEvent;
+            serverManager.SetTimeEvent -= ServerManagerOnSetTimeOrDateEvent;
+            serverManager.SetDateEvent -= ServerManagerOnSetTimeOrDateEvent;
+            serverManager.SetDateTimeEvent -= ServerManagerOnSetTimeOrDateEvent;
+            serverManager.SetClockTypeEvent -= ServerManagerOnSetTimeOrDateEvent;
+            serverManager.SetDateTypeEvent -= ServerManagerOnSetTimeOrDateEvent;
 
             base.OnClosed(e);
         }
@@ -50,18 +50,18 @@ namespace ObdaLor.Server
             var deviceStatusList = await serverManager.GetStatusAsyncTask();
             foreach (var deviceStatus in deviceStatusList) deviceList.Add(new DeviceListBoxModel(deviceStatus.TerminalName, false));
 
-            serverManager.SetTimeEvent += ServerManagerOnSetTimeEvent;
-            serverManager.SetDateEvent += ServerManagerOnSetTimeEvent;
-            serverManager.SetDateTimeEvent += ServerManagerOnSetTimeEvent;
-            serverManager.SetClockTypeEvent += ServerManagerOnSetTimeEvent;
-            serverManager.SetDateTypeEvent += ServerManagerOnSetTimeEvent;
+            serverManager.SetTimeEvent += ServerManagerOnSetTimeOrDateEvent;
+            serverManager.SetDateEvent += ServerManagerOnSetTimeOrDateEvent;
+            serverManager.SetDateTimeEvent += ServerManagerOnSetTimeOrDateEvent;
+            serverManager.SetClockTypeEvent += ServerManagerOnSetTimeOrDateEvent;
+            serverManager.SetDateTypeEvent += ServerManagerOnSetTimeOrDateEvent;
         }
 
         /// <summary>
         /// All five set operations share this handler, so the trace text does not say which setting
         /// a result belongs to.
         /// </summary>
-        private void ServerManagerOnSetTimeEvent(object sender, SetActionEventArgs args)
+        private void ServerManagerOnSetTimeOrDateEvent(object sender, SetActionEventArgs args)
         {
             Protocol.Utility.Trace.WriteLine(Protocol.Utility.TraceLevel.Info,
                                              args.Result ? $"Set Time/Date Done For {args.TerminalName}" : $"Set Time/Date Failed For {args.TerminalName}");
@@ -94,8 +94,7 @@ namespace ObdaLor.Server
             var date = SetDatePicker.SelectedDate;
             // With no date chosen, nothing is sent.
             if (date == null) return;
-            var epoch = date.Value.GetEpochTime();
-            var dateData = new DateModel(epoch);
+            var dateData = new DateModel(date.Value.GetEpochTime());
 
             foreach (DeviceListBoxModel device in deviceList)
                 if (device.IsChecked)
@@ -169,8 +168,7 @@ namespace ObdaLor.Server
             var now = DateTime.Now;
             try
             {
-                var epoch = now.GetEpochTime(TimeZoneInfo.Local);
-                var dateData = new DateModel(epoch);
+                var dateData = new DateModel(now.GetEpochTime(TimeZoneInfo.Local));
                 var timeZoneInfo = TimeZoneInfo.Local;
                 foreach (DeviceListBoxModel device in deviceList)
                     if (device.IsChecked)
