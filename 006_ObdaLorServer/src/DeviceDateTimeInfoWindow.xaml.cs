@@ -61,10 +61,10 @@ namespace ObdaLor.Server
         }
 
 
-        private async  void DeviceDateTimeInfoDataGridOnLoaded(object sender, RoutedEventArgs e)
+        private async  void DeviceDateTimeInfoDataGrid_OnLoaded(object sender, RoutedEventArgs e)
         {
-            var deviceList =  await serverManager.GetStatusAsyncTask().ConfigureAwait(false);
-            foreach (var deviceStatus in deviceList)
+            var deviceStatusList =  await serverManager.GetStatusAsyncTask().ConfigureAwait(false);
+            foreach (var deviceStatus in deviceStatusList)
             {
                 // Only online terminals are queried, one at a time. Their rows arrive later
                 // through the event, not from this call.
