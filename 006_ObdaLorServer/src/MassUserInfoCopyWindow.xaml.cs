@@ -187,7 +187,7 @@ namespace ObdaLor.Server
             });
         }
 
-        private async void DeleteAllUsers_OnClick(object sender, RoutedEventArgs e)
+        private async void DeleteAllUsersButton_OnClick(object sender, RoutedEventArgs e)
         {
             foreach (DeviceListBoxModel item in destDeviceList)
             {

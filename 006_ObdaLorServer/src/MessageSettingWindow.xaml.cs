@@ -59,7 +59,7 @@ namespace ObdaLor.Server
             }
         }
 
-        private async void Send_OnClick(object sender, RoutedEventArgs e)
+        private async void SendButton_OnClick(object sender, RoutedEventArgs e)
         {
             // Stays null when the box is empty, so the message carries no user list.
             long[] users = null;
