@@ -51,13 +51,13 @@ namespace ObdaLor.Api.Helpers
             var zoneSource = TzdbDateTimeZoneSource.Default;
             // Starts from the system default id; only a matching Windows mapping replaces it.
             var zoneId = zoneSource.GetSystemDefaultId();
-            foreach (var mzone in zoneSource.WindowsMapping.MapZones)
+            foreach (var mapZone in zoneSource.WindowsMapping.MapZones)
             {
                 // Takes the first tzdb id of the first mapping whose Windows id matches; a mapping
                 // with no tzdb ids is passed over.
-                if (mzone.WindowsId.Equals(windowsZoneInfo.Id) && mzone.TzdbIds.Count >= 1)
+                if (mapZone.WindowsId.Equals(windowsZoneInfo.Id) && mapZone.TzdbIds.Count >= 1)
                 {
-                    zoneId = mzone.TzdbIds[0];
+                    zoneId = mapZone.TzdbIds[0];
                     break;
                 }
             }
@@ -127,8 +127,8 @@ namespace ObdaLor.Api.Helpers
             {
                 var localDateTime = LocalDateTime.FromDateTime(dateTime);
                 var zonedDateTime = DateTimeZoneProviders.Tzdb["Asia/Tehran"].AtStrictly(localDateTime);
-                var epochInstant2 = zonedDateTime.ToInstant();
-                return epochInstant2.ToUnixTimeMilliseconds();
+                var epochInstant = zonedDateTime.ToInstant();
+                return epochInstant.ToUnixTimeMilliseconds();
             }
             catch (Exception er)
             {
@@ -208,7 +208,7 @@ namespace ObdaLor.Api.Helpers
         {
             // The traffic id is one-based while TrafficTypes starts at 0, e.g. id 3 gives Exit
             // (2). An id with no member returns null.
-            return Enum.GetName(typeof(TrafficTypes), (long)(trafficTypeId - 1));
+            return Enum.GetName(typeof(TrafficTypes), trafficTypeId - 1);
         }
 
         /// <summary>
@@ -227,9 +227,9 @@ namespace ObdaLor.Api.Helpers
 
             // Each code gets a trailing comma; a non-numeric code throws in int.Parse, and a code
             // with no member adds just a comma.
-            var devs = devices.Aggregate<string, string>(string.Empty, (current, s) => current + (Enum.GetName(typeof(VerificationDevices), int.Parse(s)) + ","));
+            var names = devices.Aggregate<string, string>(string.Empty, (current, s) => current + (Enum.GetName(typeof(VerificationDevices), int.Parse(s)) + ","));
             // Drops the last trailing comma.
-            return devs.Substring(0, devs.Length - 1);
+            return names.Substring(0, names.Length - 1);
         }
 
         /// <summary>
