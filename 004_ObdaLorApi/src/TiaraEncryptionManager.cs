@@ -66,16 +66,16 @@ namespace ObdaLor.Api
                 Key privateKey = null;
                 Key senderPublicKey = null;
 
-                byte[] encKey = null;
-                byte[] decKey = null;
+                byte[] privateKeyData = null;
+                byte[] publicKeyData = null;
                 try
                 {
                     using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PrivateKeyFileName))
                     {
                         if (s == null) return Task.FromResult(false);
 
-                        encKey = new byte[s.Length];
-                        var result = s.Read(encKey, 0, (int)s.Length);
+                        privateKeyData = new byte[s.Length];
+                        var result = s.Read(privateKeyData, 0, (int)s.Length);
 
                         // A read of zero bytes from an empty resource is treated as a missing key rather
                         // than passed to Key.
@@ -90,7 +90,7 @@ namespace ObdaLor.Api
                 try
                 {
                     // "*" selects every user id in the key data.
-                    privateKey = new Key(encKey, "*")
+                    privateKey = new Key(privateKeyData, "*")
                     {
                         Passphrase = KeyPass
                     };
@@ -106,8 +106,8 @@ namespace ObdaLor.Api
                     {
                         if (s == null) return Task.FromResult(false);
 
-                        decKey = new byte[s.Length];
-                        var result = s.Read(decKey, 0, (int)s.Length);
+                        publicKeyData = new byte[s.Length];
+                        var result = s.Read(publicKeyData, 0, (int)s.Length);
 
                         if (result == 0) return Task.FromResult(false);
                     }
@@ -119,7 +119,7 @@ namespace ObdaLor.Api
 
                 try
                 {
-                    senderPublicKey = new Key(decKey, "*");
+                    senderPublicKey = new Key(publicKeyData, "*");
                 }
                 catch (Exception)
                 {
@@ -167,16 +167,16 @@ namespace ObdaLor.Api
                 Key privateKey = null;
                 Key senderPublicKey = null;
 
-                byte[] encKey = null;
-                byte[] decKey = null;
+                byte[] privateKeyData = null;
+                byte[] publicKeyData = null;
                 try
                 {
                     using (var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(PrivateKeyFileName))
                     {
                         if (s == null) return Task.FromResult(false);
 
-                        encKey = new byte[s.Length];
-                        var result = s.Read(encKey, 0, (int)s.Length);
+                        privateKeyData = new byte[s.Length];
+                        var result = s.Read(privateKeyData, 0, (int)s.Length);
 
                         if (result == 0) return Task.FromResult(false);
                     }
@@ -188,7 +188,7 @@ namespace ObdaLor.Api
 
                 try
                 {
-                    privateKey = new Key(encKey, "*")
+                    privateKey = new Key(privateKeyData, "*")
                     {
                         Passphrase = KeyPass
                     };
@@ -204,8 +204,8 @@ namespace ObdaLor.Api
                     {
                         if (s == null) return Task.FromResult(false);
 
-                        decKey = new byte[s.Length];
-                        var result = s.Read(decKey, 0, (int)s.Length);
+                        publicKeyData = new byte[s.Length];
+                        var result = s.Read(publicKeyData, 0, (int)s.Length);
 
                         if (result == 0) return Task.FromResult(false);
                     }
@@ -217,7 +217,7 @@ namespace ObdaLor.Api
 
                 try
                 {
-                    senderPublicKey = new Key(decKey, "*");
+                    senderPublicKey = new Key(publicKeyData, "*");
                 }
                 catch (Exception)
                 {
