@@ -358,9 +358,9 @@ namespace ObdaLor.Api
             };
             // Each pattern needs its prefix followed by at least one word character, and case is
             // ignored. For example, "/clients/responses/T1" matches the first pattern.
-            responsesRegex = new Regex("^\\/clients\\/responses\\/\\w", RegexOptions.IgnoreCase);
-            liveTrafficRegex = new Regex("^\\/clients\\/live\\/\\w", RegexOptions.IgnoreCase);
-            remoteAuthRequestsRegex = new Regex("^\\/clients\\/authentication\\/requests\\/\\w", RegexOptions.IgnoreCase);
+            responsesRegex = new Regex(Topics.ResponsesRegx, RegexOptions.IgnoreCase);
+            liveTrafficRegex = new Regex(Topics.LiveTrafficsRegx, RegexOptions.IgnoreCase);
+            remoteAuthRequestsRegex = new Regex(Topics.RemoteAuthenticationRequestsRegx, RegexOptions.IgnoreCase);
             // The broker handlers are attached right after the broker is built. The ack subject is
             // created afterwards, and Dispose completes it, which ends every running upload
             // worker.
@@ -560,29 +560,29 @@ namespace ObdaLor.Api
         /// <returns>Task</returns>
         public Task SetTimeZoneAsyncTask(TimeZoneInfo timeZoneInfo, string terminalName)
         {
-            var windowsId = string.Empty;
+            var tzdbId = string.Empty;
             // A TimeZoneInfo with the exact id "UTC" is sent as "Etc/UTC". Every other id is
             // looked up in the NodaTime Windows mapping, and the first TZDB id of the first
             // matching entry is used.
             if (timeZoneInfo.Id.Equals("UTC", StringComparison.Ordinal))
             {
-                windowsId = "Etc/UTC";
+                tzdbId = "Etc/UTC";
             }
             else
             {
                 foreach (var item in TzdbDateTimeZoneSource.Default.WindowsMapping.MapZones)
                 {
                     // Entries with no TZDB ids are skipped. If no entry matches, the model is
-                    // built with the initial value of windowsId.
+                    // built with the initial value of tzdbId.
                     if (item.WindowsId.Equals(timeZoneInfo.Id) && item.TzdbIds.Count >= 1)
                     {
-                        windowsId = item.TzdbIds[0];
+                        tzdbId = item.TzdbIds[0];
                         break;
                     }
                 }
             }
             // The device gets the TZDB id, not the Windows id.
-            return SendCommand(RequestCodes.SetTimeZone, terminalName, new DeviceTimeZoneModel(windowsId));
+            return SendCommand(RequestCodes.SetTimeZone, terminalName, new DeviceTimeZoneModel(tzdbId));
         }
         /// <summary>
         /// Gets the user ids existing on a device.
@@ -1644,7 +1644,7 @@ namespace ObdaLor.Api
                 {
                     // Commands for a device are published on its own requests topic, which is
                     // keyed by the terminal name.
-                    var topic = string.Format("/clients/requests/{0}", terminalName);
+                    var topic = string.Format(Topics.Requests, terminalName);
                     var payload = string.Empty;
                     if (data != null)
                     {
@@ -1712,7 +1712,7 @@ namespace ObdaLor.Api
                 {
                     // Replies to remote authentication requests use a separate responses topic
                     // under authentication for the terminal.
-                    var topic = string.Format("/clients/authentication/responses/{0}", terminalName);
+                    var topic = string.Format(Topics.RemoteAuthenticationResponses, terminalName);
                     var payload = string.Empty;
                     if (data != null)
                     {
@@ -1772,7 +1772,7 @@ namespace ObdaLor.Api
             /// <summary>
             /// Chunks are 1 MiB, which is 1,048,576 bytes.
             /// </summary>
-            private static readonly int ChunkSize = (int)(1024 * 1024);
+            private static readonly int ChunkSize = 1024 * 1024;
 
             private readonly TiaraServerManager serverManager;
             private IDisposable chunkedAckObservableDisposable;
@@ -2099,10 +2099,10 @@ namespace ObdaLor.Api
                             var chunk = remained > ChunkSize ? new byte[ChunkSize] : new byte[remained];
                             try
                             {
-                                var tmpSize = fileStream.Read(chunk, 0, chunk.Length);
+                                var bytesRead = fileStream.Read(chunk, 0, chunk.Length);
                                 // A read of zero bytes ends the loop early without raising a
                                 // result event.
-                                if (tmpSize == 0)
+                                if (bytesRead == 0)
                                 {
                                     break;
                                 }
@@ -2110,8 +2110,8 @@ namespace ObdaLor.Api
                                 // chunk sent is part 1. This value is also what the incoming ack
                                 // is compared against.
                                 lastPart++;
-                                sentSize += tmpSize;
-                                remained -= tmpSize;
+                                sentSize += bytesRead;
+                                remained -= bytesRead;
                             }
                             catch (Exception e)
                             {
@@ -2194,7 +2194,7 @@ namespace ObdaLor.Api
             /// <param name="data">The data.</param>
             private void SendChunk(ChunkedDataModel data)
             {
-                var topic = $"/clients/updates/software/{terminalName}";
+                var topic = string.Format(Topics.SoftwareUpdates, terminalName);
                 var chunk = data?.Serialize();
                 if (chunk != null && chunk.Length != 0)
                 {
