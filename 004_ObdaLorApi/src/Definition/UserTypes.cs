@@ -5,7 +5,7 @@ namespace ObdaLor.Api.Definition
     /// </summary>
     public enum UserTypes : long
     {
-        Admin = (int)1,
-        User = (int)2,
+        Admin = 1,
+        User = 2,
     }
 }
