@@ -43,7 +43,7 @@ namespace CertificateSelector {
 		private static readonly RandomNumberGenerator rng = RandomNumberGenerator.Create();
 
 		/// <summary>n cryptographically random bytes.</summary>
-		public static byte[] o(int n) {
+		public static byte[] Bytes(int n) {
 			byte[] b = new byte[n];
 			lock (rng) rng.GetBytes(b);
 			return b;

@@ -22,7 +22,7 @@ namespace CertificateSelector{
 		private ByteQueue inBuffer = new ByteQueue();
 		private bool sending = false;
 		private int closeCode=1000;
-		private String closeReason=WebSocketFrame.T(1000);
+		private String closeReason=WebSocketFrame.CloseText(1000);
 		private int disconnectStatusCode=-1;
 		private String disconnectStatusDescription="";
 		private String webSocketKey="";
@@ -71,10 +71,10 @@ namespace CertificateSelector{
 						// state moves to closing, not closed, so the server's close reply can
 						// still be processed.
 						iStatusCode=1002;
-						sDescription=WebSocketFrame.T(1002);
+						sDescription=WebSocketFrame.CloseText(1002);
 						NotifyError(4003, "Invalid handshake packet.");
 						NotifyConnectionStatus("Websocket connection broken.", iStatusCode, sDescription, "");
-						SendFrame(WebSocketFrame.u(13, iStatusCode, sDescription, true));
+						SendFrame(WebSocketFrame.CloseFrame(13, iStatusCode, sDescription, true));
 						state=2;
 					}else{
 						E(false, cP());
@@ -100,11 +100,11 @@ namespace CertificateSelector{
 					// reset. A value of -1 or an empty description falls back to 1000 and its
 					// standard text.
 					closeCode=disconnectStatusCode>-1 ? disconnectStatusCode : 1000;
-					closeReason=IsEmpty(disconnectStatusDescription) ? WebSocketFrame.T(closeCode) : disconnectStatusDescription;
+					closeReason=IsEmpty(disconnectStatusDescription) ? WebSocketFrame.CloseText(closeCode) : disconnectStatusDescription;
 					disconnectStatusCode=-1;
 					disconnectStatusDescription="";
 					try{
-						SendFrame(WebSocketFrame.u(13, closeCode, closeReason, true));
+						SendFrame(WebSocketFrame.CloseFrame(13, closeCode, closeReason, true));
 					}catch(ErrorInfo e){
 						throw new ErrorInfo(4002, e.B());
 					}
@@ -143,12 +143,12 @@ namespace CertificateSelector{
 
 			int iMessageType=2;
 
-			// With frame type 0, the payload itself decides: text (1) if the q check passes,
+			// With frame type 0, the payload itself decides: text (1) if it is valid UTF-8,
 			// otherwise binary (2). Any other type value is passed through unchanged as the
 			// opcode.
 			switch(frameType){
 				case 0:
-					if(WebSocketFrame.q(barrMessage, iOffset, iLen)){
+					if(WebSocketFrame.IsUtf8(barrMessage, iOffset, iLen)){
 						iMessageType=1;
 					}
 					else {
@@ -261,7 +261,7 @@ namespace CertificateSelector{
 			writer.KO("Connection: Upgrade").KO("\r\n");
 			// A new random 16-byte key is generated for each handshake and kept so that
 			// ValidateHandshake can check the server's accept value against it.
-			webSocketKey=ByteCodec.m(RandomSource.o(16));
+			webSocketKey=ByteCodec.m(RandomSource.Bytes(16));
 			writer.KO("Sec-WebSocket-Key: "+webSocketKey).KO("\r\n");
 			writer.KO("Sec-WebSocket-Version: "+13).KO("\r\n");
 			if(!IsEmpty(subProtocol)){
@@ -291,26 +291,26 @@ namespace CertificateSelector{
 					inBuffer.L(barrData);
 					iRead=0;
 					do{
-						iRead = inFrame.S(inBuffer.S(), 0);
+						iRead = inFrame.Parse(inBuffer.S(), 0);
 						inBuffer.o(0, iRead);
 
 						// The loop stops when the frame is neither finished nor a usable fragment,
 						// meaning more bytes are needed.
-						if(!(inFrame.D() || inFrame.e())){
+						if(!(inFrame.IsComplete() || inFrame.IsFragment())){
 							break;
 						}
 
 						// When BufferMessage is on, fragments are accumulated silently and only
 						// the complete message is delivered.
-						if(!inFrame.D() && bufferMessage){
+						if(!inFrame.IsComplete() && bufferMessage){
 							continue;
 						}
 
-						switch(inFrame.I()){
+						switch(inFrame.Opcode()){
 							// A ping (9) is answered with a pong (10) that carries the same
 							// payload.
 							case 9:
-								barrTemp=inFrame.T();
+								barrTemp=inFrame.Payload();
 								SendFrame(new WebSocketFrame(13, 10, true, barrTemp, 0, barrTemp.Length, -1));
 								break;
 							case 8:
@@ -324,16 +324,16 @@ namespace CertificateSelector{
 								}else{
 									state=2;
 									closeCode=1000;
-									closeReason=WebSocketFrame.T(closeCode);
-									barrTemp2=inFrame.T();
+									closeReason=WebSocketFrame.CloseText(closeCode);
+									barrTemp2=inFrame.Payload();
 									if(barrTemp2 != null && barrTemp2.Length>0){
 										// A close frame initiated by the peer carries a 2-byte
 										// big-endian code followed by an optional reason. For
 										// example, the bytes 03 E8 give code 1000.
-										closeCode=(int)WebSocketFrame.N(barrTemp2, 0, 2);
+										closeCode=(int)WebSocketFrame.ReadBigEndian(barrTemp2, 0, 2);
 										closeReason=ByteCodec.N(barrTemp2, 2, barrTemp2.Length-2);
 										if(IsEmpty(closeReason)){
-											closeReason=WebSocketFrame.T(closeCode);
+											closeReason=WebSocketFrame.CloseText(closeCode);
 										}
 									}
 									try{
@@ -342,7 +342,7 @@ namespace CertificateSelector{
 											// peer sent. A failure while sending is ignored so
 											// that the disconnect is still reported and the socket
 											// is closed.
-											SendFrame(WebSocketFrame.u(13, 1000, WebSocketFrame.T(1000), true));
+											SendFrame(WebSocketFrame.CloseFrame(13, 1000, WebSocketFrame.CloseText(1000), true));
 										}catch(Exception){
 										}
 									}finally{
@@ -354,14 +354,14 @@ namespace CertificateSelector{
 								break;
 							default:
 								barrPayload=null;
-								if(inFrame.D()){
-									barrPayload=inFrame.T();
+								if(inFrame.IsComplete()){
+									barrPayload=inFrame.Payload();
 								}else{
-									barrPayload=inFrame.R();
+									barrPayload=inFrame.Fragment();
 								}
 								// Pong payloads are reported through NotifyDataIn but are never
 								// written to the message stream.
-								if(inFrame.I()!=10){
+								if(inFrame.Opcode()!=10){
 									try{
 										if(messageStream!=null){
 											messageStream.Kh(barrPayload);
@@ -372,16 +372,16 @@ namespace CertificateSelector{
 									}
 								}
 								if(barrPayload!=null && barrPayload.Length>0){
-									NotifyDataIn(inFrame.I(), barrPayload, inFrame.D());
+									NotifyDataIn(inFrame.Opcode(), barrPayload, inFrame.IsComplete());
 								}
 								break;
 							}
 						// A finished frame is reset completely, while a fragment is only partly
 						// reset so that message-level state carries over to the next fragment.
-						if(inFrame.D()){
-							inFrame.q();
+						if(inFrame.IsComplete()){
+							inFrame.Reset();
 						}else{
-							inFrame.o();
+							inFrame.ResetFragment();
 						}
 					}while(iRead>0 && inBuffer.H()>0);
 					break;
@@ -431,7 +431,7 @@ namespace CertificateSelector{
 						// (continuation). For example, 300 KB with 128 KB chunks gives frames of
 						// type 2, 0 and 0 (final).
 						if(frame!=null){
-							frame.x(false);
+							frame.SetFinal(false);
 							SendFrame(frame);
 							bytesSent += iFrameLen;
 						}
@@ -444,7 +444,7 @@ namespace CertificateSelector{
 					}
 				}
 				if(frame!=null){
-					frame.x(true);
+					frame.SetFinal(true);
 					SendFrame(frame);
 					bytesSent += iFrameLen;
 				}
@@ -519,9 +519,9 @@ namespace CertificateSelector{
 			try{
 				lock(((NetworkConnection)this).y){
 					try{
-						// The first frame is written, then any extra fragments that P reports. Any
+						// The first frame is written, then any continuation frames it has. Any
 						// write failure closes the socket and is raised as error 4001.
-						W(fPacket.F(), 1);
+						W(fPacket.Serialize(), 1);
 					}catch(Exception e){
 						exception = e;
 						U(false, false);
@@ -529,10 +529,10 @@ namespace CertificateSelector{
 						throw new ErrorInfo(exception, 4001, message);
 					}
 				}
-				for(iFrame=0; iFrame < fPacket.P(); iFrame++){
+				for(iFrame=0; iFrame < fPacket.ContinuationCount(); iFrame++){
 					lock(((NetworkConnection)this).y){
 						try{
-							W(fPacket.P(iFrame).F(), 1);
+							W(fPacket.Continuation(iFrame).Serialize(), 1);
 						}catch(Exception e){
 							exception = e;
 							U(false, false);
@@ -575,7 +575,7 @@ namespace CertificateSelector{
 			if(state==2){
 				OnDisconnected(closeCode, closeReason);
 			}else if(state!=3){
-				OnDisconnected(1006, WebSocketFrame.T(1006));
+				OnDisconnected(1006, WebSocketFrame.CloseText(1006));
 			}
 			state=3;
 		}

@@ -63,8 +63,8 @@ namespace CertificateSelector {
 
 		private void SendFrame(WebSocketFrame frame) {
 			lock (y) {
-				W(frame.F(), 1);
-				for (int i = 0; i < frame.P(); i++) W(frame.P(i).F(), 1);
+				W(frame.Serialize(), 1);
+				for (int i = 0; i < frame.ContinuationCount(); i++) W(frame.Continuation(i).Serialize(), 1);
 			}
 		}
 
@@ -76,10 +76,10 @@ namespace CertificateSelector {
 		public void H(int code, string reason, bool wait) {
 			if (state != 1) return;
 			closeCode = code < 0 ? 1000 : code;
-			closeReason = string.IsNullOrEmpty(reason) ? WebSocketFrame.T(closeCode) : reason;
+			closeReason = string.IsNullOrEmpty(reason) ? WebSocketFrame.CloseText(closeCode) : reason;
 			state = 2;
 			try {
-				SendFrame(WebSocketFrame.u(13, closeCode, closeReason, false));
+				SendFrame(WebSocketFrame.CloseFrame(13, closeCode, closeReason, false));
 			} catch (Exception) {
 				wait = false;
 			}
@@ -132,7 +132,7 @@ namespace CertificateSelector {
 
 		public override void OnClose(int code, string description) {
 			if (state == 2) CloseWithReason(closeCode, closeReason);
-			else CloseWithReason(1006, WebSocketFrame.T(1006));
+			else CloseWithReason(1006, WebSocketFrame.CloseText(1006));
 		}
 
 		public override void NotifyError(int code, string description) {
@@ -200,14 +200,14 @@ namespace CertificateSelector {
 		private void ReadFrames() {
 			int read;
 			do {
-				read = inFrame.S(inBuffer.S(), 0);
+				read = inFrame.Parse(inBuffer.S(), 0);
 				inBuffer.o(0, read);
-				if (!(inFrame.D() || inFrame.e())) break;
-				if (!inFrame.D() && Y.GetBufferMessage()) continue;
-				switch (inFrame.I()) {
+				if (!(inFrame.IsComplete() || inFrame.IsFragment())) break;
+				if (!inFrame.IsComplete() && Y.GetBufferMessage()) continue;
+				switch (inFrame.Opcode()) {
 					case 9:
-						byte[] ping = inFrame.T();
-						lock (y) W(new WebSocketFrame(13, 10, false, ping, 0, ping.Length, -1).F(), 1);
+						byte[] ping = inFrame.Payload();
+						lock (y) W(new WebSocketFrame(13, 10, false, ping, 0, ping.Length, -1).Serialize(), 1);
 						break;
 					case 10:
 						break;
@@ -216,22 +216,22 @@ namespace CertificateSelector {
 							CloseWithReason(closeCode, closeReason);
 							return;
 						}
-						byte[] payload = inFrame.T();
-						int code = payload.Length >= 2 ? (int) WebSocketFrame.N(payload, 0, 2) : 1005;
-						string reason = payload.Length > 2 ? ByteCodec.N(payload, 2, payload.Length - 2) : WebSocketFrame.T(code);
+						byte[] payload = inFrame.Payload();
+						int code = payload.Length >= 2 ? (int) WebSocketFrame.ReadBigEndian(payload, 0, 2) : 1005;
+						string reason = payload.Length > 2 ? ByteCodec.N(payload, 2, payload.Length - 2) : WebSocketFrame.CloseText(code);
 						state = 2;
 						try {
-							SendFrame(WebSocketFrame.u(13, code == 1005 ? 1000 : code, reason, false));
+							SendFrame(WebSocketFrame.CloseFrame(13, code == 1005 ? 1000 : code, reason, false));
 						} catch (Exception) {
 						}
 						CloseWithReason(code, reason);
 						return;
 					default:
-						ForwardDataToHost(inFrame.I(), inFrame.D() ? inFrame.T() : inFrame.R(), inFrame.D());
+						ForwardDataToHost(inFrame.Opcode(), inFrame.IsComplete() ? inFrame.Payload() : inFrame.Fragment(), inFrame.IsComplete());
 						break;
 				}
-				if (inFrame.D()) inFrame.q();
-				else inFrame.o();
+				if (inFrame.IsComplete()) inFrame.Reset();
+				else inFrame.ResetFragment();
 			} while (read > 0 && inBuffer.H() > 0 && state != 3);
 		}
 	}

@@ -6,8 +6,8 @@ namespace CertificateSelector {
 	/// <summary>
 	/// An RFC 6455 frame. Built with data it serializes one message, split into continuation frames
 	/// of at most maxFrameSize bytes, masked with a fresh key when mask is set (client to server).
-	/// Built empty it parses frames from received bytes: S() reads one frame, D()/e() tell whether a
-	/// final or a non-final frame is complete, I()/T()/R() give the opcode, the message and the
+	/// Built empty it parses frames from received bytes: Parse() reads one frame, IsComplete()/IsFragment() tell whether a
+	/// final or a non-final frame is complete, Opcode()/Payload()/Fragment() give the opcode, the message and the
 	/// fragment. Control frames (close, ping, pong) may arrive between fragments and are kept apart.
 	/// </summary>
 	internal sealed class WebSocketFrame {
@@ -44,7 +44,7 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>Standard text of a close code.</summary>
-		public static string T(int code) {
+		public static string CloseText(int code) {
 			switch (code) {
 				case 1000: return "Normal closure";
 				case 1001: return "Going away";
@@ -62,7 +62,7 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>A close frame carrying the code and reason.</summary>
-		public static WebSocketFrame u(int version, int code, string reason, bool mask) {
+		public static WebSocketFrame CloseFrame(int version, int code, string reason, bool mask) {
 			byte[] text = Encoding.UTF8.GetBytes(reason ?? "");
 			byte[] payload = new byte[2 + Math.Min(text.Length, 123)];
 			payload[0] = (byte) (code >> 8);
@@ -72,7 +72,7 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>The bytes are valid UTF-8.</summary>
-		public static bool q(byte[] bytes, int offset, int length) {
+		public static bool IsUtf8(byte[] bytes, int offset, int length) {
 			try {
 				new UTF8Encoding(false, true).GetString(bytes, offset, length);
 				return true;
@@ -82,36 +82,36 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>Big-endian integer.</summary>
-		public static long N(byte[] bytes, int offset, int length) {
+		public static long ReadBigEndian(byte[] bytes, int offset, int length) {
 			long v = 0;
 			for (int i = 0; i < length; i++) v = (v << 8) | bytes[offset + i];
 			return v;
 		}
 
 		/// <summary>Sets FIN on the message's last frame.</summary>
-		public void x(bool isFinal) {
+		public void SetFinal(bool isFinal) {
 			fin = isFinal;
 		}
 
 		/// <summary>Number of continuation frames after the first.</summary>
-		public int P() {
+		public int ContinuationCount() {
 			return chunk > 0 && length > chunk ? (length - 1) / chunk : 0;
 		}
 
 		/// <summary>The i-th continuation frame.</summary>
-		public WebSocketFrame P(int i) {
+		public WebSocketFrame Continuation(int i) {
 			int start = (i + 1) * chunk;
 			WebSocketFrame f = new WebSocketFrame(13, 0, mask, data, offset + start, Math.Min(chunk, length - start), -1);
-			f.x(fin && i == P() - 1);
+			f.SetFinal(fin && i == ContinuationCount() - 1);
 			return f;
 		}
 
 		/// <summary>The first frame, serialized.</summary>
-		public byte[] F() {
+		public byte[] Serialize() {
 			int n = Math.Min(length, chunk);
 			int header = 2 + (n < 126 ? 0 : n < 65536 ? 2 : 8) + (mask ? 4 : 0);
 			byte[] b = new byte[header + n];
-			b[0] = (byte) ((fin && P() == 0 ? 0x80 : 0) | (opcode & 0x0F));
+			b[0] = (byte) ((fin && ContinuationCount() == 0 ? 0x80 : 0) | (opcode & 0x0F));
 			int m = mask ? 0x80 : 0;
 			int p = 2;
 			if (n < 126) {
@@ -126,7 +126,7 @@ namespace CertificateSelector {
 				for (int s = 0; s < 8; s++) b[2 + s] = (byte) ((long) n >> (56 - 8 * s));
 				p = 10;
 			}
-			byte[] key = mask ? RandomSource.o(4) : null;
+			byte[] key = mask ? RandomSource.Bytes(4) : null;
 			if (mask) {
 				Buffer.BlockCopy(key, 0, b, p, 4);
 				p += 4;
@@ -136,7 +136,7 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>Parses one frame at offset; returns the bytes it used, 0 when more are needed.</summary>
-		public int S(byte[] b, int p) {
+		public int Parse(byte[] b, int p) {
 			done = false;
 			int avail = b.Length - p;
 			if (avail < 2) return 0;
@@ -148,11 +148,11 @@ namespace CertificateSelector {
 			int header = 2;
 			if (n == 126) {
 				if (avail < 4) return 0;
-				n = N(b, p + 2, 2);
+				n = ReadBigEndian(b, p + 2, 2);
 				header = 4;
 			} else if (n == 127) {
 				if (avail < 10) return 0;
-				n = N(b, p + 2, 8);
+				n = ReadBigEndian(b, p + 2, 8);
 				header = 10;
 			}
 			if (RequireMask && !masked) throw new ErrorInfo(1002, "Frame from the client is not masked.");
@@ -177,38 +177,38 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>A final frame (or a control frame) is complete.</summary>
-		public bool D() {
+		public bool IsComplete() {
 			return done && (control || final);
 		}
 
 		/// <summary>A non-final fragment is complete.</summary>
-		public bool e() {
+		public bool IsFragment() {
 			return done && !control && !final;
 		}
 
 		/// <summary>Opcode of the complete frame; for fragments, the message's opcode.</summary>
-		public int I() {
+		public int Opcode() {
 			return control ? controlOpcode : messageOpcode;
 		}
 
 		/// <summary>Payload gathered since the last reset (the whole message when buffered).</summary>
-		public byte[] T() {
+		public byte[] Payload() {
 			return control ? controlPayload : message.ToArray();
 		}
 
 		/// <summary>Payload of the last fragment.</summary>
-		public byte[] R() {
+		public byte[] Fragment() {
 			return fragment;
 		}
 
 		/// <summary>Resets after a complete frame (a control frame leaves the message alone).</summary>
-		public void q() {
+		public void Reset() {
 			if (!control) messageOpcode = 0;
-			o();
+			ResetFragment();
 		}
 
 		/// <summary>Resets after a fragment, keeping the message's opcode.</summary>
-		public void o() {
+		public void ResetFragment() {
 			if (control) {
 				control = false;
 				controlPayload = null;
