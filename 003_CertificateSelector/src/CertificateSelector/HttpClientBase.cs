@@ -69,20 +69,20 @@ namespace CertificateSelector {
 			bool secure = scheme == lg;
 			if (!secure && scheme != pl && scheme != lE) throw new ErrorInfo(101, "Unsupported URL scheme: " + uri.Scheme);
 			int port = uri.IsDefaultPort || uri.Port < 0 ? (secure ? 443 : 80) : uri.Port;
-			gK(uri.Host);
-			gX(port);
-			c(secure);
+			SetRemoteHost(uri.Host);
+			SetRemotePort(port);
+			SetUseTls(secure);
 			pz.Clear();
 			statusLine = "";
 			replyDone = false;
-			U(false, true);
+			SetConnected(false, true);
 			StringBuilder request = new StringBuilder();
 			request.Append("GET ").Append(uri.PathAndQuery).Append(" HTTP/1.").Append(minorVersion).Append("\r\n");
 			request.Append("Host: ").Append(uri.Host).Append(uri.IsDefaultPort ? "" : ":" + port).Append("\r\n");
 			HeaderWriter writer = new HeaderWriter();
 			WriteHandshakeHeaders(writer);
 			request.Append(writer).Append("\r\n");
-			W(Encoding.ASCII.GetBytes(request.ToString()), 1);
+			Write(Encoding.ASCII.GetBytes(request.ToString()), 1);
 			byte[] buffer = new byte[4096];
 			while (!replyDone) {
 				int n = ReadSome(buffer);
@@ -92,7 +92,7 @@ namespace CertificateSelector {
 				ReceiveData(chunk, false);
 			}
 			HttpHeader connection = HttpHeaders.I(pz, "Connection");
-			if (!keepOpen || (connection != null && connection.F().ToLower().IndexOf("close") >= 0)) U(false, false);
+			if (!keepOpen || (connection != null && connection.F().ToLower().IndexOf("close") >= 0)) SetConnected(false, false);
 		}
 
 		/// <summary>Gathers the reply's head and parses it once complete.</summary>

@@ -12,17 +12,17 @@ namespace CertificateSelector {
 	internal abstract class SocketOperations {
 		protected int timeout = 60;
 
-		public int S() {
+		public int GetTimeout() {
 			return timeout;
 		}
 	}
 
 	internal abstract class NetworkConnection : SocketOperations {
 		/// <summary>The empty end-of-line marker: data is delivered raw, as it arrives.</summary>
-		internal static byte[] hx = new byte[0];
+		internal static byte[] EmptyEndOfLine = new byte[0];
 
 		/// <summary>The sync root shared by the connections of one component.</summary>
-		protected internal object y;
+		protected internal object SyncRoot;
 
 		private DateTime operationStart = DateTime.UtcNow;
 
@@ -31,7 +31,7 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>Throws once the current operation has run longer than the timeout.</summary>
-		public void J() {
+		public void CheckTimeout() {
 			if (timeout > 0 && (DateTime.UtcNow - operationStart).TotalSeconds > timeout) {
 				throw new ErrorInfo(301, "Timeout.");
 			}
@@ -58,7 +58,7 @@ namespace CertificateSelector {
 		private byte[] pending;
 
 		public ConnectionBase(object owner, object context) {
-			y = context ?? new object();
+			SyncRoot = context ?? new object();
 		}
 
 		public ConnectionBase(object owner, Socket accepted, object context) : this(owner, context) {
@@ -69,33 +69,33 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>The socket is connected.</summary>
-		public bool cM() {
+		public bool IsSocketConnected() {
 			return open;
 		}
 
 		/// <summary>The sync root of this connection.</summary>
-		public new object S() {
-			return y;
+		public object GetSyncRoot() {
+			return SyncRoot;
 		}
 
-		public void gK(string host) { remoteHost = host; }
-		public void gX(int port) { remotePort = port; }
+		public void SetRemoteHost(string host) { remoteHost = host; }
+		public void SetRemotePort(int port) { remotePort = port; }
 		/// <summary>Local address an outgoing connection binds to; empty for any.</summary>
-		public void gD(string host) { localHost = host; }
+		public void SetLocalHost(string host) { localHost = host; }
 		/// <summary>End-of-line marker; only the empty one is used: data is delivered raw, as it arrives.</summary>
-		public void gw(byte[] marker) {}
+		public void SetEndOfLine(byte[] marker) {}
 		/// <summary>Whether an outgoing connection runs TLS.</summary>
-		public void c(bool tls) { useTls = tls; }
+		public void SetUseTls(bool tls) { useTls = tls; }
 		/// <summary>Size of the receive buffer.</summary>
-		public void gU(int size) { bufferSize = size; }
+		public void SetBufferSize(int size) { bufferSize = size; }
 
 		/// <summary>Sets the timeout of this connection, in seconds.</summary>
-		public virtual void NotifyClosing(int seconds) {
+		public virtual void SetTimeout(int seconds) {
 			timeout = seconds;
 		}
 
 		/// <summary>Pauses (false) or resumes (true) the delivery of received data.</summary>
-		public void gc(bool accept) {
+		public void SetAcceptData(bool accept) {
 			lock (gate) {
 				acceptData = accept;
 				Monitor.PulseAll(gate);
@@ -103,15 +103,15 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>Stops delivering received data, before the connection is torn down.</summary>
-		public void U() {
-			gc(false);
+		public void StopAcceptingData() {
+			SetAcceptData(false);
 		}
 
 		/// <summary>
 		/// connect true: connects to the remote host and port (TLS if set) and, when receive is true,
 		/// starts reading. connect false: closes the socket.
 		/// </summary>
-		public void U(bool receive, bool connect) {
+		public void SetConnected(bool receive, bool connect) {
 			if (!connect) {
 				lock (gate) {
 					open = false;
@@ -157,7 +157,7 @@ namespace CertificateSelector {
 
 		/// <summary>Starts receiving with delivery paused or not, handing over the bytes already read.</summary>
 		protected void BeginReceiving(bool accept, byte[] alreadyRead) {
-			gc(accept);
+			SetAcceptData(accept);
 			pending = alreadyRead;
 			socket.ReceiveTimeout = 0;
 			Begin(null);
@@ -194,7 +194,7 @@ namespace CertificateSelector {
 					NotifyError(code, description);
 				}
 			}
-			U(false, false);
+			SetConnected(false, false);
 			OnClose(code, description);
 		}
 
@@ -206,7 +206,7 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>Writes the bytes, blocking at most the timeout; mode 1 flushes after writing.</summary>
-		public void W(byte[] data, int mode) {
+		public void Write(byte[] data, int mode) {
 			if (!open) throw new ErrorInfo(1117, "Not connected.");
 			StartOperation();
 			lock (sendLock) {
@@ -216,12 +216,12 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>Lets other threads run while waiting for socket events.</summary>
-		public void CN() {
+		public void DoEvents() {
 			Thread.Sleep(1);
 		}
 
 		/// <summary>Reports an error raised while handling received data.</summary>
-		public void S(Exception e) {
+		public void ReportError(Exception e) {
 			ErrorInfo info = e as ErrorInfo;
 			NotifyError(info != null ? info.Code : 0, e.Message);
 		}

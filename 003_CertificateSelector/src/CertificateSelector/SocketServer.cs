@@ -131,7 +131,7 @@ namespace CertificateSelector {
 		}
 
 		protected internal virtual void ReleaseConnection(object connection) {
-			((ConnectionBase) connection).U(false, false);
+			((ConnectionBase) connection).SetConnected(false, false);
 		}
 
 		protected internal virtual void RaiseConnectionRequest(string address, int port, bool[] accept) {}

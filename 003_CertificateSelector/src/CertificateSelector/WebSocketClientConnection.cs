@@ -47,9 +47,9 @@ namespace CertificateSelector{
 		/// </summary>
 		public bool IsConnected(){
 			if (state==0)
-				return cM();
+				return IsSocketConnected();
 			else
-				return cM() && state==1;
+				return IsSocketConnected() && state==1;
 		}
 
 		/*Connects to or disconnects from the websocket server.*/
@@ -83,7 +83,7 @@ namespace CertificateSelector{
 						// The state is set to open before the ready-to-send notification, because
 						// NotifyReadyToSend returns early unless the state is 1.
 						state=1;
-						gc(true);
+						SetAcceptData(true);
 						NotifyReadyToSend();
 					}
 				}else{
@@ -112,9 +112,9 @@ namespace CertificateSelector{
 					// This loop pumps events until the peer's close frame arrives (ReceiveData
 					// then sets state 3) or the socket drops. The finally block always leaves the
 					// state closed, even if sending fails.
-					while(cM() && state==2){
-						CN();
-						((NetworkConnection)this).J();
+					while(IsSocketConnected() && state==2){
+						DoEvents();
+						CheckTimeout();
 					}
 				}finally{
 					state=3;
@@ -320,7 +320,7 @@ namespace CertificateSelector{
 								if(state==2){
 									OnDisconnected(closeCode, closeReason);
 									state=3;
-									U(false, false);
+									SetConnected(false, false);
 								}else{
 									state=2;
 									closeCode=1000;
@@ -348,7 +348,7 @@ namespace CertificateSelector{
 									}finally{
 										OnDisconnected(closeCode, closeReason);
 										state=3;
-										U(false, false);
+										SetConnected(false, false);
 									}
 								}
 								break;
@@ -368,7 +368,7 @@ namespace CertificateSelector{
 										}
 									}catch(Exception e){
 										exception=e;
-										S(exception);
+										ReportError(exception);
 									}
 								}
 								if(barrPayload!=null && barrPayload.Length>0){
@@ -388,7 +388,7 @@ namespace CertificateSelector{
 				}
 			}catch(Exception e){
 				exception=e;
-				S((exception is ErrorInfo) ? (ErrorInfo)exception : new ErrorInfo(exception));
+				ReportError((exception is ErrorInfo) ? (ErrorInfo)exception : new ErrorInfo(exception));
 			}
 		}
 
@@ -405,7 +405,7 @@ namespace CertificateSelector{
 			try{
 				// Streaming needs blocking behaviour, because each chunk is written before the
 				// next read reuses the same buffer.
-				if(jq.KK()==false && ((SocketOperations)this).S()==0){
+				if(jq.KK()==false && GetTimeout()==0){
 					throw new ErrorInfo(702, "This operation cannot be performed in a non-blocking manner.");
 				}
 				barrBuffer=new byte[maxFrameSize];
@@ -425,7 +425,7 @@ namespace CertificateSelector{
 				}
 				bytesSent = 0;
 				while((iRead=stream.j(barrBuffer, 0, barrBuffer.Length))>0){
-					lock(((NetworkConnection)this).y){
+					lock(SyncRoot){
 						// Each chunk is sent one read late. This lets the last chunk be recognised
 						// and marked as final. Every frame after the first carries opcode 0
 						// (continuation). For example, 300 KB with 128 KB chunks gives frames of
@@ -510,32 +510,32 @@ namespace CertificateSelector{
 			// The sending flag spins until any send in progress ends, so that the header and
 			// fragment frames of different messages do not interleave.
 			while(sending){
-				CN();
+				DoEvents();
 			}
 
-			lock(((NetworkConnection)this).y){
+			lock(SyncRoot){
 				sending = true;
 			}
 			try{
-				lock(((NetworkConnection)this).y){
+				lock(SyncRoot){
 					try{
 						// The first frame is written, then any continuation frames it has. Any
 						// write failure closes the socket and is raised as error 4001.
-						W(fPacket.Serialize(), 1);
+						Write(fPacket.Serialize(), 1);
 					}catch(Exception e){
 						exception = e;
-						U(false, false);
+						SetConnected(false, false);
 						message = "Error sending packet: " + ErrorInfo.R(exception);
 						throw new ErrorInfo(exception, 4001, message);
 					}
 				}
 				for(iFrame=0; iFrame < fPacket.ContinuationCount(); iFrame++){
-					lock(((NetworkConnection)this).y){
+					lock(SyncRoot){
 						try{
-							W(fPacket.Continuation(iFrame).Serialize(), 1);
+							Write(fPacket.Continuation(iFrame).Serialize(), 1);
 						}catch(Exception e){
 							exception = e;
-							U(false, false);
+							SetConnected(false, false);
 							message = "Error sending packet: " + ErrorInfo.R(exception);
 							throw new ErrorInfo(exception, 4001, message);
 						}

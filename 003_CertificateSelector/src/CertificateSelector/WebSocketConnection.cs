@@ -62,9 +62,9 @@ namespace CertificateSelector {
 		}
 
 		private void SendFrame(WebSocketFrame frame) {
-			lock (y) {
-				W(frame.Serialize(), 1);
-				for (int i = 0; i < frame.ContinuationCount(); i++) W(frame.Continuation(i).Serialize(), 1);
+			lock (SyncRoot) {
+				Write(frame.Serialize(), 1);
+				for (int i = 0; i < frame.ContinuationCount(); i++) Write(frame.Continuation(i).Serialize(), 1);
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace CertificateSelector {
 				state = 3;
 			}
 			if (closeTimer != null) closeTimer.Dispose();
-			U(false, false);
+			SetConnected(false, false);
 			Y.HandleDisconnected(ags, code, reason);
 		}
 
@@ -175,7 +175,7 @@ namespace CertificateSelector {
 			string accept = ByteCodec.m(ByteCodec.B(7, ByteCodec.yB(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
 			string reply = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n"
 				+ (string.IsNullOrEmpty(subProtocols[0]) ? "" : "Sec-WebSocket-Protocol: " + subProtocols[0] + "\r\n") + extra + "\r\n";
-			W(Encoding.ASCII.GetBytes(reply), 1);
+			Write(Encoding.ASCII.GetBytes(reply), 1);
 			RequestURI = request[1];
 			inFrame.MaxPayload = Y.GetMaxFrameSize();
 			state = 1;
@@ -191,7 +191,7 @@ namespace CertificateSelector {
 
 		private void Refuse(int status, string text, string headers) {
 			try {
-				W(Encoding.ASCII.GetBytes("HTTP/1.1 " + status + " " + text + "\r\n" + headers + "Content-Length: 0\r\nConnection: close\r\n\r\n"), 1);
+				Write(Encoding.ASCII.GetBytes("HTTP/1.1 " + status + " " + text + "\r\n" + headers + "Content-Length: 0\r\nConnection: close\r\n\r\n"), 1);
 			} catch (Exception) {
 			}
 			CloseWithReason(status, text);
@@ -207,7 +207,7 @@ namespace CertificateSelector {
 				switch (inFrame.Opcode()) {
 					case 9:
 						byte[] ping = inFrame.Payload();
-						lock (y) W(new WebSocketFrame(13, 10, false, ping, 0, ping.Length, -1).Serialize(), 1);
+						lock (SyncRoot) Write(new WebSocketFrame(13, 10, false, ping, 0, ping.Length, -1).Serialize(), 1);
 						break;
 					case 10:
 						break;

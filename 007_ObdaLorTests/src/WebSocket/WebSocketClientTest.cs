@@ -63,7 +63,7 @@ namespace ObdaLor.Tests.WebSocket
         [TearDown]
         public void TearDown()
         {
-            client.U(false, false);
+            client.SetConnected(false, false);
             server.Shutdown();
         }
 

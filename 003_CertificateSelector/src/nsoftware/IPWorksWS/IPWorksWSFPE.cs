@@ -139,14 +139,14 @@ namespace CertificateSelector
   		forwardPort = port;
   		// The host-side channel is created with the client, before any forward connection is
   		// attempted.
-  		hostConnection = new ForwardingChannel(this, y);
+  		hostConnection = new ForwardingChannel(this, SyncRoot);
   	}
 
-  	public override void NotifyClosing(int code)
+  	public override void SetTimeout(int seconds)
   	{
-  		// Sends the closing code to both the client side and the host side.
-  		base.NotifyClosing(code);
-  		hostConnection.NotifyClosing(code);
+  		// Sets the timeout on both the client side and the host side.
+  		base.SetTimeout(seconds);
+  		hostConnection.SetTimeout(seconds);
   	}
 
   	private ForwardingServer Server()
@@ -159,11 +159,11 @@ namespace CertificateSelector
   		// The client side is closed first. Errors while closing the host side are dropped so they
   		// cannot undo or block that close.
   		base.CloseWithReason(code, reason);
-  		if (hostConnection.cM())
+  		if (hostConnection.IsSocketConnected())
   		{
   			try
   			{
-  				hostConnection.U(false, false);
+  				hostConnection.SetConnected(false, false);
   			}
   			catch (System.Exception)
   			{
@@ -175,15 +175,15 @@ namespace CertificateSelector
   	{
   		try
   		{
-  			hostConnection.gK(forwardHost);
-  			hostConnection.gX(forwardPort);
-  			hostConnection.gD(Server().cR());
+  			hostConnection.SetRemoteHost(forwardHost);
+  			hostConnection.SetRemotePort(forwardPort);
+  			hostConnection.SetLocalHost(Server().cR());
   			// The host side takes the same value the server supplies, so both sides of the relay
   			// share it.
-  			hostConnection.NotifyClosing(((ServerInfo) Server()).J());
+  			hostConnection.SetTimeout(((ServerInfo) Server()).J());
   			// The base step runs only after this call returns, so a failed host connection never
   			// reaches it.
-  			hostConnection.U(true, true);
+  			hostConnection.SetConnected(true, true);
   			base.EstablishForwardConnection();
   		}
   		catch (System.Exception ex)
@@ -217,8 +217,8 @@ namespace CertificateSelector
   		{
   			try
   			{
-  				hostConnection.gc(false);
-  				hostConnection.W(data, 1);
+  				hostConnection.SetAcceptData(false);
+  				hostConnection.Write(data, 1);
   			}
   			catch (System.Exception ex)
   			{
@@ -232,7 +232,7 @@ namespace CertificateSelector
   		{
   			// This runs in finally, so the host connection's flag is set back to true after a
   			// failed send as well.
-  			hostConnection.gc(true);
+  			hostConnection.SetAcceptData(true);
   		}
   	}
 
@@ -244,7 +244,7 @@ namespace CertificateSelector
   		{
   			try
   			{
-  				gc(false);
+  				SetAcceptData(false);
   				gb(data);
   			}
   			catch (System.Exception ex)
@@ -257,7 +257,7 @@ namespace CertificateSelector
   		finally
   		{
   			// Set back to true even when the send threw.
-  			gc(true);
+  			SetAcceptData(true);
   		}
   	}
 
@@ -296,8 +296,8 @@ namespace CertificateSelector
   	public ForwardingChannel(ForwardingConnection owner, object context) : base(null, context)
   	{
   		this.owner = owner;
-  		c(false);
-  		gw(NetworkConnection.hx);
+  		SetUseTls(false);
+  		SetEndOfLine(NetworkConnection.EmptyEndOfLine);
   	}
 
   	public override void ReceiveData(byte[] data, bool isFinal)
@@ -414,7 +414,7 @@ namespace CertificateSelector
   	protected internal override ConnectionBase CreateClient(System.Net.Sockets.Socket socket, string connectionId)
   	{
   		WebSocketConnection client = new WebSocketConnection(this, socket, connectionId);
-  		client.gU(ry);
+  		client.SetBufferSize(ry);
   		return client;
   	}
 
@@ -479,13 +479,13 @@ namespace CertificateSelector
   	protected internal override void ReleaseConnection(object connection)
   	{
   		WebSocketConnection client = (WebSocketConnection) connection;
-  		client.U();
+  		client.StopAcceptingData();
     // Holds the connection's lock while it is torn down, so the teardown does not overlap other
     // work that locks the same object.
-    object syncRoot; System.Threading.Monitor.Enter(syncRoot = client.S());
+    object syncRoot; System.Threading.Monitor.Enter(syncRoot = client.GetSyncRoot());
   		try
   		{
-  			client.U(true, false);
+  			client.SetConnected(true, false);
   		}
   		finally { System.Threading.Monitor.Exit(syncRoot); }
     }
@@ -615,7 +615,7 @@ namespace CertificateSelector
   		// Each client is built with the server's current forward host and port. Changes made later
   		// do not affect existing connections.
   		ForwardingConnection client = new ForwardingConnection(this, socket, connectionId, this.forwardHostName, this.forwardHostPort);
-  		client.gU(ry);
+  		client.SetBufferSize(ry);
   		return client;
   	}
 
