@@ -55,24 +55,24 @@ namespace CertificateSelector {
 		public string Name { get { return name; } }
 
 		/// <summary>The setting has this name (case-insensitive).</summary>
-		public bool J(string settingName) {
+		public bool Is(string settingName) {
 			return string.Equals(name, settingName, StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>True when the request reads the setting, false when it sets a value.</summary>
-		public bool G() {
+		public bool IsRead() {
 			return get;
 		}
 
-		public int T() {
+		public int IntValue() {
 			return int.Parse(value);
 		}
 
-		public string e() {
+		public string Value() {
 			return value;
 		}
 
-		public bool U() {
+		public bool BoolValue() {
 			return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
 		}
 	}

@@ -11,7 +11,7 @@ namespace CertificateSelector {
 		protected int defaultTimeout = 60;
 
 		/// <summary>The timeout, in seconds, given to the connections the server makes.</summary>
-		public int J() {
+		public int GetDefaultTimeout() {
 			return defaultTimeout;
 		}
 	}
@@ -22,18 +22,18 @@ namespace CertificateSelector {
 
 		public void Add(string id) { lock (ids) ids.Add(id); }
 		public bool Contains(string id) { lock (ids) return ids.Contains(id); }
-		public void H(string id) { lock (ids) ids.Remove(id); }
+		public void Remove(string id) { lock (ids) ids.Remove(id); }
 	}
 
 	/// <summary>
 	/// A TCP server: listens on LocalHost:LocalPort, accepts each client into a connection made by
-	/// CreateClient, keyed by a new id in rz, and runs it (over TLS when UseSSL is set).
+	/// CreateClient, keyed by a new id in Connections, and runs it (over TLS when UseSSL is set).
 	/// </summary>
 	internal abstract class SocketServer : ServerInfo {
 		/// <summary>Receive buffer size given to each new connection.</summary>
-		protected internal int ry = 16384;
-		protected internal ConnectionIdList u = new ConnectionIdList();
-		protected internal Hashtable rz = Hashtable.Synchronized(new Hashtable());
+		protected internal int ReceiveBufferSize = 16384;
+		protected internal ConnectionIdList OpenConnectionIds = new ConnectionIdList();
+		protected internal Hashtable Connections = Hashtable.Synchronized(new Hashtable());
 		private int state = 3;
 		private int backlog = 5;
 		private int lastId;
@@ -46,25 +46,25 @@ namespace CertificateSelector {
 
 		public SocketServer(object owner, object context) {}
 
-		public void k(int seconds) {
+		public void SetDefaultTimeout(int seconds) {
 			defaultTimeout = seconds;
 		}
 
 		/// <summary>Listen backlog; 0 for the system's maximum.</summary>
-		public void bl(int size) {
+		public void SetBacklog(int size) {
 			backlog = size;
 		}
 
-		public string cR() {
+		public string GetLocalHost() {
 			return LocalHost;
 		}
 
-		public int y() {
+		public int GetState() {
 			return state;
 		}
 
 		/// <summary>1 starts listening, 3 stops.</summary>
-		public void I(int newState) {
+		public void SetState(int newState) {
 			if (newState == 1 && state != 1) {
 				if (UseSSL && (SSLCert == null || !SSLCert.HasPrivateKey)) throw new ErrorInfo(1501, "UseSSL needs an SSLCert with a private key.");
 				IPAddress address = string.IsNullOrEmpty(LocalHost) ? IPAddress.Any : IPAddress.Parse(LocalHost);
@@ -103,25 +103,25 @@ namespace CertificateSelector {
 				}
 				string id = Interlocked.Increment(ref lastId).ToString();
 				ConnectionBase connection = CreateClient(socket, id);
-				rz[id] = connection;
+				Connections[id] = connection;
 				connection.Begin(UseSSL ? SSLCert : null);
 			}
 		}
 
 		/// <summary>Stops listening and closes every connection.</summary>
 		public void Shutdown() {
-			I(3);
+			SetState(3);
 			ArrayList connections;
-			// Copied under the table's lock: a connection that closes meanwhile removes itself from rz.
-			lock (rz.SyncRoot) connections = new ArrayList(rz.Values);
+			// Copied under the table's lock: a connection that closes meanwhile removes itself from Connections.
+			lock (Connections.SyncRoot) connections = new ArrayList(Connections.Values);
 			foreach (object connection in connections) {
 				ReleaseConnection(connection);
 			}
 		}
 
 		/// <summary>The connection with this id, or null.</summary>
-		public ConnectionBase c(object id) {
-			return id == null ? null : (ConnectionBase) rz[id];
+		public ConnectionBase FindConnection(object id) {
+			return id == null ? null : (ConnectionBase) Connections[id];
 		}
 
 		protected internal abstract ConnectionBase CreateClient(Socket socket, string connectionId);

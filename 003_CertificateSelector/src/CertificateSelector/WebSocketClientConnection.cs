@@ -228,26 +228,26 @@ namespace CertificateSelector{
 		}
 
 		protected internal override String GetProperty(ConfigReader config){
-			if(config.J("StatusLine")){
-				if(config.G()) return vB();
-			}else if(config.J("TransferredData")) {
+			if(config.Is("StatusLine")){
+				if(config.IsRead()) return vB();
+			}else if(config.Is("TransferredData")) {
 				// TransferredData returns the raw bytes held by the base class, converted to a
 				// string.
-				if(config.G()) return ByteCodec.yu(vK());
-			}else if(config.J("MaxFrameSize")) {
-				if(config.G()) return "" + maxFrameSize;
-				maxFrameSize = config.T();
-			}else if(config.J("DisconnectStatusCode")) {
-				if(config.G()) return "" + disconnectStatusCode;
-				disconnectStatusCode = config.T();
-			}else if(config.J("DisconnectStatusDescription")) {
-				if(config.G()) return disconnectStatusDescription;
-				disconnectStatusDescription = config.e();
-			}else if(config.J("BufferMessage")) {
-				if(config.G()) return "" + bufferMessage;
-				bufferMessage = config.U();
-			}else if(config.J("URL")) {
-				if(config.G()) return "" + L();
+				if(config.IsRead()) return ByteCodec.yu(vK());
+			}else if(config.Is("MaxFrameSize")) {
+				if(config.IsRead()) return "" + maxFrameSize;
+				maxFrameSize = config.IntValue();
+			}else if(config.Is("DisconnectStatusCode")) {
+				if(config.IsRead()) return "" + disconnectStatusCode;
+				disconnectStatusCode = config.IntValue();
+			}else if(config.Is("DisconnectStatusDescription")) {
+				if(config.IsRead()) return disconnectStatusDescription;
+				disconnectStatusDescription = config.Value();
+			}else if(config.Is("BufferMessage")) {
+				if(config.IsRead()) return "" + bufferMessage;
+				bufferMessage = config.BoolValue();
+			}else if(config.Is("URL")) {
+				if(config.IsRead()) return "" + L();
 			}else{
 				return base.GetProperty(config);
 			}

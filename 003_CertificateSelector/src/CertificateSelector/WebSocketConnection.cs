@@ -14,8 +14,8 @@ namespace CertificateSelector {
 	/// </summary>
 	internal class WebSocketConnection : ConnectionBase, ICloneable {
 		private const int MaxRequestSize = 16384;
-		protected internal WebSocketServer Y;
-		protected internal string ags;
+		protected internal WebSocketServer server;
+		protected internal string connectionId;
 		private int state;
 		private readonly ByteQueue inBuffer = new ByteQueue();
 		private readonly WebSocketFrame inFrame = new WebSocketFrame();
@@ -25,8 +25,8 @@ namespace CertificateSelector {
 		private Timer closeTimer;
 
 		public WebSocketConnection(WebSocketServer server, Socket socket, string connectionId) : base(server, socket, null) {
-			Y = server;
-			ags = connectionId;
+			this.server = server;
+			this.connectionId = connectionId;
 			inFrame.RequireMask = true;
 		}
 
@@ -35,29 +35,29 @@ namespace CertificateSelector {
 		public int BytesSent { get; private set; }
 
 		/// <summary>The WebSocket is open.</summary>
-		public bool F() {
+		public bool IsOpen() {
 			return state == 1;
 		}
 
 		/// <summary>Sends a text message.</summary>
-		public void e(string text) {
+		public void SendText(string text) {
 			Send(1, Encoding.UTF8.GetBytes(text));
 		}
 
 		/// <summary>Sends a binary message.</summary>
-		public void gb(byte[] data) {
+		public void SendBinary(byte[] data) {
 			Send(2, data);
 		}
 
 		/// <summary>Sends the content of a file as a binary message.</summary>
-		public void P(string fileName) {
+		public void SendFile(string fileName) {
 			Send(2, File.ReadAllBytes(fileName));
 		}
 
 		private void Send(int opcode, byte[] data) {
 			if (state != 1) throw new ErrorInfo(1117, "Action impossible while not connected.");
 			BytesSent = 0;
-			SendFrame(new WebSocketFrame(13, opcode, false, data, 0, data.Length, Y.GetMaxFrameSize()));
+			SendFrame(new WebSocketFrame(13, opcode, false, data, 0, data.Length, server.GetMaxFrameSize()));
 			BytesSent = data.Length;
 		}
 
@@ -73,7 +73,7 @@ namespace CertificateSelector {
 		/// wait and WaitForCloseResponse the socket stays open for the client's reply (at most the
 		/// timeout); otherwise it closes at once.
 		/// </summary>
-		public void H(int code, string reason, bool wait) {
+		public void Close(int code, string reason, bool wait) {
 			if (state != 1) return;
 			closeCode = code < 0 ? 1000 : code;
 			closeReason = string.IsNullOrEmpty(reason) ? WebSocketFrame.CloseText(closeCode) : reason;
@@ -83,7 +83,7 @@ namespace CertificateSelector {
 			} catch (Exception) {
 				wait = false;
 			}
-			if (wait && Y.GetWaitForCloseResponse()) {
+			if (wait && server.GetWaitForCloseResponse()) {
 				closeTimer = new Timer(_ => CloseWithReason(closeCode, closeReason), null, (timeout > 0 ? timeout : 60) * 1000, Timeout.Infinite);
 			} else {
 				CloseWithReason(closeCode, closeReason);
@@ -98,19 +98,19 @@ namespace CertificateSelector {
 			}
 			if (closeTimer != null) closeTimer.Dispose();
 			SetConnected(false, false);
-			Y.HandleDisconnected(ags, code, reason);
+			server.HandleDisconnected(connectionId, code, reason);
 		}
 
 		protected internal virtual void EstablishForwardConnection() {
-			Y.RaiseConnected(ags);
+			server.RaiseConnected(connectionId);
 		}
 
 		protected internal virtual void ForwardOpenRequest(string requestUri, string requestHost, string requestOrigin, string[] subProtocols, string version, string extensions, int[] statusCode, string[] responseHeaders) {
-			Y.RaiseOpenRequest(ags, requestUri, requestHost, requestOrigin, subProtocols, version, extensions, statusCode, responseHeaders);
+			server.RaiseOpenRequest(connectionId, requestUri, requestHost, requestOrigin, subProtocols, version, extensions, statusCode, responseHeaders);
 		}
 
 		public virtual void ForwardDataToHost(int dataFormat, byte[] data, bool isFinal) {
-			Y.RaiseDataIn(ags, dataFormat, data, isFinal);
+			server.RaiseDataIn(connectionId, dataFormat, data, isFinal);
 		}
 
 		public object Clone() {
@@ -124,9 +124,9 @@ namespace CertificateSelector {
 				if (state == 0 && !Handshake()) return;
 				ReadFrames();
 			} catch (ErrorInfo e) {
-				Y.RaiseError(ags, e.Code, e.Message);
+				server.RaiseError(connectionId, e.Code, e.Message);
 				if (state == 0) CloseWithReason(e.Code, e.Message);
-				else H(e.Code >= 1000 && e.Code < 1012 ? e.Code : 1011, e.Message, false);
+				else Close(e.Code >= 1000 && e.Code < 1012 ? e.Code : 1011, e.Message, false);
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace CertificateSelector {
 		}
 
 		public override void NotifyError(int code, string description) {
-			Y.RaiseError(ags, code, description);
+			server.RaiseError(connectionId, code, description);
 		}
 
 		/// <summary>Handles the upgrade request once it is complete; true when the WebSocket opened.</summary>
@@ -177,11 +177,11 @@ namespace CertificateSelector {
 				+ (string.IsNullOrEmpty(subProtocols[0]) ? "" : "Sec-WebSocket-Protocol: " + subProtocols[0] + "\r\n") + extra + "\r\n";
 			Write(Encoding.ASCII.GetBytes(reply), 1);
 			RequestURI = request[1];
-			inFrame.MaxPayload = Y.GetMaxFrameSize();
+			inFrame.MaxPayload = server.GetMaxFrameSize();
 			state = 1;
 			EstablishForwardConnection();
-			if (F()) Y.RaiseReadyToSend(ags);
-			return F();
+			if (IsOpen()) server.RaiseReadyToSend(connectionId);
+			return IsOpen();
 		}
 
 		private static string Value(ArrayList headers, string name) {
@@ -203,7 +203,7 @@ namespace CertificateSelector {
 				read = inFrame.Parse(inBuffer.S(), 0);
 				inBuffer.o(0, read);
 				if (!(inFrame.IsComplete() || inFrame.IsFragment())) break;
-				if (!inFrame.IsComplete() && Y.GetBufferMessage()) continue;
+				if (!inFrame.IsComplete() && server.GetBufferMessage()) continue;
 				switch (inFrame.Opcode()) {
 					case 9:
 						byte[] ping = inFrame.Payload();

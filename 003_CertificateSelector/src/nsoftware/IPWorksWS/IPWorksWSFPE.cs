@@ -151,7 +151,7 @@ namespace CertificateSelector
 
   	private ForwardingServer Server()
   	{
-  		return (ForwardingServer) base.Y;
+  		return (ForwardingServer) base.server;
   	}
 
   	public override void CloseWithReason(int code, string reason)
@@ -177,10 +177,10 @@ namespace CertificateSelector
   		{
   			hostConnection.SetRemoteHost(forwardHost);
   			hostConnection.SetRemotePort(forwardPort);
-  			hostConnection.SetLocalHost(Server().cR());
+  			hostConnection.SetLocalHost(Server().GetLocalHost());
   			// The host side takes the same value the server supplies, so both sides of the relay
   			// share it.
-  			hostConnection.SetTimeout(((ServerInfo) Server()).J());
+  			hostConnection.SetTimeout(Server().GetDefaultTimeout());
   			// The base step runs only after this call returns, so a failed host connection never
   			// reaches it.
   			hostConnection.SetConnected(true, true);
@@ -188,8 +188,8 @@ namespace CertificateSelector
   		}
   		catch (System.Exception ex)
   		{
-  			Server().RaiseError(ags, 4201, "Unable to establish connection to forwarding host. " + GetErrorMessage(ex));
-  			this.H(1011, "", false);
+  			Server().RaiseError(connectionId, 4201, "Unable to establish connection to forwarding host. " + GetErrorMessage(ex));
+  			this.Close(1011, "", false);
   		}
   	}
 
@@ -200,7 +200,7 @@ namespace CertificateSelector
   		// One-element arrays let the event handler pass a new host and port back by reference.
   		forwardHosts = new string[] { forwardHost };
   		forwardPorts = new int[] { forwardPort };
-  		Server().RaiseOpenRequestWithHeaders(ags, requestUri, requestHost, requestOrigin, subProtocols, version, extensions, statusCode, responseHeaders, forwardHosts, forwardPorts);
+  		Server().RaiseOpenRequestWithHeaders(connectionId, requestUri, requestHost, requestOrigin, subProtocols, version, extensions, statusCode, responseHeaders, forwardHosts, forwardPorts);
   		// The handler may overwrite the one-element arrays, so the host and port it leaves there
   		// replace this connection's target, and EstablishForwardConnection reads these fields. Any
   		// other connection keeps the server-wide defaults it was built with.
@@ -212,7 +212,7 @@ namespace CertificateSelector
   	{
   		// Direction 0 marks client-to-host traffic. It is reported before the send, so handlers
   		// see the data even when the send then fails.
-  		Server().RaiseForwardDataIn(ags, data, 0);
+  		Server().RaiseForwardDataIn(connectionId, data, 0);
   		try
   		{
   			try
@@ -224,8 +224,8 @@ namespace CertificateSelector
   			{
   				// A failed send to the host is reported as 4203 and closes the client with 1011.
   				// The exception is not rethrown.
-  				Server().RaiseError(ags, 4203, "Send data to forwarding host failed. " + GetErrorMessage(ex));
-  				this.H(1011, "", false);
+  				Server().RaiseError(connectionId, 4203, "Send data to forwarding host failed. " + GetErrorMessage(ex));
+  				this.Close(1011, "", false);
   			}
   		}
   		finally
@@ -239,19 +239,19 @@ namespace CertificateSelector
   	public void ForwardDataToClient(byte[] data, bool isFinal)
   	{
   		// Direction 1 marks host-to-client traffic.
-  		Server().RaiseForwardDataIn(ags, data, 1);
+  		Server().RaiseForwardDataIn(connectionId, data, 1);
   		try
   		{
   			try
   			{
   				SetAcceptData(false);
-  				gb(data);
+  				SendBinary(data);
   			}
   			catch (System.Exception ex)
   			{
   				// A failed send to the client is reported as 4202 and closes the client with 1011.
-  				Server().RaiseError(ags, 4202, "Send data to WebSocket client error. " + GetErrorMessage(ex));
-  				this.H(1011, "", false);
+  				Server().RaiseError(connectionId, 4202, "Send data to WebSocket client error. " + GetErrorMessage(ex));
+  				this.Close(1011, "", false);
   			}
   		}
   		finally
@@ -263,11 +263,11 @@ namespace CertificateSelector
 
   	public void HandleRemoteClose(int code, string reason)
   	{
-  		// When the backend closes, the client is closed with 1001 only if F() holds. The backend's
+  		// When the backend closes, the client is closed with 1001 only if it is open. The backend's
   		// own code and reason are not passed on.
-  		if (F())
+  		if (IsOpen())
   		{
-  			this.H(1001, "", false);
+  			this.Close(1001, "", false);
   		}
   	}
 
@@ -354,7 +354,7 @@ namespace CertificateSelector
   		{
   			this.eventHandler = (ServerEventHandler) owner;
   		}
-  		k(60);
+  		SetDefaultTimeout(60);
   		// The server starts out not accepting clients.
   		SetAcceptMode(false);
   	}
@@ -363,12 +363,12 @@ namespace CertificateSelector
   	{
   		// Accept mode true maps to state 1 and false to state 3. IsRunning treats state 3 as
   		// stopped, so a new server reports not running.
-  		I(accept ? 1 : 3);
+  		SetState(accept ? 1 : 3);
   	}
 
   	public bool IsRunning()
   	{
-  		return y() != 3;
+  		return GetState() != 3;
   	}
 
   	public int GetMaxFrameSize()
@@ -388,19 +388,19 @@ namespace CertificateSelector
 
   	public void SendText(object connection, string text)
   	{
-  		this.GetConnection(connection).e(text);
+  		this.GetConnection(connection).SendText(text);
   	}
 
-  	public void SendMessage(object connection, string message)
+  	public void SendFile(object connection, string fileName)
   	{
-  		this.GetConnection(connection).P(message);
+  		this.GetConnection(connection).SendFile(fileName);
   	}
 
   	public void CloseConnection(object connection)
   	{
   		try
   		{
-  			this.GetConnection(connection).H(disconnectStatusCode, disconnectStatusDescription, true);
+  			this.GetConnection(connection).Close(disconnectStatusCode, disconnectStatusDescription, true);
   		}
   		finally
   		{
@@ -414,60 +414,60 @@ namespace CertificateSelector
   	protected internal override ConnectionBase CreateClient(System.Net.Sockets.Socket socket, string connectionId)
   	{
   		WebSocketConnection client = new WebSocketConnection(this, socket, connectionId);
-  		client.SetBufferSize(ry);
+  		client.SetBufferSize(ReceiveBufferSize);
   		return client;
   	}
 
   	/// <summary>
-  	/// Each setting acts as a getter when G() is true, returning its current value as a string.
+  	/// Each setting acts as a getter when IsRead() is true, returning its current value as a string.
   	/// Otherwise it stores the new value and returns "". Names not listed here go to the base
   	/// class.
   	/// </summary>
   	protected internal override string ApplySetting(ConfigReader setting)
   	{
-  		if (setting.J("DisconnectStatusCode"))
+  		if (setting.Is("DisconnectStatusCode"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return "" + disconnectStatusCode;
   			}
-  			disconnectStatusCode = setting.T();
+  			disconnectStatusCode = setting.IntValue();
   			return "";
   		}
-  		else if (setting.J("DisconnectStatusDescription"))
+  		else if (setting.Is("DisconnectStatusDescription"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return disconnectStatusDescription;
   			}
-  			disconnectStatusDescription = setting.e();
+  			disconnectStatusDescription = setting.Value();
   			return "";
   		}
-  		else if (setting.J("MaxFrameSize"))
+  		else if (setting.Is("MaxFrameSize"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return "" + maxFrameSize;
   			}
-  			maxFrameSize = setting.T();
+  			maxFrameSize = setting.IntValue();
   			return "";
   		}
-  		else if (setting.J("BufferMessage"))
+  		else if (setting.Is("BufferMessage"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return "" + bufferMessage;
   			}
-  			bufferMessage = setting.U();
+  			bufferMessage = setting.BoolValue();
   			return "";
   		}
-  		else if (setting.J("WaitForCloseResponse"))
+  		else if (setting.Is("WaitForCloseResponse"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return "" + waitForCloseResponse;
   			}
-  			waitForCloseResponse = setting.U();
+  			waitForCloseResponse = setting.BoolValue();
   			return "";
   		}
   		else
@@ -492,7 +492,7 @@ namespace CertificateSelector
 
   	private WebSocketConnection GetConnection(object connection)
   	{
-  		return (WebSocketConnection) c(connection);
+  		return (WebSocketConnection) FindConnection(connection);
   	}
 
   	public virtual void RaiseOpenRequest(string connectionId, string requestUri, string requestHost, string requestOrigin, string[] subProtocols, string version, string extensions, int[] statusCode, string[] responseHeaders)
@@ -506,7 +506,7 @@ namespace CertificateSelector
   	public virtual void RaiseConnected(string connectionId)
   	{
   		// The id is recorded before handlers run, so it is already listed when they see the event.
-  		this.u.Add(connectionId);
+  		this.OpenConnectionIds.Add(connectionId);
   		if (this.eventHandler != null)
   		{
   			this.eventHandler.FireConnected(connectionId);
@@ -525,13 +525,13 @@ namespace CertificateSelector
   	{
   		// Bookkeeping is cleared only for a known connection id. The Disconnected event fires
   		// either way.
-  		if (rz.ContainsKey(connectionId))
+  		if (Connections.ContainsKey(connectionId))
   		{
-  			if (this.u.Contains(connectionId))
+  			if (this.OpenConnectionIds.Contains(connectionId))
   			{
-  				this.u.H(connectionId);
+  				this.OpenConnectionIds.Remove(connectionId);
   			}
-  			rz.Remove(connectionId);
+  			Connections.Remove(connectionId);
   		}
   		if (this.eventHandler != null)
   		{
@@ -587,7 +587,7 @@ namespace CertificateSelector
   			forwardingHandler = (ForwardingEventHandler) owner;
   		}
   		// This runs after the base constructor, so it overrides what that constructor set up.
-  		bl(0);
+  		SetBacklog(0);
   	}
 
   	public string GetForwardHostName()
@@ -615,7 +615,7 @@ namespace CertificateSelector
   		// Each client is built with the server's current forward host and port. Changes made later
   		// do not affect existing connections.
   		ForwardingConnection client = new ForwardingConnection(this, socket, connectionId, this.forwardHostName, this.forwardHostPort);
-  		client.SetBufferSize(ry);
+  		client.SetBufferSize(ReceiveBufferSize);
   		return client;
   	}
 

@@ -68,16 +68,16 @@ namespace nsoftware.IPWorksWS {
 		}
 
 		private CertificateSelector.WebSocketConnection Engine() {
-			return (CertificateSelector.WebSocketConnection) server.engine.c(id);
+			return (CertificateSelector.WebSocketConnection) server.engine.FindConnection(id);
 		}
 
-		public bool Connected { get { CertificateSelector.WebSocketConnection c = Engine(); return c != null && c.F(); } }
+		public bool Connected { get { CertificateSelector.WebSocketConnection c = Engine(); return c != null && c.IsOpen(); } }
 
 		/// <summary>Setting it sends the text as a message.</summary>
 		public string DataToSend { set { server.Call(() => server.engine.SendText(id, value)); } }
 
 		/// <summary>Setting it sends the bytes as a binary message.</summary>
-		public byte[] DataToSendB { set { server.Call(() => Engine().gb(value)); } }
+		public byte[] DataToSendB { set { server.Call(() => Engine().SendBinary(value)); } }
 
 		/// <summary>Bytes of the last message sent.</summary>
 		public int BytesSent { get { return Engine().BytesSent; } }
@@ -94,7 +94,7 @@ namespace nsoftware.IPWorksWS {
 		}
 
 		public WSConnection this[string connectionId] {
-			get { return server.engine.c(connectionId) == null ? null : new WSConnection(server, connectionId); }
+			get { return server.engine.FindConnection(connectionId) == null ? null : new WSConnection(server, connectionId); }
 		}
 	}
 
@@ -133,7 +133,7 @@ namespace nsoftware.IPWorksWS {
 		}
 
 		public void SendFile(string connectionId, string fileName) {
-			Call(() => engine.SendMessage(connectionId, fileName));
+			Call(() => engine.SendFile(connectionId, fileName));
 		}
 
 		/// <summary>Closes the connection with a close handshake.</summary>
