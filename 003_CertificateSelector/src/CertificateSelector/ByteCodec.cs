@@ -6,27 +6,27 @@ namespace CertificateSelector {
 	/// <summary>Text, base64 and hash conversions used by the WebSocket handshake and frames.</summary>
 	internal static partial class ByteCodec {
 		/// <summary>UTF-8 bytes of a text.</summary>
-		public static byte[] yG(string text) {
+		public static byte[] Utf8Bytes(string text) {
 			return ToBytes(text);
 		}
 
 		/// <summary>Bytes read back as UTF-8 text ("" for null).</summary>
-		public static string yu(byte[] data) {
+		public static string Utf8Text(byte[] data) {
 			return ToText(data);
 		}
 
 		/// <summary>Base64 of the bytes.</summary>
-		public static string m(byte[] data) {
+		public static string Base64(byte[] data) {
 			return Convert.ToBase64String(data);
 		}
 
 		/// <summary>ASCII bytes of a text.</summary>
-		public static byte[] yB(string text) {
+		public static byte[] AsciiBytes(string text) {
 			return Encoding.ASCII.GetBytes(text);
 		}
 
 		/// <summary>Hash of the bytes; algorithm 7 is SHA-1.</summary>
-		public static byte[] B(int algorithm, byte[] data) {
+		public static byte[] Hash(int algorithm, byte[] data) {
 			if (algorithm != 7) throw new ErrorInfo(1100, "Unsupported hash algorithm: " + algorithm);
 			using (SHA1 sha = SHA1.Create()) {
 				return sha.ComputeHash(data);
@@ -34,7 +34,7 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>UTF-8 text of a slice of the bytes.</summary>
-		public static string N(byte[] data, int offset, int length) {
+		public static string Utf8Text(byte[] data, int offset, int length) {
 			return Encoding.UTF8.GetString(data, offset, length);
 		}
 	}

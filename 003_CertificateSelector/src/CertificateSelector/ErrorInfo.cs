@@ -16,24 +16,24 @@ namespace CertificateSelector {
 			this.code = code;
 		}
 
-		public ErrorInfo(Exception inner) : this(inner, 0, R(inner)) {}
+		public ErrorInfo(Exception inner) : this(inner, 0, MessageOf(inner)) {}
 
 		public int Code { get { return code; } }
 
 		/// <summary>Message text of this error.</summary>
-		public string B() {
+		public string Text() {
 			return Message;
 		}
 
 		/// <summary>Message text of any exception.</summary>
-		public static string R(Exception e) {
+		public static string MessageOf(Exception e) {
 			return e == null ? "" : e.Message;
 		}
 	}
 
 	/// <summary>Decodes bytes with a named charset; UTF-8 when none is named.</summary>
 	internal static class EncodingHelper {
-		public static string A(byte[] data, string charset) {
+		public static string Decode(byte[] data, string charset) {
 			if (data == null) return null;
 			return (string.IsNullOrEmpty(charset) ? System.Text.Encoding.UTF8 : System.Text.Encoding.GetEncoding(charset)).GetString(data);
 		}

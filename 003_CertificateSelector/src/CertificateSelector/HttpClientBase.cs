@@ -6,14 +6,14 @@ namespace CertificateSelector {
 	/// <summary>
 	/// An HTTP client over ConnectionBase: parses the URL, connects (TLS for the secure scheme),
 	/// sends the request with the headers WriteHandshakeHeaders adds, reads the status line and the
-	/// headers of the reply, then can hand the connection over to raw data (E).
+	/// headers of the reply, then can hand the connection over to raw data (BeginRawData).
 	/// </summary>
 	internal abstract class HttpClientBase : ConnectionBase {
 		/// <summary>Plain scheme names and the secure one.</summary>
-		protected internal string pl = "HTTP", lE = "HTTP", lg = "HTTPS";
+		protected internal string PlainScheme = "HTTP", AltPlainScheme = "HTTP", SecureScheme = "HTTPS";
 		/// <summary>Headers of the last reply (HttpHeader).</summary>
-		protected internal ArrayList pz = new ArrayList();
-		protected internal OwnerContext jq = new OwnerContext();
+		protected internal ArrayList ReplyHeaders = new ArrayList();
+		protected internal OwnerContext Context = new OwnerContext();
 		private int minorVersion = 1;
 		private bool keepOpen;
 		private string url = "";
@@ -26,53 +26,53 @@ namespace CertificateSelector {
 		public HttpClientBase(object owner, object context) : base(owner, context) {}
 
 		/// <summary>HTTP minor version of the request (1 for HTTP/1.1).</summary>
-		public void JI(int version) { minorVersion = version; }
+		public void SetMinorVersion(int version) { minorVersion = version; }
 
 		/// <summary>Keeps the connection open after the reply.</summary>
-		public void G(bool open) { keepOpen = open; }
+		public void SetKeepOpen(bool open) { keepOpen = open; }
 
-		public string L() { return url; }
+		public string GetUrl() { return url; }
 
-		public void Jk(string value) { url = value; }
+		public void SetUrl(string value) { url = value; }
 
 		/// <summary>Status line of the last reply.</summary>
-		public string vB() { return statusLine; }
+		public string GetStatusLine() { return statusLine; }
 
 		/// <summary>Raw bytes of the last reply's head.</summary>
-		public byte[] vK() { return transferred; }
+		public byte[] GetTransferredData() { return transferred; }
 
 		/// <summary>Bytes received after the reply's head.</summary>
-		public byte[] cP() { return rest; }
+		public byte[] GetRemainder() { return rest; }
 
 		/// <summary>Status code token of a status line.</summary>
-		public string JG(string line) {
+		public string StatusCodeToken(string line) {
 			string[] parts = line.Split(new[] { ' ' }, 3);
 			return parts.Length > 1 ? parts[1] : "";
 		}
 
 		/// <summary>Reason phrase of a status line.</summary>
-		public string JJ(string line) {
+		public string ReasonPhrase(string line) {
 			string[] parts = line.Split(new[] { ' ' }, 3);
 			return parts.Length > 2 ? parts[2] : "";
 		}
 
 		/// <summary>Hands the connection to raw data: starts receiving (delivery paused unless accept), pending bytes first.</summary>
-		public void E(bool accept, byte[] pending) {
+		public void BeginRawData(bool accept, byte[] pending) {
 			BeginReceiving(accept, pending);
 		}
 
 		/// <summary>Sends the GET request (method 1) and reads the reply's head.</summary>
-		public void JN(int method) {
+		public void SendRequest(int method) {
 			Uri uri;
 			if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) throw new ErrorInfo(101, "Invalid URL: " + url);
 			string scheme = uri.Scheme.ToUpperInvariant();
-			bool secure = scheme == lg;
-			if (!secure && scheme != pl && scheme != lE) throw new ErrorInfo(101, "Unsupported URL scheme: " + uri.Scheme);
+			bool secure = scheme == SecureScheme;
+			if (!secure && scheme != PlainScheme && scheme != AltPlainScheme) throw new ErrorInfo(101, "Unsupported URL scheme: " + uri.Scheme);
 			int port = uri.IsDefaultPort || uri.Port < 0 ? (secure ? 443 : 80) : uri.Port;
 			SetRemoteHost(uri.Host);
 			SetRemotePort(port);
 			SetUseTls(secure);
-			pz.Clear();
+			ReplyHeaders.Clear();
 			statusLine = "";
 			replyDone = false;
 			SetConnected(false, true);
@@ -91,15 +91,15 @@ namespace CertificateSelector {
 				Buffer.BlockCopy(buffer, 0, chunk, 0, n);
 				ReceiveData(chunk, false);
 			}
-			HttpHeader connection = HttpHeaders.I(pz, "Connection");
-			if (!keepOpen || (connection != null && connection.F().ToLower().IndexOf("close") >= 0)) SetConnected(false, false);
+			HttpHeader connection = HttpHeaders.Find(ReplyHeaders, "Connection");
+			if (!keepOpen || (connection != null && connection.Value().ToLower().IndexOf("close") >= 0)) SetConnected(false, false);
 		}
 
 		/// <summary>Gathers the reply's head and parses it once complete.</summary>
 		public override void ReceiveData(byte[] data, bool isLine) {
 			if (replyDone) return;
-			replyBuffer.L(data);
-			byte[] all = replyBuffer.S();
+			replyBuffer.Append(data);
+			byte[] all = replyBuffer.ToArray();
 			string text = Encoding.ASCII.GetString(all);
 			int end = text.IndexOf("\r\n\r\n", StringComparison.Ordinal);
 			if (end < 0) return;
@@ -107,8 +107,8 @@ namespace CertificateSelector {
 			Buffer.BlockCopy(all, 0, transferred, 0, end + 4);
 			rest = new byte[all.Length - end - 4];
 			Buffer.BlockCopy(all, end + 4, rest, 0, rest.Length);
-			replyBuffer.o(0, all.Length);
-			statusLine = HttpHeaders.Parse(text.Substring(0, end), pz);
+			replyBuffer.Remove(0, all.Length);
+			statusLine = HttpHeaders.Parse(text.Substring(0, end), ReplyHeaders);
 			replyDone = true;
 		}
 
@@ -138,7 +138,7 @@ namespace CertificateSelector {
 
 	/// <summary>Whether the owning component may block its caller.</summary>
 	internal sealed class OwnerContext {
-		public bool KK() {
+		public bool MayBlock() {
 			return true;
 		}
 	}
@@ -153,14 +153,14 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>The header's value.</summary>
-		public string F() {
+		public string Value() {
 			return value;
 		}
 	}
 
 	internal static class HttpHeaders {
 		/// <summary>The header with this name (case-insensitive), or null.</summary>
-		public static HttpHeader I(ArrayList headers, string name) {
+		public static HttpHeader Find(ArrayList headers, string name) {
 			foreach (HttpHeader h in headers) {
 				if (string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase)) return h;
 			}
@@ -180,7 +180,7 @@ namespace CertificateSelector {
 
 	internal static class HttpResponse {
 		/// <summary>The status code, or -1 when the token is not a number.</summary>
-		public static int J(string code) {
+		public static int ParseStatusCode(string code) {
 			int value;
 			return int.TryParse(code, out value) ? value : -1;
 		}
@@ -190,7 +190,7 @@ namespace CertificateSelector {
 	internal sealed class HeaderWriter {
 		private readonly StringBuilder text = new StringBuilder();
 
-		public HeaderWriter KO(string s) {
+		public HeaderWriter Append(string s) {
 			text.Append(s);
 			return this;
 		}

@@ -32,8 +32,8 @@ namespace CertificateSelector
             // Flags are 0 here, so replacement matching is case-sensitive, with no line options.
             RegexMatcher rx = new RegexMatcher(r);
             MatchSet t = rx.Match(x);
-            if(!t.I()) return x;
-            return t.o(a);
+            if(!t.HasMatch()) return x;
+            return t.ReplaceAll(a);
         }
     } // end class RegexMatcher
 }

@@ -11,16 +11,16 @@ namespace CertificateSelector {
 		protected internal Stream InnerStream;
 
 		/// <summary>Writes all the bytes.</summary>
-		public void Kh(byte[] data) {
+		public void Write(byte[] data) {
 			InnerStream.Write(data, 0, data.Length);
 		}
 
 		/// <summary>Reads up to count bytes; 0 at the end.</summary>
-		public int j(byte[] buffer, int offset, int count) {
+		public int Read(byte[] buffer, int offset, int count) {
 			return InnerStream.Read(buffer, offset, count);
 		}
 
-		public void KX() {
+		public void Close() {
 			InnerStream.Close();
 		}
 	}
@@ -37,26 +37,26 @@ namespace CertificateSelector {
 		private int count;
 
 		/// <summary>Appends the bytes.</summary>
-		public void L(byte[] data) {
+		public void Append(byte[] data) {
 			if (count + data.Length > buffer.Length) Array.Resize(ref buffer, Math.Max(buffer.Length * 2, count + data.Length));
 			Buffer.BlockCopy(data, 0, buffer, count, data.Length);
 			count += data.Length;
 		}
 
 		/// <summary>A copy of the queued bytes.</summary>
-		public byte[] S() {
+		public byte[] ToArray() {
 			byte[] copy = new byte[count];
 			Buffer.BlockCopy(buffer, 0, copy, 0, count);
 			return copy;
 		}
 
 		/// <summary>Removes n bytes at offset.</summary>
-		public void o(int offset, int n) {
+		public void Remove(int offset, int n) {
 			Buffer.BlockCopy(buffer, offset + n, buffer, offset, count - offset - n);
 			count -= n;
 		}
 
-		public int H() {
+		public int Count() {
 			return count;
 		}
 	}
@@ -72,12 +72,12 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>There is at least one match.</summary>
-		public bool I() {
+		public bool HasMatch() {
 			return matches.Count > 0;
 		}
 
 		/// <summary>The input with every match replaced ($1 and the like are expanded).</summary>
-		public string o(string replacement) {
+		public string ReplaceAll(string replacement) {
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			int at = 0;
 			foreach (Match m in matches) {
@@ -87,13 +87,13 @@ namespace CertificateSelector {
 			return sb.Append(input, at, input.Length - at).ToString();
 		}
 
-		/// <summary>I() and o() under the names App.Networking's PatternMatcher calls.</summary>
+		/// <summary>HasMatch() and ReplaceAll() under the names App.Networking's PatternMatcher calls.</summary>
 		public bool Success() {
-			return I();
+			return HasMatch();
 		}
 
 		public string ReplaceWith(string replacement) {
-			return o(replacement);
+			return ReplaceAll(replacement);
 		}
 	}
 

@@ -34,10 +34,10 @@ namespace CertificateSelector{
 			if(owner is WebSocketEventSink){
 				eventSink=(WebSocketEventSink)owner;
 			}
-			JI(1);
-			G(true);			
-			pl = lE = "WS";  
-			lg = "WSS";
+			SetMinorVersion(1);
+			SetKeepOpen(true);			
+			PlainScheme = AltPlainScheme = "WS";  
+			SecureScheme = "WSS";
 			Initialize();
 		}
 
@@ -58,13 +58,13 @@ namespace CertificateSelector{
 				if(state==1) throw new ErrorInfo(104, "Already connected. If you want to reconnect, close the current connection first.");
 				bytesSent=0;
 				state=0;
-				JI(1);
-				G(true);
-				JN(1);
+				SetMinorVersion(1);
+				SetKeepOpen(true);
+				SendRequest(1);
 				// The status code and description are both parsed from the HTTP status line of the
 				// upgrade response. A code other than 101 means the server refused the upgrade.
-				int iStatusCode=HttpResponse.J(JG(vB()));
-				String sDescription=JJ(vB());
+				int iStatusCode=HttpResponse.ParseStatusCode(StatusCodeToken(GetStatusLine()));
+				String sDescription=ReasonPhrase(GetStatusLine());
 				if(iStatusCode==101){
 					if(!ValidateHandshake()){
 						// If the handshake fails, 1002 is reported and sent as the close code. The
@@ -77,7 +77,7 @@ namespace CertificateSelector{
 						SendFrame(WebSocketFrame.CloseFrame(13, iStatusCode, sDescription, true));
 						state=2;
 					}else{
-						E(false, cP());
+						BeginRawData(false, GetRemainder());
 						NotifyConnectionStatus("Websocket connection complete.", 0, "OK", "");
 						NotifyConnected(0, "OK");
 						// The state is set to open before the ready-to-send notification, because
@@ -106,7 +106,7 @@ namespace CertificateSelector{
 					try{
 						SendFrame(WebSocketFrame.CloseFrame(13, closeCode, closeReason, true));
 					}catch(ErrorInfo e){
-						throw new ErrorInfo(4002, e.B());
+						throw new ErrorInfo(4002, e.Text());
 					}
 
 					// This loop pumps events until the peer's close frame arrives (ReceiveData
@@ -199,7 +199,7 @@ namespace CertificateSelector{
 
 		/*Connects the component to a remote host.*/
 		public void Connect(String sURL){
-			Jk(sURL);
+			SetUrl(sURL);
 			Run(true);
 		}
 
@@ -217,7 +217,7 @@ namespace CertificateSelector{
 			}
 			bytesSent=0;
 			
-			message = ByteCodec.yG(sMessage);
+			message = ByteCodec.Utf8Bytes(sMessage);
 			SendFrame(new WebSocketFrame(13, 1, true, message, 0, message.Length, maxFrameSize));
 			bytesSent = message.Length;
 		}
@@ -229,11 +229,11 @@ namespace CertificateSelector{
 
 		protected internal override String GetProperty(ConfigReader config){
 			if(config.Is("StatusLine")){
-				if(config.IsRead()) return vB();
+				if(config.IsRead()) return GetStatusLine();
 			}else if(config.Is("TransferredData")) {
 				// TransferredData returns the raw bytes held by the base class, converted to a
 				// string.
-				if(config.IsRead()) return ByteCodec.yu(vK());
+				if(config.IsRead()) return ByteCodec.Utf8Text(GetTransferredData());
 			}else if(config.Is("MaxFrameSize")) {
 				if(config.IsRead()) return "" + maxFrameSize;
 				maxFrameSize = config.IntValue();
@@ -247,7 +247,7 @@ namespace CertificateSelector{
 				if(config.IsRead()) return "" + bufferMessage;
 				bufferMessage = config.BoolValue();
 			}else if(config.Is("URL")) {
-				if(config.IsRead()) return "" + L();
+				if(config.IsRead()) return "" + GetUrl();
 			}else{
 				return base.GetProperty(config);
 			}
@@ -257,19 +257,19 @@ namespace CertificateSelector{
 		protected internal override void Initialize(){}
 
 		protected internal override void WriteHandshakeHeaders(HeaderWriter writer){
-			writer.KO("Upgrade: websocket").KO("\r\n");
-			writer.KO("Connection: Upgrade").KO("\r\n");
+			writer.Append("Upgrade: websocket").Append("\r\n");
+			writer.Append("Connection: Upgrade").Append("\r\n");
 			// A new random 16-byte key is generated for each handshake and kept so that
 			// ValidateHandshake can check the server's accept value against it.
-			webSocketKey=ByteCodec.m(RandomSource.Bytes(16));
-			writer.KO("Sec-WebSocket-Key: "+webSocketKey).KO("\r\n");
-			writer.KO("Sec-WebSocket-Version: "+13).KO("\r\n");
+			webSocketKey=ByteCodec.Base64(RandomSource.Bytes(16));
+			writer.Append("Sec-WebSocket-Key: "+webSocketKey).Append("\r\n");
+			writer.Append("Sec-WebSocket-Version: "+13).Append("\r\n");
 			if(!IsEmpty(subProtocol)){
-				writer.KO("Sec-WebSocket-Protocol: "+subProtocol).KO("\r\n");
+				writer.Append("Sec-WebSocket-Protocol: "+subProtocol).Append("\r\n");
 			}
 			// When no origin is set, the literal text "null" is sent, so the Origin header is
 			// always present.
-			writer.KO("Origin: "+ (IsEmpty(origin) ? "null" : origin)).KO("\r\n");
+			writer.Append("Origin: "+ (IsEmpty(origin) ? "null" : origin)).Append("\r\n");
 		}
 
 		public override void ReceiveData(byte[] barrData, bool bEOL){
@@ -288,11 +288,11 @@ namespace CertificateSelector{
 					// Incoming bytes are added to the buffer, and as many frames as possible are
 					// parsed from it. Bytes the parser consumes are removed, and an incomplete
 					// frame stays in the buffer until more data arrives.
-					inBuffer.L(barrData);
+					inBuffer.Append(barrData);
 					iRead=0;
 					do{
-						iRead = inFrame.Parse(inBuffer.S(), 0);
-						inBuffer.o(0, iRead);
+						iRead = inFrame.Parse(inBuffer.ToArray(), 0);
+						inBuffer.Remove(0, iRead);
 
 						// The loop stops when the frame is neither finished nor a usable fragment,
 						// meaning more bytes are needed.
@@ -331,7 +331,7 @@ namespace CertificateSelector{
 										// big-endian code followed by an optional reason. For
 										// example, the bytes 03 E8 give code 1000.
 										closeCode=(int)WebSocketFrame.ReadBigEndian(barrTemp2, 0, 2);
-										closeReason=ByteCodec.N(barrTemp2, 2, barrTemp2.Length-2);
+										closeReason=ByteCodec.Utf8Text(barrTemp2, 2, barrTemp2.Length-2);
 										if(IsEmpty(closeReason)){
 											closeReason=WebSocketFrame.CloseText(closeCode);
 										}
@@ -364,7 +364,7 @@ namespace CertificateSelector{
 								if(inFrame.Opcode()!=10){
 									try{
 										if(messageStream!=null){
-											messageStream.Kh(barrPayload);
+											messageStream.Write(barrPayload);
 										}
 									}catch(Exception e){
 										exception=e;
@@ -383,7 +383,7 @@ namespace CertificateSelector{
 						}else{
 							inFrame.ResetFragment();
 						}
-					}while(iRead>0 && inBuffer.H()>0);
+					}while(iRead>0 && inBuffer.Count()>0);
 					break;
 				}
 			}catch(Exception e){
@@ -405,7 +405,7 @@ namespace CertificateSelector{
 			try{
 				// Streaming needs blocking behaviour, because each chunk is written before the
 				// next read reuses the same buffer.
-				if(jq.KK()==false && GetTimeout()==0){
+				if(Context.MayBlock()==false && GetTimeout()==0){
 					throw new ErrorInfo(702, "This operation cannot be performed in a non-blocking manner.");
 				}
 				barrBuffer=new byte[maxFrameSize];
@@ -424,7 +424,7 @@ namespace CertificateSelector{
 					break;
 				}
 				bytesSent = 0;
-				while((iRead=stream.j(barrBuffer, 0, barrBuffer.Length))>0){
+				while((iRead=stream.Read(barrBuffer, 0, barrBuffer.Length))>0){
 					lock(SyncRoot){
 						// Each chunk is sent one read late. This lets the last chunk be recognised
 						// and marked as final. Every frame after the first carries opcode 0
@@ -450,52 +450,52 @@ namespace CertificateSelector{
 				}
 			}
 			catch(IOException e){
-				throw new ErrorInfo(305, "Cannot read from stream: "+ErrorInfo.R(e));
+				throw new ErrorInfo(305, "Cannot read from stream: "+ErrorInfo.MessageOf(e));
 			}finally{
 				try{
 					// The stream is closed even if sending fails. Errors during closing are
 					// swallowed so they do not hide the original exception.
-					if(bClose && stream != null) stream.KX();
+					if(bClose && stream != null) stream.Close();
 				}catch(IOException){}
 			}
 		}
 
 		private bool ValidateHandshake(){
-			HttpHeader header = HttpHeaders.I(pz, "Upgrade");
+			HttpHeader header = HttpHeaders.Find(ReplyHeaders, "Upgrade");
 			String sTempHeader;
 			byte[] barrEncodedMD5;
 
 			if(header == null) return false;
 			// Upgrade and Connection are matched case-insensitively as substrings, so values such
 			// as "keep-alive, Upgrade" are accepted.
-			sTempHeader = header.F().ToLower();
+			sTempHeader = header.Value().ToLower();
 			if(sTempHeader.IndexOf("websocket") < 0) return false;
 
-			header = HttpHeaders.I(pz, "Connection");
+			header = HttpHeaders.Find(ReplyHeaders, "Connection");
 			if(header == null) return false;
-			sTempHeader = header.F().ToLower();
+			sTempHeader = header.Value().ToLower();
 			if(sTempHeader.IndexOf("upgrade") < 0) return false;
 
 			// The expected accept value is the base64 encoding of the SHA-1 hash (hash type 7) of
 			// the key concatenated with the RFC 6455 GUID.
-			barrEncodedMD5 = ByteCodec.yB(webSocketKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
-			barrEncodedMD5=ByteCodec.B(7, barrEncodedMD5);
+			barrEncodedMD5 = ByteCodec.AsciiBytes(webSocketKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
+			barrEncodedMD5=ByteCodec.Hash(7, barrEncodedMD5);
 
-			header = HttpHeaders.I(pz, "Sec-WebSocket-Accept");
+			header = HttpHeaders.Find(ReplyHeaders, "Sec-WebSocket-Accept");
 			if(header == null) return false;
-			sTempHeader = header.F().ToLower();
+			sTempHeader = header.Value().ToLower();
 
-			if(sTempHeader.IndexOf(ByteCodec.m(barrEncodedMD5).ToLower()) < 0) return false;
+			if(sTempHeader.IndexOf(ByteCodec.Base64(barrEncodedMD5).ToLower()) < 0) return false;
 
-			header = HttpHeaders.I(pz, "Sec-WebSocket-Protocol");
+			header = HttpHeaders.Find(ReplyHeaders, "Sec-WebSocket-Protocol");
 			if(header!=null){
-				sTempHeader = header.F().ToLower();
+				sTempHeader = header.Value().ToLower();
 				// A subprotocol returned by the server must appear within the requested value. The
 				// server's spelling then replaces the stored subprotocol.
 				if(IsEmpty(subProtocol) || subProtocol.ToLower().IndexOf(sTempHeader) < 0){
 					return false;
 				}
-				subProtocol = header.F();
+				subProtocol = header.Value();
 			}
 			return true;
 		}
@@ -525,7 +525,7 @@ namespace CertificateSelector{
 					}catch(Exception e){
 						exception = e;
 						SetConnected(false, false);
-						message = "Error sending packet: " + ErrorInfo.R(exception);
+						message = "Error sending packet: " + ErrorInfo.MessageOf(exception);
 						throw new ErrorInfo(exception, 4001, message);
 					}
 				}
@@ -536,7 +536,7 @@ namespace CertificateSelector{
 						}catch(Exception e){
 							exception = e;
 							SetConnected(false, false);
-							message = "Error sending packet: " + ErrorInfo.R(exception);
+							message = "Error sending packet: " + ErrorInfo.MessageOf(exception);
 							throw new ErrorInfo(exception, 4001, message);
 						}
 					}

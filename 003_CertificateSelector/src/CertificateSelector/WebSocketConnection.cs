@@ -119,7 +119,7 @@ namespace CertificateSelector {
 
 		public override void ReceiveData(byte[] data, bool isLine) {
 			if (state == 3) return;
-			inBuffer.L(data);
+			inBuffer.Append(data);
 			try {
 				if (state == 0 && !Handshake()) return;
 				ReadFrames();
@@ -141,14 +141,14 @@ namespace CertificateSelector {
 
 		/// <summary>Handles the upgrade request once it is complete; true when the WebSocket opened.</summary>
 		private bool Handshake() {
-			byte[] all = inBuffer.S();
+			byte[] all = inBuffer.ToArray();
 			string head = Encoding.ASCII.GetString(all);
 			int end = head.IndexOf("\r\n\r\n", StringComparison.Ordinal);
 			if (end < 0) {
 				if (all.Length > MaxRequestSize) Refuse(400, "Bad Request", "");
 				return false;
 			}
-			inBuffer.o(0, end + 4);
+			inBuffer.Remove(0, end + 4);
 			ArrayList headers = new ArrayList();
 			string[] request = HttpHeaders.Parse(head.Substring(0, end), headers).Split(' ');
 			string version = Value(headers, "Sec-WebSocket-Version");
@@ -172,7 +172,7 @@ namespace CertificateSelector {
 				Refuse(statusCode[0], "Refused", extra);
 				return false;
 			}
-			string accept = ByteCodec.m(ByteCodec.B(7, ByteCodec.yB(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+			string accept = ByteCodec.Base64(ByteCodec.Hash(7, ByteCodec.AsciiBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
 			string reply = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n"
 				+ (string.IsNullOrEmpty(subProtocols[0]) ? "" : "Sec-WebSocket-Protocol: " + subProtocols[0] + "\r\n") + extra + "\r\n";
 			Write(Encoding.ASCII.GetBytes(reply), 1);
@@ -185,8 +185,8 @@ namespace CertificateSelector {
 		}
 
 		private static string Value(ArrayList headers, string name) {
-			HttpHeader header = HttpHeaders.I(headers, name);
-			return header == null ? "" : header.F();
+			HttpHeader header = HttpHeaders.Find(headers, name);
+			return header == null ? "" : header.Value();
 		}
 
 		private void Refuse(int status, string text, string headers) {
@@ -200,8 +200,8 @@ namespace CertificateSelector {
 		private void ReadFrames() {
 			int read;
 			do {
-				read = inFrame.Parse(inBuffer.S(), 0);
-				inBuffer.o(0, read);
+				read = inFrame.Parse(inBuffer.ToArray(), 0);
+				inBuffer.Remove(0, read);
 				if (!(inFrame.IsComplete() || inFrame.IsFragment())) break;
 				if (!inFrame.IsComplete() && server.GetBufferMessage()) continue;
 				switch (inFrame.Opcode()) {
@@ -218,7 +218,7 @@ namespace CertificateSelector {
 						}
 						byte[] payload = inFrame.Payload();
 						int code = payload.Length >= 2 ? (int) WebSocketFrame.ReadBigEndian(payload, 0, 2) : 1005;
-						string reason = payload.Length > 2 ? ByteCodec.N(payload, 2, payload.Length - 2) : WebSocketFrame.CloseText(code);
+						string reason = payload.Length > 2 ? ByteCodec.Utf8Text(payload, 2, payload.Length - 2) : WebSocketFrame.CloseText(code);
 						state = 2;
 						try {
 							SendFrame(WebSocketFrame.CloseFrame(13, code == 1005 ? 1000 : code, reason, false));
@@ -232,7 +232,7 @@ namespace CertificateSelector {
 				}
 				if (inFrame.IsComplete()) inFrame.Reset();
 				else inFrame.ResetFragment();
-			} while (read > 0 && inBuffer.H() > 0 && state != 3);
+			} while (read > 0 && inBuffer.Count() > 0 && state != 3);
 		}
 	}
 }

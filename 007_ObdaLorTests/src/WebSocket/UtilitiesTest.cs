@@ -37,8 +37,8 @@ namespace ObdaLor.Tests.WebSocket
 
         private static void Write(FileWriter writer, string text)
         {
-            writer.Kh(System.Text.Encoding.ASCII.GetBytes(text));
-            writer.KX();
+            writer.Write(System.Text.Encoding.ASCII.GetBytes(text));
+            writer.Close();
         }
 
         [Test]

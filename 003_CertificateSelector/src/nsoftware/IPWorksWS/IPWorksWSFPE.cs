@@ -36,7 +36,7 @@ public class CertmgrCertChainEventArgs : System.EventArgs
     /// <summary>
     /// The text is decoded from the bytes with Charset each time it is read, and is not cached.
     /// </summary>
-    public string CertEncoded { get {return CertificateSelector.EncodingHelper.A(CertEncodedB, Charset);} }
+    public string CertEncoded { get {return CertificateSelector.EncodingHelper.Decode(CertEncodedB, Charset);} }
 
     internal string _CertSubject = null;
     public string CertSubject { get{return _CertSubject;} }
@@ -64,7 +64,7 @@ public class CertmgrCertListEventArgs : System.EventArgs
     /// <summary>
     /// The text is decoded from the bytes with Charset each time it is read.
     /// </summary>
-    public string CertEncoded { get {return CertificateSelector.EncodingHelper.A(CertEncodedB, Charset);} }
+    public string CertEncoded { get {return CertificateSelector.EncodingHelper.Decode(CertEncodedB, Charset);} }
 
     internal string _CertSubject = null;
     public string CertSubject { get{return _CertSubject;} }

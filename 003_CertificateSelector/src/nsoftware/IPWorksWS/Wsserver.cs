@@ -35,7 +35,7 @@ namespace nsoftware.IPWorksWS {
 		public byte[] TextB { get { return _TextB; } }
 
 		/// <summary>The text is decoded from the bytes (UTF-8) each time it is read.</summary>
-		public string Text { get { return EncodingHelper.A(TextB, null); } }
+		public string Text { get { return EncodingHelper.Decode(TextB, null); } }
 
 		/// <summary>The data ends the message.</summary>
 		internal bool _EOM = false;
