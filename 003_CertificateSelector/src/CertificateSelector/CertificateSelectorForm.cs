@@ -962,7 +962,7 @@ namespace CertificateSelector {
       AcceptButton = OkButton;
       CancelButton = CancelDialogButton;
       ClientSize = new System.Drawing.Size(612, 369);
-      Controls.Add((Control) MainTabs);
+      Controls.Add(MainTabs);
       Controls.Add(OkButton);
       Controls.Add(this.ClearButton);
       Controls.Add(CancelDialogButton);

@@ -367,8 +367,7 @@ namespace CertificateSelector{
 											messageStream.Write(barrPayload);
 										}
 									}catch(Exception e){
-										exception=e;
-										ReportError(exception);
+										ReportError(e);
 									}
 								}
 								if(barrPayload!=null && barrPayload.Length>0){
@@ -502,7 +501,6 @@ namespace CertificateSelector{
 
 		private void SendFrame(WebSocketFrame fPacket){
 			Exception exception;
-			string message;
 			int iFrame;
 
 			if(fPacket == null) return;
@@ -525,8 +523,7 @@ namespace CertificateSelector{
 					}catch(Exception e){
 						exception = e;
 						SetConnected(false, false);
-						message = "Error sending packet: " + ErrorInfo.MessageOf(exception);
-						throw new ErrorInfo(exception, 4001, message);
+						throw new ErrorInfo(exception, 4001, "Error sending packet: " + ErrorInfo.MessageOf(exception));
 					}
 				}
 				for(iFrame=0; iFrame < fPacket.ContinuationCount(); iFrame++){
@@ -536,8 +533,7 @@ namespace CertificateSelector{
 						}catch(Exception e){
 							exception = e;
 							SetConnected(false, false);
-							message = "Error sending packet: " + ErrorInfo.MessageOf(exception);
-							throw new ErrorInfo(exception, 4001, message);
+							throw new ErrorInfo(exception, 4001, "Error sending packet: " + ErrorInfo.MessageOf(exception));
 						}
 					}
 				}
