@@ -16,24 +16,24 @@ namespace CertificateSelector {
 			this.code = code;
 		}
 
-		public ErrorInfo(Exception inner) : this(inner, 0, R(inner)) {}
+		public ErrorInfo(Exception inner) : this(inner, 0, MessageOf(inner)) {}
 
 		public int Code { get { return code; } }
 
 		/// <summary>Message text of this error.</summary>
-		public string B() {
+		public string Text() {
 			return Message;
 		}
 
 		/// <summary>Message text of any exception.</summary>
-		public static string R(Exception e) {
+		public static string MessageOf(Exception e) {
 			return e == null ? "" : e.Message;
 		}
 	}
 
 	/// <summary>Decodes bytes with a named charset; UTF-8 when none is named.</summary>
 	internal static class EncodingHelper {
-		public static string A(byte[] data, string charset) {
+		public static string Decode(byte[] data, string charset) {
 			if (data == null) return null;
 			return (string.IsNullOrEmpty(charset) ? System.Text.Encoding.UTF8 : System.Text.Encoding.GetEncoding(charset)).GetString(data);
 		}
@@ -55,24 +55,24 @@ namespace CertificateSelector {
 		public string Name { get { return name; } }
 
 		/// <summary>The setting has this name (case-insensitive).</summary>
-		public bool J(string settingName) {
+		public bool Is(string settingName) {
 			return string.Equals(name, settingName, StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>True when the request reads the setting, false when it sets a value.</summary>
-		public bool G() {
+		public bool IsRead() {
 			return get;
 		}
 
-		public int T() {
+		public int IntValue() {
 			return int.Parse(value);
 		}
 
-		public string e() {
+		public string Value() {
 			return value;
 		}
 
-		public bool U() {
+		public bool BoolValue() {
 			return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
 		}
 	}

@@ -1,615 +1,238 @@
 using System;
+using System.Collections;
 using System.IO;
-using System.Reflection;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 
-using CertificateSelector;
-namespace CertificateSelector{
+namespace CertificateSelector {
 	/// <summary>
-	/// Client side of a WebSocket connection. The field state takes these values: 0 while the
-	/// handshake is running, 1 when open, 2 while closing, and 3 when closed. It starts at 3, so a
-	/// new instance counts as disconnected.
+	/// Server side of a WebSocket connection: reads the client's HTTP upgrade request, answers it
+	/// (101 with Sec-WebSocket-Accept, or the status the owner chose), then exchanges frames. Client
+	/// frames must be masked and within MaxFrameSize; pings get pongs; a close frame is answered and
+	/// ends the connection with its code. state: 0 handshake, 1 open, 2 closing, 3 closed.
 	/// </summary>
-	internal sealed class WebSocketClientConnection : HttpClientBase{
-		private WebSocketEventSink eventSink = null;
-		private int state=3;
-		private int frameType=0;
-		private String origin = "";
-		private String subProtocol = "";
-		private int maxFrameSize = 131072;
-		private WebSocketFrame inFrame = new WebSocketFrame();
-		private ByteQueue inBuffer = new ByteQueue();
-		private bool sending = false;
-		private int closeCode=1000;
-		private String closeReason=WebSocketFrame.T(1000);
-		private int disconnectStatusCode=-1;
-		private String disconnectStatusDescription="";
-		private String webSocketKey="";
-		private MessageStream messageStream=null;
-		private bool bufferMessage=false;
-		private int bytesSent=0;
+	internal class WebSocketConnection : ConnectionBase, ICloneable {
+		private const int MaxRequestSize = 16384;
+		protected internal WebSocketServer server;
+		protected internal string connectionId;
+		private int state;
+		private readonly ByteQueue inBuffer = new ByteQueue();
+		private readonly WebSocketFrame inFrame = new WebSocketFrame();
+		private readonly object closeLock = new object();
+		private int closeCode = 1000;
+		private string closeReason = "";
+		private Timer closeTimer;
 
-		public WebSocketClientConnection(Object owner, Object context):base(owner,context){
-			if(owner is WebSocketEventSink){
-				eventSink=(WebSocketEventSink)owner;
+		public WebSocketConnection(WebSocketServer server, Socket socket, string connectionId) : base(server, socket, null) {
+			this.server = server;
+			this.connectionId = connectionId;
+			inFrame.RequireMask = true;
+		}
+
+		public string RequestURI { get; private set; }
+
+		public int BytesSent { get; private set; }
+
+		/// <summary>The WebSocket is open.</summary>
+		public bool IsOpen() {
+			return state == 1;
+		}
+
+		/// <summary>Sends a text message.</summary>
+		public void SendText(string text) {
+			Send(1, Encoding.UTF8.GetBytes(text));
+		}
+
+		/// <summary>Sends a binary message.</summary>
+		public void SendBinary(byte[] data) {
+			Send(2, data);
+		}
+
+		/// <summary>Sends the content of a file as a binary message.</summary>
+		public void SendFile(string fileName) {
+			Send(2, File.ReadAllBytes(fileName));
+		}
+
+		private void Send(int opcode, byte[] data) {
+			if (state != 1) throw new ErrorInfo(1117, "Action impossible while not connected.");
+			BytesSent = 0;
+			SendFrame(new WebSocketFrame(13, opcode, false, data, 0, data.Length, server.GetMaxFrameSize()));
+			BytesSent = data.Length;
+		}
+
+		private void SendFrame(WebSocketFrame frame) {
+			lock (SyncRoot) {
+				Write(frame.Serialize(), 1);
+				for (int i = 0; i < frame.ContinuationCount(); i++) Write(frame.Continuation(i).Serialize(), 1);
 			}
-			JI(1);
-			G(true);			
-			pl = lE = "WS";  
-			lg = "WSS";
-			Initialize();
 		}
 
 		/// <summary>
-		/// During the handshake (state 0) only the socket is checked. After that, the connection
-		/// also has to be in the open state.
+		/// Starts the close handshake: -1 means 1000 and an empty reason the code's standard text. With
+		/// wait and WaitForCloseResponse the socket stays open for the client's reply (at most the
+		/// timeout); otherwise it closes at once.
 		/// </summary>
-		public bool IsConnected(){
-			if (state==0)
-				return cM();
-			else
-				return cM() && state==1;
-		}
-
-		/*Connects to or disconnects from the websocket server.*/
-		public void Run(bool bConnect){
-			if(bConnect){
-				if(state==1) throw new ErrorInfo(104, "Already connected. If you want to reconnect, close the current connection first.");
-				bytesSent=0;
-				state=0;
-				JI(1);
-				G(true);
-				JN(1);
-				// The status code and description are both parsed from the HTTP status line of the
-				// upgrade response. A code other than 101 means the server refused the upgrade.
-				int iStatusCode=HttpResponse.J(JG(vB()));
-				String sDescription=JJ(vB());
-				if(iStatusCode==101){
-					if(!ValidateHandshake()){
-						// If the handshake fails, 1002 is reported and sent as the close code. The
-						// state moves to closing, not closed, so the server's close reply can
-						// still be processed.
-						iStatusCode=1002;
-						sDescription=WebSocketFrame.T(1002);
-						NotifyError(4003, "Invalid handshake packet.");
-						NotifyConnectionStatus("Websocket connection broken.", iStatusCode, sDescription, "");
-						SendFrame(WebSocketFrame.u(13, iStatusCode, sDescription, true));
-						state=2;
-					}else{
-						E(false, cP());
-						NotifyConnectionStatus("Websocket connection complete.", 0, "OK", "");
-						NotifyConnected(0, "OK");
-						// The state is set to open before the ready-to-send notification, because
-						// NotifyReadyToSend returns early unless the state is 1.
-						state=1;
-						gc(true);
-						NotifyReadyToSend();
-					}
-				}else{
-					state=3;
-					NotifyConnectionStatus("Websocket connection broken.", iStatusCode, sDescription, "");
-				}
-			}else{
-				// Closing is ignored unless the connection is open. This makes a repeated Close,
-				// or a Close before connecting, do nothing.
-				if(state!=1) return;
-				state=2;
-				try{
-					// DisconnectStatusCode and DisconnectStatusDescription are used once and then
-					// reset. A value of -1 or an empty description falls back to 1000 and its
-					// standard text.
-					closeCode=disconnectStatusCode>-1 ? disconnectStatusCode : 1000;
-					closeReason=IsEmpty(disconnectStatusDescription) ? WebSocketFrame.T(closeCode) : disconnectStatusDescription;
-					disconnectStatusCode=-1;
-					disconnectStatusDescription="";
-					try{
-						SendFrame(WebSocketFrame.u(13, closeCode, closeReason, true));
-					}catch(ErrorInfo e){
-						throw new ErrorInfo(4002, e.B());
-					}
-
-					// This loop pumps events until the peer's close frame arrives (ReceiveData
-					// then sets state 3) or the socket drops. The finally block always leaves the
-					// state closed, even if sending fails.
-					while(cM() && state==2){
-						CN();
-						((NetworkConnection)this).J();
-					}
-				}finally{
-					state=3;
-				}
+		public void Close(int code, string reason, bool wait) {
+			if (state != 1) return;
+			closeCode = code < 0 ? 1000 : code;
+			closeReason = string.IsNullOrEmpty(reason) ? WebSocketFrame.CloseText(closeCode) : reason;
+			state = 2;
+			try {
+				SendFrame(WebSocketFrame.CloseFrame(13, closeCode, closeReason, false));
+			} catch (Exception) {
+				wait = false;
+			}
+			if (wait && server.GetWaitForCloseResponse()) {
+				closeTimer = new Timer(_ => CloseWithReason(closeCode, closeReason), null, (timeout > 0 ? timeout : 60) * 1000, Timeout.Infinite);
+			} else {
+				CloseWithReason(closeCode, closeReason);
 			}
 		}
 
-		/*Returns the message type used when sending data*/
-		public int GetFrameType(){
-			return frameType;
-		}
-
-		/*Specifies the message type used when sending data*/
-		public void SetFrameType(int iFrameType){
-			frameType = iFrameType;
-		}
-
-		/*Sends an array of bytes to the host as a websocket message.*/
-		public override void SendBinary(byte[] barrMessage, int iOffset, int iLen){
-			// A null or empty array returns without sending anything. The length check uses the
-			// whole array, not iLen, so a non-empty array with iLen 0 still sends an empty frame.
-			if(barrMessage == null || barrMessage.Length==0) return;
-			if(state!=1){
-				throw new ErrorInfo(1117, "Action impossible while not connected.");
+		/// <summary>Closes the socket and reports the connection gone, once.</summary>
+		public virtual void CloseWithReason(int code, string reason) {
+			lock (closeLock) {
+				if (state == 3) return;
+				state = 3;
 			}
+			if (closeTimer != null) closeTimer.Dispose();
+			SetConnected(false, false);
+			server.HandleDisconnected(connectionId, code, reason);
+		}
 
-			int iMessageType=2;
+		protected internal virtual void EstablishForwardConnection() {
+			server.RaiseConnected(connectionId);
+		}
 
-			// With frame type 0, the payload itself decides: text (1) if the q check passes,
-			// otherwise binary (2). Any other type value is passed through unchanged as the
-			// opcode.
-			switch(frameType){
-				case 0:
-					if(WebSocketFrame.q(barrMessage, iOffset, iLen)){
-						iMessageType=1;
-					}
-					else {
-						iMessageType=2;
-					}
-					break;
-				case 1:
-					iMessageType=1;
-					break;
-				case 2:
-					iMessageType=2;
-					break;
-				default:
-					iMessageType=frameType;
-					break;
+		protected internal virtual void ForwardOpenRequest(string requestUri, string requestHost, string requestOrigin, string[] subProtocols, string version, string extensions, int[] statusCode, string[] responseHeaders) {
+			server.RaiseOpenRequest(connectionId, requestUri, requestHost, requestOrigin, subProtocols, version, extensions, statusCode, responseHeaders);
+		}
+
+		public virtual void ForwardDataToHost(int dataFormat, byte[] data, bool isFinal) {
+			server.RaiseDataIn(connectionId, dataFormat, data, isFinal);
+		}
+
+		public object Clone() {
+			throw new ErrorInfo(702, "Clone is not supported by Connection.");
+		}
+
+		public override void ReceiveData(byte[] data, bool isLine) {
+			if (state == 3) return;
+			inBuffer.Append(data);
+			try {
+				if (state == 0 && !Handshake()) return;
+				ReadFrames();
+			} catch (ErrorInfo e) {
+				server.RaiseError(connectionId, e.Code, e.Message);
+				if (state == 0) CloseWithReason(e.Code, e.Message);
+				else Close(e.Code >= 1000 && e.Code < 1012 ? e.Code : 1011, e.Message, false);
 			}
-			// bytesSent stays 0 until the frame has been fully written. If SendFrame throws, it
-			// reads 0 instead of a partial count.
-			bytesSent=0;
-			SendFrame(new WebSocketFrame(13, iMessageType, true, barrMessage, iOffset, iLen, maxFrameSize)); //send as a single frame
-			bytesSent = iLen;
 		}
 
-		/*Origin sent to the websocket server*/
-		public String GetOrigin(){
-			return origin;
+		public override void OnClose(int code, string description) {
+			if (state == 2) CloseWithReason(closeCode, closeReason);
+			else CloseWithReason(1006, WebSocketFrame.CloseText(1006));
 		}
 
-		/*Origin sent to the websocket server*/
-		public void SetOrigin(String sOrigin){
-			origin = sOrigin;
+		public override void NotifyError(int code, string description) {
+			server.RaiseError(connectionId, code, description);
 		}
 
-		/*Subprotocol used on the server connection*/
-		public String GetProtocol(){
-			return subProtocol;
-		}
-
-		/*Subprotocol used on the server connection*/
-		public void SetProtocol(String sSubProtocol){
-			subProtocol = sSubProtocol;
-		}
-
-		/*Number of bytes currently sent*/
-		public int GetBytesSent(){
-			return bytesSent;
-		}
-
-		/*Connects the component to a remote host.*/
-		public void Connect(String sURL){
-			Jk(sURL);
-			Run(true);
-		}
-
-		/*Disconnects from a websocket server. Has no effect if the connection is inactive.*/
-		public void Close(){
-			Run(false);
-		}
-
-		/*Sends a string to the host as a websocket message.*/
-		public void SendText(String sMessage){
-			byte[] message;
-			if(IsEmpty(sMessage)) return;
-			if(state!=1){
-				throw new ErrorInfo(1117, "Action impossible while not connected.");
+		/// <summary>Handles the upgrade request once it is complete; true when the WebSocket opened.</summary>
+		private bool Handshake() {
+			byte[] all = inBuffer.ToArray();
+			string head = Encoding.ASCII.GetString(all);
+			int end = head.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+			if (end < 0) {
+				if (all.Length > MaxRequestSize) Refuse(400, "Bad Request", "");
+				return false;
 			}
-			bytesSent=0;
-			
-			message = ByteCodec.yG(sMessage);
-			SendFrame(new WebSocketFrame(13, 1, true, message, 0, message.Length, maxFrameSize));
-			bytesSent = message.Length;
-		}
-
-		/*Received message data is written to this stream.*/
-		public void SetMessageStream(MessageStream stream){
-			messageStream = stream;
-		}
-
-		protected internal override String GetProperty(ConfigReader config){
-			if(config.J("StatusLine")){
-				if(config.G()) return vB();
-			}else if(config.J("TransferredData")) {
-				// TransferredData returns the raw bytes held by the base class, converted to a
-				// string.
-				if(config.G()) return ByteCodec.yu(vK());
-			}else if(config.J("MaxFrameSize")) {
-				if(config.G()) return "" + maxFrameSize;
-				maxFrameSize = config.T();
-			}else if(config.J("DisconnectStatusCode")) {
-				if(config.G()) return "" + disconnectStatusCode;
-				disconnectStatusCode = config.T();
-			}else if(config.J("DisconnectStatusDescription")) {
-				if(config.G()) return disconnectStatusDescription;
-				disconnectStatusDescription = config.e();
-			}else if(config.J("BufferMessage")) {
-				if(config.G()) return "" + bufferMessage;
-				bufferMessage = config.U();
-			}else if(config.J("URL")) {
-				if(config.G()) return "" + L();
-			}else{
-				return base.GetProperty(config);
+			inBuffer.Remove(0, end + 4);
+			ArrayList headers = new ArrayList();
+			string[] request = HttpHeaders.Parse(head.Substring(0, end), headers).Split(' ');
+			string version = Value(headers, "Sec-WebSocket-Version");
+			string key = Value(headers, "Sec-WebSocket-Key");
+			if (request.Length != 3 || request[0] != "GET" || Value(headers, "Upgrade").ToLower().IndexOf("websocket") < 0
+				|| Value(headers, "Connection").ToLower().IndexOf("upgrade") < 0 || key.Length == 0) {
+				Refuse(400, "Bad Request", "");
+				return false;
 			}
-			return "";
-		}
-
-		protected internal override void Initialize(){}
-
-		protected internal override void WriteHandshakeHeaders(HeaderWriter writer){
-			writer.KO("Upgrade: websocket").KO("\r\n");
-			writer.KO("Connection: Upgrade").KO("\r\n");
-			// A new random 16-byte key is generated for each handshake and kept so that
-			// ValidateHandshake can check the server's accept value against it.
-			webSocketKey=ByteCodec.m(RandomSource.o(16));
-			writer.KO("Sec-WebSocket-Key: "+webSocketKey).KO("\r\n");
-			writer.KO("Sec-WebSocket-Version: "+13).KO("\r\n");
-			if(!IsEmpty(subProtocol)){
-				writer.KO("Sec-WebSocket-Protocol: "+subProtocol).KO("\r\n");
+			if (version != "13") {
+				Refuse(426, "Upgrade Required", "Sec-WebSocket-Version: 13\r\n");
+				return false;
 			}
-			// When no origin is set, the literal text "null" is sent, so the Origin header is
-			// always present.
-			writer.KO("Origin: "+ (IsEmpty(origin) ? "null" : origin)).KO("\r\n");
+			string requested = Value(headers, "Sec-WebSocket-Protocol");
+			string[] subProtocols = { requested.Split(',')[0].Trim() };
+			int[] statusCode = { 101 };
+			string[] responseHeaders = { "" };
+			ForwardOpenRequest(request[1], Value(headers, "Host"), Value(headers, "Origin"), subProtocols, version, Value(headers, "Sec-WebSocket-Extensions"), statusCode, responseHeaders);
+			string extra = string.IsNullOrEmpty(responseHeaders[0]) ? "" : responseHeaders[0].TrimEnd('\r', '\n') + "\r\n";
+			if (statusCode[0] != 101) {
+				Refuse(statusCode[0], "Refused", extra);
+				return false;
+			}
+			string accept = ByteCodec.Base64(ByteCodec.Hash(7, ByteCodec.AsciiBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+			string reply = "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n"
+				+ (string.IsNullOrEmpty(subProtocols[0]) ? "" : "Sec-WebSocket-Protocol: " + subProtocols[0] + "\r\n") + extra + "\r\n";
+			Write(Encoding.ASCII.GetBytes(reply), 1);
+			RequestURI = request[1];
+			inFrame.MaxPayload = server.GetMaxFrameSize();
+			state = 1;
+			EstablishForwardConnection();
+			if (IsOpen()) server.RaiseReadyToSend(connectionId);
+			return IsOpen();
 		}
 
-		public override void ReceiveData(byte[] barrData, bool bEOL){
-			int iRead;
-			byte[] barrTemp;
-			byte[] barrTemp2;
-			byte[] barrPayload;
-			Exception exception;
-			try{
-				switch(state){
-				default:
-					base.ReceiveData(barrData, bEOL);
-					break;
-				case 1:
-				case 2:
-					// Incoming bytes are added to the buffer, and as many frames as possible are
-					// parsed from it. Bytes the parser consumes are removed, and an incomplete
-					// frame stays in the buffer until more data arrives.
-					inBuffer.L(barrData);
-					iRead=0;
-					do{
-						iRead = inFrame.S(inBuffer.S(), 0);
-						inBuffer.o(0, iRead);
+		private static string Value(ArrayList headers, string name) {
+			HttpHeader header = HttpHeaders.Find(headers, name);
+			return header == null ? "" : header.Value();
+		}
 
-						// The loop stops when the frame is neither finished nor a usable fragment,
-						// meaning more bytes are needed.
-						if(!(inFrame.D() || inFrame.e())){
-							break;
+		private void Refuse(int status, string text, string headers) {
+			try {
+				Write(Encoding.ASCII.GetBytes("HTTP/1.1 " + status + " " + text + "\r\n" + headers + "Content-Length: 0\r\nConnection: close\r\n\r\n"), 1);
+			} catch (Exception) {
+			}
+			CloseWithReason(status, text);
+		}
+
+		private void ReadFrames() {
+			int read;
+			do {
+				read = inFrame.Parse(inBuffer.ToArray(), 0);
+				inBuffer.Remove(0, read);
+				if (!(inFrame.IsComplete() || inFrame.IsFragment())) break;
+				if (!inFrame.IsComplete() && server.GetBufferMessage()) continue;
+				switch (inFrame.Opcode()) {
+					case 9:
+						byte[] ping = inFrame.Payload();
+						lock (SyncRoot) Write(new WebSocketFrame(13, 10, false, ping, 0, ping.Length, -1).Serialize(), 1);
+						break;
+					case 10:
+						break;
+					case 8:
+						if (state == 2) {
+							CloseWithReason(closeCode, closeReason);
+							return;
 						}
-
-						// When BufferMessage is on, fragments are accumulated silently and only
-						// the complete message is delivered.
-						if(!inFrame.D() && bufferMessage){
-							continue;
+						byte[] payload = inFrame.Payload();
+						int code = payload.Length >= 2 ? (int) WebSocketFrame.ReadBigEndian(payload, 0, 2) : 1005;
+						string reason = payload.Length > 2 ? ByteCodec.Utf8Text(payload, 2, payload.Length - 2) : WebSocketFrame.CloseText(code);
+						state = 2;
+						try {
+							SendFrame(WebSocketFrame.CloseFrame(13, code == 1005 ? 1000 : code, reason, false));
+						} catch (Exception) {
 						}
-
-						switch(inFrame.I()){
-							// A ping (9) is answered with a pong (10) that carries the same
-							// payload.
-							case 9:
-								barrTemp=inFrame.T();
-								SendFrame(new WebSocketFrame(13, 10, true, barrTemp, 0, barrTemp.Length, -1));
-								break;
-							case 8:
-								// A close frame received while already closing is the peer's reply
-								// to our close. The locally chosen code is reported, and no second
-								// close frame is sent.
-								if(state==2){
-									OnDisconnected(closeCode, closeReason);
-									state=3;
-									U(false, false);
-								}else{
-									state=2;
-									closeCode=1000;
-									closeReason=WebSocketFrame.T(closeCode);
-									barrTemp2=inFrame.T();
-									if(barrTemp2 != null && barrTemp2.Length>0){
-										// A close frame initiated by the peer carries a 2-byte
-										// big-endian code followed by an optional reason. For
-										// example, the bytes 03 E8 give code 1000.
-										closeCode=(int)WebSocketFrame.N(barrTemp2, 0, 2);
-										closeReason=ByteCodec.N(barrTemp2, 2, barrTemp2.Length-2);
-										if(IsEmpty(closeReason)){
-											closeReason=WebSocketFrame.T(closeCode);
-										}
-									}
-									try{
-										try{
-											// The close reply always uses 1000, whatever code the
-											// peer sent. A failure while sending is ignored so
-											// that the disconnect is still reported and the socket
-											// is closed.
-											SendFrame(WebSocketFrame.u(13, 1000, WebSocketFrame.T(1000), true));
-										}catch(Exception){
-										}
-									}finally{
-										OnDisconnected(closeCode, closeReason);
-										state=3;
-										U(false, false);
-									}
-								}
-								break;
-							default:
-								barrPayload=null;
-								if(inFrame.D()){
-									barrPayload=inFrame.T();
-								}else{
-									barrPayload=inFrame.R();
-								}
-								// Pong payloads are reported through NotifyDataIn but are never
-								// written to the message stream.
-								if(inFrame.I()!=10){
-									try{
-										if(messageStream!=null){
-											messageStream.Kh(barrPayload);
-										}
-									}catch(Exception e){
-										exception=e;
-										S(exception);
-									}
-								}
-								if(barrPayload!=null && barrPayload.Length>0){
-									NotifyDataIn(inFrame.I(), barrPayload, inFrame.D());
-								}
-								break;
-							}
-						// A finished frame is reset completely, while a fragment is only partly
-						// reset so that message-level state carries over to the next fragment.
-						if(inFrame.D()){
-							inFrame.q();
-						}else{
-							inFrame.o();
-						}
-					}while(iRead>0 && inBuffer.H()>0);
-					break;
+						CloseWithReason(code, reason);
+						return;
+					default:
+						ForwardDataToHost(inFrame.Opcode(), inFrame.IsComplete() ? inFrame.Payload() : inFrame.Fragment(), inFrame.IsComplete());
+						break;
 				}
-			}catch(Exception e){
-				exception=e;
-				S((exception is ErrorInfo) ? (ErrorInfo)exception : new ErrorInfo(exception));
-			}
-		}
-
-		/*Sends the contents of a stream to the host as a websocket message.*/
-		public override void SendStream(MessageStream stream, bool bClose){
-			if(state!=1){
-				throw new ErrorInfo(1117, "Action impossible while not connected.");
-			}
-			byte[] barrBuffer;
-			int iRead;
-			WebSocketFrame frame=null;
-			int iType;
-			int iFrameLen=0;
-			try{
-				// Streaming needs blocking behaviour, because each chunk is written before the
-				// next read reuses the same buffer.
-				if(jq.KK()==false && ((SocketOperations)this).S()==0){
-					throw new ErrorInfo(702, "This operation cannot be performed in a non-blocking manner.");
-				}
-				barrBuffer=new byte[maxFrameSize];
-				iRead=-1;
-				frame=null;
-				iType=2;
-				// Stream messages are binary unless the frame type is 1. Frame type 0 does not
-				// inspect the payload here.
-				switch(frameType){
-				case 0:
-				case 2:
-					iType=2;
-					break;
-				case 1:
-					iType=frameType;
-					break;
-				}
-				bytesSent = 0;
-				while((iRead=stream.j(barrBuffer, 0, barrBuffer.Length))>0){
-					lock(((NetworkConnection)this).y){
-						// Each chunk is sent one read late. This lets the last chunk be recognised
-						// and marked as final. Every frame after the first carries opcode 0
-						// (continuation). For example, 300 KB with 128 KB chunks gives frames of
-						// type 2, 0 and 0 (final).
-						if(frame!=null){
-							frame.x(false);
-							SendFrame(frame);
-							bytesSent += iFrameLen;
-						}
-						// The frame refers to the buffer and the next read comes before its
-						// lagged send, so that read goes into a new buffer.
-						frame=new WebSocketFrame(13, iType, true, barrBuffer, 0, iRead, -1);
-						barrBuffer=new byte[barrBuffer.Length];
-						iFrameLen=iRead;
-						iType=0;
-					}
-				}
-				if(frame!=null){
-					frame.x(true);
-					SendFrame(frame);
-					bytesSent += iFrameLen;
-				}
-			}
-			catch(IOException e){
-				throw new ErrorInfo(305, "Cannot read from stream: "+ErrorInfo.R(e));
-			}finally{
-				try{
-					// The stream is closed even if sending fails. Errors during closing are
-					// swallowed so they do not hide the original exception.
-					if(bClose && stream != null) stream.KX();
-				}catch(IOException){}
-			}
-		}
-
-		private bool ValidateHandshake(){
-			HttpHeader header = HttpHeaders.I(pz, "Upgrade");
-			String sTempHeader;
-			byte[] barrEncodedMD5;
-
-			if(header == null) return false;
-			// Upgrade and Connection are matched case-insensitively as substrings, so values such
-			// as "keep-alive, Upgrade" are accepted.
-			sTempHeader = header.F().ToLower();
-			if(sTempHeader.IndexOf("websocket") < 0) return false;
-
-			header = HttpHeaders.I(pz, "Connection");
-			if(header == null) return false;
-			sTempHeader = header.F().ToLower();
-			if(sTempHeader.IndexOf("upgrade") < 0) return false;
-
-			// The expected accept value is the base64 encoding of the SHA-1 hash (hash type 7) of
-			// the key concatenated with the RFC 6455 GUID.
-			barrEncodedMD5 = ByteCodec.yB(webSocketKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
-			barrEncodedMD5=ByteCodec.B(7, barrEncodedMD5);
-
-			header = HttpHeaders.I(pz, "Sec-WebSocket-Accept");
-			if(header == null) return false;
-			sTempHeader = header.F().ToLower();
-
-			if(sTempHeader.IndexOf(ByteCodec.m(barrEncodedMD5).ToLower()) < 0) return false;
-
-			header = HttpHeaders.I(pz, "Sec-WebSocket-Protocol");
-			if(header!=null){
-				sTempHeader = header.F().ToLower();
-				// A subprotocol returned by the server must appear within the requested value. The
-				// server's spelling then replaces the stored subprotocol.
-				if(IsEmpty(subProtocol) || subProtocol.ToLower().IndexOf(sTempHeader) < 0){
-					return false;
-				}
-				subProtocol = header.F();
-			}
-			return true;
-		}
-
-		private void SendFrame(WebSocketFrame fPacket){
-			Exception exception;
-			string message;
-			int iFrame;
-
-			if(fPacket == null) return;
-
-			// The sending flag spins until any send in progress ends, so that the header and
-			// fragment frames of different messages do not interleave.
-			while(sending){
-				CN();
-			}
-
-			lock(((NetworkConnection)this).y){
-				sending = true;
-			}
-			try{
-				lock(((NetworkConnection)this).y){
-					try{
-						// The first frame is written, then any extra fragments that P reports. Any
-						// write failure closes the socket and is raised as error 4001.
-						W(fPacket.F(), 1);
-					}catch(Exception e){
-						exception = e;
-						U(false, false);
-						message = "Error sending packet: " + ErrorInfo.R(exception);
-						throw new ErrorInfo(exception, 4001, message);
-					}
-				}
-				for(iFrame=0; iFrame < fPacket.P(); iFrame++){
-					lock(((NetworkConnection)this).y){
-						try{
-							W(fPacket.P(iFrame).F(), 1);
-						}catch(Exception e){
-							exception = e;
-							U(false, false);
-							message = "Error sending packet: " + ErrorInfo.R(exception);
-							throw new ErrorInfo(exception, 4001, message);
-						}
-					}
-				}
-			}finally{
-				sending = false;
-			}
-		}
-
-		/*Fires when the connection is complete.*/
-		public void NotifyConnected(int iStatusCode, String sDescription){
-			if(eventSink!=null) eventSink.FireConnected(iStatusCode, sDescription);
-		}
-
-		/*Fires when a connection status changes.*/
-		public override void NotifyConnectionStatus(String sConnectionEvent, int iStatusCode, String sDescription, String sConnectionID){
-			if(eventSink!=null) eventSink.FireConnectionStatus(sConnectionEvent, iStatusCode, sDescription);
-		}
-
-		/*Fires when data is received.*/
-		public void NotifyDataIn(int iMessageType, byte[] barrData, bool bLastFrame){
-			if(eventSink!=null) eventSink.FireDataIn(iMessageType, barrData, bLastFrame);
-		}
-
-		/*Fires when the connection is closed.*/
-		public void OnDisconnected(int iStatusCode, String sDescription){
-			NotifyConnectionStatus("Websocket disconnected.", iStatusCode, sDescription, "");
-			if(eventSink!=null) eventSink.FireDisconnected(iStatusCode, sDescription);
-		}
-
-		/*Fires when the connection with the remote host is closed.*/
-		public override void OnClose(int iStatusCode, String sDescription){
-			// A close at the socket level during closing reports the stored close code. In any
-			// other active state it reports 1006, and if the connection was already closed nothing
-			// is reported.
-			if(state==2){
-				OnDisconnected(closeCode, closeReason);
-			}else if(state!=3){
-				OnDisconnected(1006, WebSocketFrame.T(1006));
-			}
-			state=3;
-		}
-
-		/*Fires when an error condition on the websocket occurs.*/
-		public override void NotifyError(int iStatusCode, String sDescription){
-			if(eventSink!=null) eventSink.FireError(iStatusCode, sDescription);
-		}
-
-		/*Fires when the HTTP header line is received from the remote host.*/
-		public override void NotifyHeader(String HeaderField, String sHeaderValue){
-			if(eventSink!=null) eventSink.FireHeader(HeaderField, sHeaderValue);
-		}
-
-		/*Fires when the component is ready to send data.*/
-		public override void NotifyReadyToSend(){
-			if(state!=1) return;
-			if(eventSink!=null)
-				eventSink.FireReadyToSend();
-		}
-
-		/*Fires when the HTTP exchange encounters a redirection.*/
-		public override void NotifyRedirect(String HeaderField, bool[] bpRetryRedirect){
-			if(eventSink!=null) eventSink.FireRedirect(HeaderField, bpRetryRedirect);
-		}
-
-		/*Fires when the remote host sets a cookie.*/
-		public override void NotifySetCookie(String sName, String sValue, String sExpires, String sDomain, String sPath, bool bSecure){
-			if(eventSink!=null) eventSink.FireSetCookie(sName, sValue, sExpires, sDomain, sPath, bSecure);
-		}
-
-		private static bool IsEmpty(String sValue){
-			return sValue==null || sValue.Length == 0;
+				if (inFrame.IsComplete()) inFrame.Reset();
+				else inFrame.ResetFragment();
+			} while (read > 0 && inBuffer.Count() > 0 && state != 3);
 		}
 	}
-
 }

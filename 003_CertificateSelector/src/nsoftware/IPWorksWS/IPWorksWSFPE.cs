@@ -36,7 +36,7 @@ public class CertmgrCertChainEventArgs : System.EventArgs
     /// <summary>
     /// The text is decoded from the bytes with Charset each time it is read, and is not cached.
     /// </summary>
-    public string CertEncoded { get {return CertificateSelector.EncodingHelper.A(CertEncodedB, Charset);} }
+    public string CertEncoded { get {return CertificateSelector.EncodingHelper.Decode(CertEncodedB, Charset);} }
 
     internal string _CertSubject = null;
     public string CertSubject { get{return _CertSubject;} }
@@ -64,7 +64,7 @@ public class CertmgrCertListEventArgs : System.EventArgs
     /// <summary>
     /// The text is decoded from the bytes with Charset each time it is read.
     /// </summary>
-    public string CertEncoded { get {return CertificateSelector.EncodingHelper.A(CertEncodedB, Charset);} }
+    public string CertEncoded { get {return CertificateSelector.EncodingHelper.Decode(CertEncodedB, Charset);} }
 
     internal string _CertSubject = null;
     public string CertSubject { get{return _CertSubject;} }
@@ -139,19 +139,19 @@ namespace CertificateSelector
   		forwardPort = port;
   		// The host-side channel is created with the client, before any forward connection is
   		// attempted.
-  		hostConnection = new ForwardingChannel(this, y);
+  		hostConnection = new ForwardingChannel(this, SyncRoot);
   	}
 
-  	public override void NotifyClosing(int code)
+  	public override void SetTimeout(int seconds)
   	{
-  		// Sends the closing code to both the client side and the host side.
-  		base.NotifyClosing(code);
-  		hostConnection.NotifyClosing(code);
+  		// Sets the timeout on both the client side and the host side.
+  		base.SetTimeout(seconds);
+  		hostConnection.SetTimeout(seconds);
   	}
 
   	private ForwardingServer Server()
   	{
-  		return (ForwardingServer) base.Y;
+  		return (ForwardingServer) base.server;
   	}
 
   	public override void CloseWithReason(int code, string reason)
@@ -159,11 +159,11 @@ namespace CertificateSelector
   		// The client side is closed first. Errors while closing the host side are dropped so they
   		// cannot undo or block that close.
   		base.CloseWithReason(code, reason);
-  		if (hostConnection.cM())
+  		if (hostConnection.IsSocketConnected())
   		{
   			try
   			{
-  				hostConnection.U(false, false);
+  				hostConnection.SetConnected(false, false);
   			}
   			catch (System.Exception)
   			{
@@ -175,21 +175,21 @@ namespace CertificateSelector
   	{
   		try
   		{
-  			hostConnection.gK(forwardHost);
-  			hostConnection.gX(forwardPort);
-  			hostConnection.gD(Server().cR());
+  			hostConnection.SetRemoteHost(forwardHost);
+  			hostConnection.SetRemotePort(forwardPort);
+  			hostConnection.SetLocalHost(Server().GetLocalHost());
   			// The host side takes the same value the server supplies, so both sides of the relay
   			// share it.
-  			hostConnection.NotifyClosing(((ServerInfo) Server()).J());
+  			hostConnection.SetTimeout(Server().GetDefaultTimeout());
   			// The base step runs only after this call returns, so a failed host connection never
   			// reaches it.
-  			hostConnection.U(true, true);
+  			hostConnection.SetConnected(true, true);
   			base.EstablishForwardConnection();
   		}
   		catch (System.Exception ex)
   		{
-  			Server().RaiseError(ags, 4201, "Unable to establish connection to forwarding host. " + GetErrorMessage(ex));
-  			this.H(1011, "", false);
+  			Server().RaiseError(connectionId, 4201, "Unable to establish connection to forwarding host. " + GetErrorMessage(ex));
+  			this.Close(1011, "", false);
   		}
   	}
 
@@ -200,7 +200,7 @@ namespace CertificateSelector
   		// One-element arrays let the event handler pass a new host and port back by reference.
   		forwardHosts = new string[] { forwardHost };
   		forwardPorts = new int[] { forwardPort };
-  		Server().RaiseOpenRequestWithHeaders(ags, requestUri, requestHost, requestOrigin, subProtocols, version, extensions, statusCode, responseHeaders, forwardHosts, forwardPorts);
+  		Server().RaiseOpenRequestWithHeaders(connectionId, requestUri, requestHost, requestOrigin, subProtocols, version, extensions, statusCode, responseHeaders, forwardHosts, forwardPorts);
   		// The handler may overwrite the one-element arrays, so the host and port it leaves there
   		// replace this connection's target, and EstablishForwardConnection reads these fields. Any
   		// other connection keeps the server-wide defaults it was built with.
@@ -212,62 +212,62 @@ namespace CertificateSelector
   	{
   		// Direction 0 marks client-to-host traffic. It is reported before the send, so handlers
   		// see the data even when the send then fails.
-  		Server().RaiseForwardDataIn(ags, data, 0);
+  		Server().RaiseForwardDataIn(connectionId, data, 0);
   		try
   		{
   			try
   			{
-  				hostConnection.gc(false);
-  				hostConnection.W(data, 1);
+  				hostConnection.SetAcceptData(false);
+  				hostConnection.Write(data, 1);
   			}
   			catch (System.Exception ex)
   			{
   				// A failed send to the host is reported as 4203 and closes the client with 1011.
   				// The exception is not rethrown.
-  				Server().RaiseError(ags, 4203, "Send data to forwarding host failed. " + GetErrorMessage(ex));
-  				this.H(1011, "", false);
+  				Server().RaiseError(connectionId, 4203, "Send data to forwarding host failed. " + GetErrorMessage(ex));
+  				this.Close(1011, "", false);
   			}
   		}
   		finally
   		{
   			// This runs in finally, so the host connection's flag is set back to true after a
   			// failed send as well.
-  			hostConnection.gc(true);
+  			hostConnection.SetAcceptData(true);
   		}
   	}
 
   	public void ForwardDataToClient(byte[] data, bool isFinal)
   	{
   		// Direction 1 marks host-to-client traffic.
-  		Server().RaiseForwardDataIn(ags, data, 1);
+  		Server().RaiseForwardDataIn(connectionId, data, 1);
   		try
   		{
   			try
   			{
-  				gc(false);
-  				gb(data);
+  				SetAcceptData(false);
+  				SendBinary(data);
   			}
   			catch (System.Exception ex)
   			{
   				// A failed send to the client is reported as 4202 and closes the client with 1011.
-  				Server().RaiseError(ags, 4202, "Send data to WebSocket client error. " + GetErrorMessage(ex));
-  				this.H(1011, "", false);
+  				Server().RaiseError(connectionId, 4202, "Send data to WebSocket client error. " + GetErrorMessage(ex));
+  				this.Close(1011, "", false);
   			}
   		}
   		finally
   		{
   			// Set back to true even when the send threw.
-  			gc(true);
+  			SetAcceptData(true);
   		}
   	}
 
   	public void HandleRemoteClose(int code, string reason)
   	{
-  		// When the backend closes, the client is closed with 1001 only if F() holds. The backend's
+  		// When the backend closes, the client is closed with 1001 only if it is open. The backend's
   		// own code and reason are not passed on.
-  		if (F())
+  		if (IsOpen())
   		{
-  			this.H(1001, "", false);
+  			this.Close(1001, "", false);
   		}
   	}
 
@@ -296,8 +296,8 @@ namespace CertificateSelector
   	public ForwardingChannel(ForwardingConnection owner, object context) : base(null, context)
   	{
   		this.owner = owner;
-  		c(false);
-  		gw(NetworkConnection.hx);
+  		SetUseTls(false);
+  		SetEndOfLine(NetworkConnection.EmptyEndOfLine);
   	}
 
   	public override void ReceiveData(byte[] data, bool isFinal)
@@ -354,7 +354,7 @@ namespace CertificateSelector
   		{
   			this.eventHandler = (ServerEventHandler) owner;
   		}
-  		k(60);
+  		SetDefaultTimeout(60);
   		// The server starts out not accepting clients.
   		SetAcceptMode(false);
   	}
@@ -363,12 +363,12 @@ namespace CertificateSelector
   	{
   		// Accept mode true maps to state 1 and false to state 3. IsRunning treats state 3 as
   		// stopped, so a new server reports not running.
-  		I(accept ? 1 : 3);
+  		SetState(accept ? 1 : 3);
   	}
 
   	public bool IsRunning()
   	{
-  		return y() != 3;
+  		return GetState() != 3;
   	}
 
   	public int GetMaxFrameSize()
@@ -388,19 +388,19 @@ namespace CertificateSelector
 
   	public void SendText(object connection, string text)
   	{
-  		this.GetConnection(connection).e(text);
+  		this.GetConnection(connection).SendText(text);
   	}
 
-  	public void SendMessage(object connection, string message)
+  	public void SendFile(object connection, string fileName)
   	{
-  		this.GetConnection(connection).P(message);
+  		this.GetConnection(connection).SendFile(fileName);
   	}
 
   	public void CloseConnection(object connection)
   	{
   		try
   		{
-  			this.GetConnection(connection).H(disconnectStatusCode, disconnectStatusDescription, true);
+  			this.GetConnection(connection).Close(disconnectStatusCode, disconnectStatusDescription, true);
   		}
   		finally
   		{
@@ -414,60 +414,60 @@ namespace CertificateSelector
   	protected internal override ConnectionBase CreateClient(System.Net.Sockets.Socket socket, string connectionId)
   	{
   		WebSocketConnection client = new WebSocketConnection(this, socket, connectionId);
-  		client.gU(ry);
+  		client.SetBufferSize(ReceiveBufferSize);
   		return client;
   	}
 
   	/// <summary>
-  	/// Each setting acts as a getter when G() is true, returning its current value as a string.
+  	/// Each setting acts as a getter when IsRead() is true, returning its current value as a string.
   	/// Otherwise it stores the new value and returns "". Names not listed here go to the base
   	/// class.
   	/// </summary>
   	protected internal override string ApplySetting(ConfigReader setting)
   	{
-  		if (setting.J("DisconnectStatusCode"))
+  		if (setting.Is("DisconnectStatusCode"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return "" + disconnectStatusCode;
   			}
-  			disconnectStatusCode = setting.T();
+  			disconnectStatusCode = setting.IntValue();
   			return "";
   		}
-  		else if (setting.J("DisconnectStatusDescription"))
+  		else if (setting.Is("DisconnectStatusDescription"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return disconnectStatusDescription;
   			}
-  			disconnectStatusDescription = setting.e();
+  			disconnectStatusDescription = setting.Value();
   			return "";
   		}
-  		else if (setting.J("MaxFrameSize"))
+  		else if (setting.Is("MaxFrameSize"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return "" + maxFrameSize;
   			}
-  			maxFrameSize = setting.T();
+  			maxFrameSize = setting.IntValue();
   			return "";
   		}
-  		else if (setting.J("BufferMessage"))
+  		else if (setting.Is("BufferMessage"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return "" + bufferMessage;
   			}
-  			bufferMessage = setting.U();
+  			bufferMessage = setting.BoolValue();
   			return "";
   		}
-  		else if (setting.J("WaitForCloseResponse"))
+  		else if (setting.Is("WaitForCloseResponse"))
   		{
-  			if (setting.G())
+  			if (setting.IsRead())
   			{
   				return "" + waitForCloseResponse;
   			}
-  			waitForCloseResponse = setting.U();
+  			waitForCloseResponse = setting.BoolValue();
   			return "";
   		}
   		else
@@ -479,20 +479,20 @@ namespace CertificateSelector
   	protected internal override void ReleaseConnection(object connection)
   	{
   		WebSocketConnection client = (WebSocketConnection) connection;
-  		client.U();
+  		client.StopAcceptingData();
     // Holds the connection's lock while it is torn down, so the teardown does not overlap other
     // work that locks the same object.
-    object syncRoot; System.Threading.Monitor.Enter(syncRoot = client.S());
+    object syncRoot; System.Threading.Monitor.Enter(syncRoot = client.GetSyncRoot());
   		try
   		{
-  			client.U(true, false);
+  			client.SetConnected(true, false);
   		}
   		finally { System.Threading.Monitor.Exit(syncRoot); }
     }
 
   	private WebSocketConnection GetConnection(object connection)
   	{
-  		return (WebSocketConnection) c(connection);
+  		return (WebSocketConnection) FindConnection(connection);
   	}
 
   	public virtual void RaiseOpenRequest(string connectionId, string requestUri, string requestHost, string requestOrigin, string[] subProtocols, string version, string extensions, int[] statusCode, string[] responseHeaders)
@@ -506,7 +506,7 @@ namespace CertificateSelector
   	public virtual void RaiseConnected(string connectionId)
   	{
   		// The id is recorded before handlers run, so it is already listed when they see the event.
-  		this.u.Add(connectionId);
+  		this.OpenConnectionIds.Add(connectionId);
   		if (this.eventHandler != null)
   		{
   			this.eventHandler.FireConnected(connectionId);
@@ -525,13 +525,13 @@ namespace CertificateSelector
   	{
   		// Bookkeeping is cleared only for a known connection id. The Disconnected event fires
   		// either way.
-  		if (rz.ContainsKey(connectionId))
+  		if (Connections.ContainsKey(connectionId))
   		{
-  			if (this.u.Contains(connectionId))
+  			if (this.OpenConnectionIds.Contains(connectionId))
   			{
-  				this.u.H(connectionId);
+  				this.OpenConnectionIds.Remove(connectionId);
   			}
-  			rz.Remove(connectionId);
+  			Connections.Remove(connectionId);
   		}
   		if (this.eventHandler != null)
   		{
@@ -587,7 +587,7 @@ namespace CertificateSelector
   			forwardingHandler = (ForwardingEventHandler) owner;
   		}
   		// This runs after the base constructor, so it overrides what that constructor set up.
-  		bl(0);
+  		SetBacklog(0);
   	}
 
   	public string GetForwardHostName()
@@ -615,7 +615,7 @@ namespace CertificateSelector
   		// Each client is built with the server's current forward host and port. Changes made later
   		// do not affect existing connections.
   		ForwardingConnection client = new ForwardingConnection(this, socket, connectionId, this.forwardHostName, this.forwardHostPort);
-  		client.gU(ry);
+  		client.SetBufferSize(ReceiveBufferSize);
   		return client;
   	}
 
