@@ -28,7 +28,7 @@ namespace App.Networking
             this.handle = handle;
         }
 
-        internal byte[] s()
+        internal byte[] GetHandle()
         {
             return handle;
         }
@@ -37,7 +37,7 @@ namespace App.Networking
         /// Opens the local file a download writes to: appended to when the download starts past
         /// the beginning, else created, which is refused for an existing file unless overwrite.
         /// </summary>
-        internal void s(string localFile, bool overwrite)
+        internal void OpenTarget(string localFile, bool overwrite)
         {
             if (!overwrite && offset == 0 && File.Exists(localFile))
             {
@@ -55,70 +55,70 @@ namespace App.Networking
             closeWhenDone = true;
         }
 
-        internal void r(IFileStream stream, bool closeWhenDone)
+        internal void SetTarget(IFileStream stream, bool closeWhenDone)
         {
             target = stream;
             this.closeWhenDone = closeWhenDone;
         }
 
-        internal void j(string localFile, IFileStream stream, bool closeWhenDone)
+        internal void SetSource(string localFile, IFileStream stream, bool closeWhenDone)
         {
             localName = localFile;
             source = stream;
             this.closeWhenDone = closeWhenDone;
         }
 
-        internal IFileStream u()
+        internal IFileStream GetTarget()
         {
             return target;
         }
 
-        internal IFileStream m()
+        internal IFileStream GetSource()
         {
             return source;
         }
 
-        internal string C()
+        internal string GetLocalName()
         {
             return localName;
         }
 
-        internal string n()
+        internal string GetRemoteName()
         {
             return remoteName;
         }
 
-        internal long y()
+        internal long GetOffset()
         {
             return offset;
         }
 
-        internal void d(long value)
+        internal void SetOffset(long value)
         {
             offset = value;
         }
 
-        internal long d()
+        internal long GetTransferred()
         {
             return transferred;
         }
 
-        internal void l(long value)
+        internal void SetTransferred(long value)
         {
             transferred = value;
         }
 
-        internal long l()
+        internal long GetSize()
         {
             return size;
         }
 
-        internal void o(long value)
+        internal void SetSize(long value)
         {
             size = value;
         }
 
-        internal bool i()
+        internal bool IsFinished()
         {
             return finished;
         }
@@ -126,7 +126,7 @@ namespace App.Networking
         /// <summary>
         /// Marks the transfer finished and closes its local stream unless the caller keeps it.
         /// </summary>
-        internal void b()
+        internal void Finish()
         {
             finished = true;
             if (!closeWhenDone) return;
@@ -141,12 +141,12 @@ namespace App.Networking
             }
         }
 
-        internal DateValue G()
+        internal DateValue GetDeadline()
         {
             return deadline;
         }
 
-        internal void E(DateValue value)
+        internal void SetDeadline(DateValue value)
         {
             deadline = value;
         }
@@ -155,7 +155,7 @@ namespace App.Networking
         /// Opens a local file for an upload at offset, sharing it with writers so that a growing
         /// file can be sent; size[0] receives its length.
         /// </summary>
-        internal static IFileStream U(string localFile, long[] size, long offset)
+        internal static IFileStream OpenSource(string localFile, long[] size, long offset)
         {
             try
             {

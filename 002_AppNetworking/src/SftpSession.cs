@@ -832,7 +832,7 @@ namespace App.Networking
                                     if (handle != null)
                                     {
                                         request = CreatePacket(10);
-                                        request.K(handle.s());
+                                        request.K(handle.GetHandle());
                                     }
                                     else
                                     {
@@ -847,7 +847,7 @@ namespace App.Networking
                                 {
                                     if (NegotiatedVersion >= 4 && ee() && handle != null)
                                     {
-                                        CloseFileHandle(handle.s());
+                                        CloseFileHandle(handle.GetHandle());
                                     }
                                 }
                                 fileAttributes = FetchAttributes(remoteFile);
@@ -1301,15 +1301,15 @@ namespace App.Networking
             RemoteFileHandle handle = new RemoteFileHandle(path, reply.v());
             if (currentAction == 5 && existing != null)
             {
-                handle.d(existing.w);
+                handle.SetOffset(existing.w);
             }
             else
             {
-                handle.d(offset);
+                handle.SetOffset(offset);
             }
             if (existing != null)
             {
-                handle.o(existing.w);
+                handle.SetSize(existing.w);
             }
             return handle;
         }
@@ -1346,16 +1346,16 @@ namespace App.Networking
                             handle = OpenRemoteFile(remoteName, 0L);
                             try
                             {
-                                handle.s(localName, overwrite);
+                                handle.OpenTarget(localName, overwrite);
                             }
                             catch (SftpException)
                             {
                                 // The remote file is closed again when the local one cannot be
                                 // written.
-                                CloseFileHandle(handle.s());
+                                CloseFileHandle(handle.GetHandle());
                                 throw;
                             }
-                            RaiseStartTransfer(1, handle.C(), handle.n());
+                            RaiseStartTransfer(1, handle.GetLocalName(), handle.GetRemoteName());
                         }
                         else
                         {
@@ -1365,11 +1365,11 @@ namespace App.Networking
                             IFileStream source = null;
                             try
                             {
-                                source = RemoteFileHandle.U(localName, fileSize, 0L);
+                                source = RemoteFileHandle.OpenSource(localName, fileSize, 0L);
                                 handle = OpenRemoteFile(remoteName, 0L);
-                                handle.j(localName, source, true);
-                                handle.o(fileSize[0]);
-                                RaiseStartTransfer(0, handle.C(), handle.n());
+                                handle.SetSource(localName, source, true);
+                                handle.SetSize(fileSize[0]);
+                                RaiseStartTransfer(0, handle.GetLocalName(), handle.GetRemoteName());
                             }
                             catch (SftpException)
                             {
@@ -1440,19 +1440,19 @@ namespace App.Networking
                     {
                         if (outputStream != null)
                         {
-                            handle.r(outputStream, ((ISessionControl)this).F);
+                            handle.SetTarget(outputStream, ((ISessionControl)this).F);
                         }
                         else
                         {
-                            handle.s(localPath, overwrite);
+                            handle.OpenTarget(localPath, overwrite);
                         }
                     }
                     catch (SftpException)
                     {
                         try
                         {
-                            handle.b();
-                            CloseFileHandle(handle.s());
+                            handle.Finish();
+                            CloseFileHandle(handle.GetHandle());
                         }
                         catch (SftpException)
                         {
@@ -1460,7 +1460,7 @@ namespace App.Networking
                         throw;
                     }
                     transfers.Add(handle);
-                    RaiseStartTransfer(1, handle.C(), handle.n());
+                    RaiseStartTransfer(1, handle.GetLocalName(), handle.GetRemoteName());
                     startByte = 0L;
                 }
             }
@@ -1484,7 +1484,7 @@ namespace App.Networking
                             CheckInterrupted();
                             ((ProtocolBase)this).v();
                             handle = (RemoteFileHandle)transfers.h(index);
-                            if (handle.i())
+                            if (handle.IsFinished())
                             {
                                 anyFinished = true;
                                 continue;
@@ -1497,15 +1497,15 @@ namespace App.Networking
                                 // bytes at its current offset. The offset advances by the bytes
                                 // actually received, so short reads are handled.
                                 SftpPacket request = CreatePacket(5);
-                                request.K(handle.s());
-                                request.C(handle.y());
+                                request.K(handle.GetHandle());
+                                request.C(handle.GetOffset());
                                 request.W(bufferSize);
                                 SftpPacket reply = SendAndReceive(request, (byte)103, 1, "Remote remote file");
                                 if (PacketReader.CU(reply) == 103)
                                 {
                                     byte[] data = reply.v();
-                                    handle.d(handle.y() + data.Length);
-                                    IFileStream target = handle.u();
+                                    handle.SetOffset(handle.GetOffset() + data.Length);
+                                    IFileStream target = handle.GetTarget();
                                     if (target != null)
                                     {
                                         if (this.transferMode == 1 && NeedsEolConversion())
@@ -1519,9 +1519,9 @@ namespace App.Networking
                                     }
                                     // Percent is -1 when the size is unknown (0). For example,
                                     // 2500 of 10000 bytes gives 25.
-                                    int percent = handle.l() == 0L ? -1 : (int)((double)handle.y() / (double)handle.l() * 100d);
+                                    int percent = handle.GetSize() == 0L ? -1 : (int)((double)handle.GetOffset() / (double)handle.GetSize() * 100d);
                                     bool[] cancel = new bool[1];
-                                    RaiseTransfer(1, handle.C(), handle.n(), handle.y(), percent, data, cancel);
+                                    RaiseTransfer(1, handle.GetLocalName(), handle.GetRemoteName(), handle.GetOffset(), percent, data, cancel);
                                     finished = cancel[0];
                                 }
                                 else if (PacketReader.CU(reply) == 101)
@@ -1540,7 +1540,7 @@ namespace App.Networking
                             if (finished || failure != null)
                             {
                                 anyFinished = true;
-                                handle.b();
+                                handle.Finish();
                                 // After error 201 the remote handle is not closed. A close failure
                                 // replaces a null failure; otherwise it is reported separately so
                                 // the first error is kept.
@@ -1548,7 +1548,7 @@ namespace App.Networking
                                 {
                                     try
                                     {
-                                        CloseFileHandle(handle.s());
+                                        CloseFileHandle(handle.GetHandle());
                                     }
                                     catch (SftpException closeError)
                                     {
@@ -1558,7 +1558,7 @@ namespace App.Networking
                                         }
                                         else
                                         {
-                                            RaiseErrorWithPaths(closeError.D(), "Failed to close remote file: " + closeError.V(), handle.C(), handle.n());
+                                            RaiseErrorWithPaths(closeError.D(), "Failed to close remote file: " + closeError.V(), handle.GetLocalName(), handle.GetRemoteName());
                                         }
                                     }
                                 }
@@ -1569,11 +1569,11 @@ namespace App.Networking
                                 {
                                     throw failure;
                                 }
-                                RaiseErrorWithPaths(failure.D(), failure.V(), handle.C(), handle.n());
+                                RaiseErrorWithPaths(failure.D(), failure.V(), handle.GetLocalName(), handle.GetRemoteName());
                             }
                             else if (finished)
                             {
-                                RaiseEndTransfer(1, handle.C(), handle.n());
+                                RaiseEndTransfer(1, handle.GetLocalName(), handle.GetRemoteName());
                             }
                         }
                         // Finished handles are removed only after the pass, so indices stay valid
@@ -1582,7 +1582,7 @@ namespace App.Networking
                         while (anyFinished && position < transfers.v())
                         {
                             handle = (RemoteFileHandle)transfers.h(position);
-                            if (handle.i())
+                            if (handle.IsFinished())
                             {
                                 transfers.E(position);
                             }
@@ -1610,9 +1610,9 @@ namespace App.Networking
                     for (int index = 0; index < transfers.v(); index++)
                     {
                         handle = (RemoteFileHandle)transfers.h(index);
-                        if (!handle.i())
+                        if (!handle.IsFinished())
                         {
-                            handle.b();
+                            handle.Finish();
                         }
                     }
                 }
@@ -1643,7 +1643,7 @@ namespace App.Networking
                     IFileStream source = null;
                     if (inputStream == null)
                     {
-                        source = RemoteFileHandle.U(localPath, fileSize, startByte);
+                        source = RemoteFileHandle.OpenSource(localPath, fileSize, startByte);
                     }
                     handle = null;
                     try
@@ -1680,20 +1680,20 @@ namespace App.Networking
                     {
                         if (inputStream != null)
                         {
-                            handle.j("", inputStream, ((ISessionControl)this).F);
+                            handle.SetSource("", inputStream, ((ISessionControl)this).F);
                         }
                         else
                         {
-                            handle.j(localPath, source, true);
-                            handle.o(fileSize[0]);
+                            handle.SetSource(localPath, source, true);
+                            handle.SetSize(fileSize[0]);
                         }
                     }
                     catch (SftpException)
                     {
                         try
                         {
-                            handle.b();
-                            CloseFileHandle(handle.s());
+                            handle.Finish();
+                            CloseFileHandle(handle.GetHandle());
                         }
                         catch (SftpException)
                         {
@@ -1701,7 +1701,7 @@ namespace App.Networking
                         throw;
                     }
                     transfers.Add(handle);
-                    RaiseStartTransfer(0, handle.C(), handle.n());
+                    RaiseStartTransfer(0, handle.GetLocalName(), handle.GetRemoteName());
                     startByte = 0L;
                 }
             }
@@ -1726,27 +1726,27 @@ namespace App.Networking
                             CheckInterrupted();
                             ((ProtocolBase)this).v();
                             handle = (RemoteFileHandle)transfers.h(index);
-                            if (handle.i())
+                            if (handle.IsFinished())
                             {
                                 anyFinished = true;
                                 continue;
                             }
-                            if (realTimeUpload && handle.G() == null)
+                            if (realTimeUpload && handle.GetDeadline() == null)
                             {
-                                handle.E(new DateValue().E(realTimeUploadAgeLimit));
+                                handle.SetDeadline(new DateValue().E(realTimeUploadAgeLimit));
                             }
                             SftpException failure = null;
                             bool finished = false;
                             byte[] sent = null;
                             try
                             {
-                                int count = handle.m().p(buffer, 0, buffer.Length);
+                                int count = handle.GetSource().p(buffer, 0, buffer.Length);
                                 if (count <= 0)
                                 {
                                     // In real-time upload, reaching the end of the local data does
                                     // not finish the transfer until the age limit set after the
                                     // last write has passed, so data appended later is still sent.
-                                    if (realTimeUpload && handle.G().f(DateValue.d()) > 0)
+                                    if (realTimeUpload && handle.GetDeadline().f(DateValue.d()) > 0)
                                     {
                                         continue;
                                     }
@@ -1755,8 +1755,8 @@ namespace App.Networking
                                 if (!finished)
                                 {
                                     SftpPacket request = CreatePacket(6);
-                                    request.K(handle.s());
-                                    request.C(handle.y());
+                                    request.K(handle.GetHandle());
+                                    request.C(handle.GetOffset());
                                     if (this.transferMode == 1 && NeedsEolConversion())
                                     {
                                         int originalCount = count;
@@ -1769,7 +1769,7 @@ namespace App.Networking
                                         request.L(sent, 0, count);
                                         if (!realTimeUpload)
                                         {
-                                            handle.o(handle.l() + (count - originalCount));
+                                            handle.SetSize(handle.GetSize() + (count - originalCount));
                                         }
                                     }
                                     else
@@ -1816,15 +1816,15 @@ namespace App.Networking
                                     {
                                         SendAndReceive(request, (byte)101, 0, "Write remote file");
                                     }
-                                    handle.d(handle.y() + count);
-                                    handle.l(handle.d() + count);
-                                    int percent = (handle.l() == 0L || realTimeUpload) ? -1 : (int)((double)handle.d() / (double)handle.l() * 100d);
+                                    handle.SetOffset(handle.GetOffset() + count);
+                                    handle.SetTransferred(handle.GetTransferred() + count);
+                                    int percent = (handle.GetSize() == 0L || realTimeUpload) ? -1 : (int)((double)handle.GetTransferred() / (double)handle.GetSize() * 100d);
                                     bool[] cancel = new bool[1];
-                                    RaiseTransfer(0, handle.C(), handle.n(), handle.d(), percent, sent, cancel);
+                                    RaiseTransfer(0, handle.GetLocalName(), handle.GetRemoteName(), handle.GetTransferred(), percent, sent, cancel);
                                     finished = cancel[0];
                                     if (realTimeUpload)
                                     {
-                                        handle.E(new DateValue().E(realTimeUploadAgeLimit));
+                                        handle.SetDeadline(new DateValue().E(realTimeUploadAgeLimit));
                                     }
                                 }
                             }
@@ -1839,7 +1839,7 @@ namespace App.Networking
                             if (finished || failure != null)
                             {
                                 anyFinished = true;
-                                handle.b();
+                                handle.Finish();
                                 try
                                 {
                                     // Before closing, every outstanding write reply is collected
@@ -1867,7 +1867,7 @@ namespace App.Networking
                                         }
                                     }
                                     pendingWrites = null;
-                                    CloseFileHandle(handle.s());
+                                    CloseFileHandle(handle.GetHandle());
                                 }
                                 catch (SftpException closeError)
                                 {
@@ -1880,18 +1880,18 @@ namespace App.Networking
                                 {
                                     throw failure;
                                 }
-                                RaiseErrorWithPaths(failure.D(), failure.V(), handle.C(), handle.n());
+                                RaiseErrorWithPaths(failure.D(), failure.V(), handle.GetLocalName(), handle.GetRemoteName());
                             }
                             else if (finished)
                             {
-                                RaiseEndTransfer(0, handle.C(), handle.n());
+                                RaiseEndTransfer(0, handle.GetLocalName(), handle.GetRemoteName());
                             }
                         }
                         int position = 0;
                         while (anyFinished && position < transfers.v())
                         {
                             handle = (RemoteFileHandle)transfers.h(position);
-                            if (handle.i())
+                            if (handle.IsFinished())
                             {
                                 transfers.E(position);
                             }
@@ -1919,9 +1919,9 @@ namespace App.Networking
                     for (int index = 0; index < transfers.v(); index++)
                     {
                         handle = (RemoteFileHandle)transfers.h(index);
-                        if (!handle.i())
+                        if (!handle.IsFinished())
                         {
-                            handle.b();
+                            handle.Finish();
                         }
                     }
                 }
