@@ -20,7 +20,7 @@ namespace App.Networking
 
 			public void Handle (IFileStream item)
 			{
-					G (item);
+					SendStream (item);
 			}
 
 			public string GetId ()
@@ -30,7 +30,7 @@ namespace App.Networking
 
 			public string Describe ()
 			{
-					return MN ();
+					return GetRemoteEndPoint ();
 			}
 
 			#region implemented abstract members of ISessionControl

@@ -6,12 +6,12 @@ using System.Threading;
 namespace App.Networking
 {
     /// <summary>
-    /// Switches of a connection: J keeps an idle connection alive, h sends small writes at once.
+    /// Switches of a connection: SetKeepAlive keeps an idle connection alive, SetNoDelay sends small writes at once.
     /// </summary>
     internal interface IConnectionControl
     {
-        void J(bool value);
-        void h(bool value);
+        void SetKeepAlive(bool value);
+        void SetNoDelay(bool value);
     }
 
     /// <summary>
@@ -32,7 +32,7 @@ namespace App.Networking
         /// <summary>Seconds a blocking operation waits without progress.</summary>
         internal int Timeout = 60;
         /// <summary>Close streams handed in by the caller once they are done with.</summary>
-        internal bool F = true;
+        internal bool CloseStreams = true;
 
         protected ISessionControl(object owner, Socket socket, object state)
         {
@@ -116,9 +116,9 @@ namespace App.Networking
         }
 
         /// <summary>
-        /// Sends the whole of stream, then closes it when F is set.
+        /// Sends the whole of stream, then closes it when CloseStreams is set.
         /// </summary>
-        internal new void G(IFileStream stream)
+        internal void SendStream(IFileStream stream)
         {
             byte[] buffer = new byte[65536];
             int count;
@@ -126,13 +126,13 @@ namespace App.Networking
             {
                 Write(buffer, 0, count);
             }
-            if (F) stream.g();
+            if (CloseStreams) stream.g();
         }
 
         /// <summary>
         /// The remote end as host:port, empty without a socket.
         /// </summary>
-        internal string MN()
+        internal string GetRemoteEndPoint()
         {
             return description;
         }
@@ -140,7 +140,7 @@ namespace App.Networking
         /// <summary>
         /// Starts (or restarts) the clock of a blocking operation.
         /// </summary>
-        internal void Z()
+        internal void StartClock()
         {
             deadline = DateTime.UtcNow.AddSeconds(Timeout);
         }
@@ -148,7 +148,7 @@ namespace App.Networking
         /// <summary>
         /// Stops the clock at the end of a blocking operation.
         /// </summary>
-        internal void u()
+        internal void StopClock()
         {
             deadline = DateTime.MaxValue;
         }
@@ -159,18 +159,18 @@ namespace App.Networking
         /// </summary>
         protected internal bool Expired()
         {
-            if (deadline == DateTime.MaxValue) Z();
+            if (deadline == DateTime.MaxValue) StartClock();
             return DateTime.UtcNow > deadline;
         }
 
         /// <summary>
         /// Only the SFTP session turns these on, and its pipes have neither switch.
         /// </summary>
-        void IConnectionControl.J(bool value)
+        void IConnectionControl.SetKeepAlive(bool value)
         {
         }
 
-        void IConnectionControl.h(bool value)
+        void IConnectionControl.SetNoDelay(bool value)
         {
         }
 

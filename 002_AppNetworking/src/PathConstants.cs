@@ -5,7 +5,7 @@ namespace App.Networking
     internal static class PathConstants
     {
         /// <summary>Separator of remote paths.</summary>
-        internal static string G = "/";
+        internal static string Separator = "/";
     }
 
     /// <summary>
@@ -13,7 +13,7 @@ namespace App.Networking
     /// </summary>
     internal static class PathMatcher
     {
-        internal static bool n(string name, string mask, bool ignoreCase)
+        internal static bool IsMatch(string name, string mask, bool ignoreCase)
         {
             string pattern = "^" + Regex.Escape(mask).Replace("\\*", ".*").Replace("\\?", ".") + "$";
             return Regex.IsMatch(name, pattern, ignoreCase ? RegexOptions.IgnoreCase | RegexOptions.CultureInvariant : RegexOptions.None);

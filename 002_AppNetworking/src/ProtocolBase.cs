@@ -9,16 +9,16 @@ namespace App.Networking
     internal abstract class ProtocolBase
     {
         /// <summary>No handle.</summary>
-        internal static readonly byte[] er = new byte[0];
+        internal static readonly byte[] EmptyHandle = new byte[0];
         /// <summary>Line ending of the server: LF.</summary>
-        internal static byte[] ex = { 10 };
+        internal static byte[] ServerLineEnding = { 10 };
         /// <summary>Line ending of local files: CR LF.</summary>
-        internal static byte[] o = { 13, 10 };
+        internal static byte[] LocalLineEnding = { 13, 10 };
         /// <summary>Root of remote paths.</summary>
-        internal static string G = "/";
+        internal static string RootPath = "/";
         protected string charset = "UTF-8";
 
-        internal void W(string charset)
+        internal void SetCharset(string charset)
         {
             this.charset = charset;
         }
@@ -26,14 +26,14 @@ namespace App.Networking
         /// <summary>
         /// Hands on what has arrived meanwhile.
         /// </summary>
-        internal virtual void v()
+        internal virtual void ProcessPending()
         {
         }
 
         /// <summary>
         /// The error of an action goes to the caller of the action.
         /// </summary>
-        internal void i(SftpException error)
+        internal void ThrowError(SftpException error)
         {
             ExceptionDispatchInfo.Capture(error).Throw();
         }

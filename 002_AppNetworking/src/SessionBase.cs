@@ -8,15 +8,15 @@ namespace App.Networking
     /// <summary>
     /// The SSH client beneath an SFTP session: connection state, its channel, settings, logging
     /// and events, over SshTransport. The receive thread only queues what arrives; the thread of
-    /// the action hands it on (ReceiveData, HandleChannelClosed, ReportError, pV) while it pumps
-    /// inside lock(fd): Uf(), MO() and v().
+    /// the action hands it on (ReceiveData, HandleChannelClosed, ReportError, Log) while it pumps
+    /// inside lock(fd): WaitForData(), ProcessIncoming() and ProcessPending().
     /// </summary>
     internal abstract class SessionBase : ISessionControl
     {
         private static readonly object ChannelEnd = new object();
         protected internal object fd = new object();
         /// <summary>Set while channel data has to wait; the stand-in transport never re-keys.</summary>
-        protected internal bool yc;
+        protected internal bool rekeying;
         private readonly SshTransport transport = new SshTransport();
         private readonly Queue<object> inbound = new Queue<object>();
         private SessionChannel channel;
@@ -36,17 +36,17 @@ namespace App.Networking
 
         public abstract void Connect();
 
-        protected internal bool ee()
+        protected internal bool IsConnected()
         {
             return connected;
         }
 
-        protected internal new bool o()
+        protected internal bool IsLoggingPackets()
         {
             return logPackets;
         }
 
-        protected internal string c()
+        protected internal string GetCharset()
         {
             return charset;
         }
@@ -54,30 +54,30 @@ namespace App.Networking
         /// <summary>
         /// A log line, reported as connection status "Log".
         /// </summary>
-        protected internal void pV(string message)
+        protected internal void Log(string message)
         {
             RaiseConnectionStatus("Log", 0, message, "");
         }
 
         /// <summary>Window of the channels opened from now on.</summary>
-        protected internal void Pu(int size)
+        protected internal void SetWindowSize(int size)
         {
             windowSize = size;
         }
 
         /// <summary>Largest piece of data sent at once on a channel.</summary>
-        protected internal void Pf(int size)
+        protected internal void SetMaxPacketSize(int size)
         {
             packetSize = size;
         }
 
         /// <summary>Raw bytes written as hexadecimal text, and back.</summary>
-        protected internal byte[] CC(string text)
+        protected internal byte[] FromHex(string text)
         {
             return SoapHexBinary.Parse(text).Value;
         }
 
-        protected internal string CG(byte[] data)
+        protected internal string ToHex(byte[] data)
         {
             return new SoapHexBinary(data).ToString();
         }
@@ -88,7 +88,7 @@ namespace App.Networking
             RaiseConnected(0, "Connected.");
         }
 
-        protected internal SessionChannel Cl(string channelType)
+        protected internal SessionChannel OpenChannel(string channelType)
         {
             transport.OpenChannel(channelType);
             return channel = new SessionChannel(this, windowSize, packetSize);
@@ -98,7 +98,7 @@ namespace App.Networking
         /// A request on the channel; a refused one throws. The sftp subsystem starts the server,
         /// and receiving from it.
         /// </summary>
-        protected internal void f(SessionChannel target, string requestType, string data)
+        protected internal void SendChannelRequest(SessionChannel target, string requestType, string data)
         {
             Stream[] pipes = transport.Request(requestType, data);
             Begin(pipes[0], pipes[1]);
@@ -113,7 +113,7 @@ namespace App.Networking
         /// Waits for something to arrive and hands it on; throws when the operation has waited
         /// Timeout seconds without anything arriving.
         /// </summary>
-        protected internal void Uf()
+        protected internal void WaitForData()
         {
             lock (fd)
             {
@@ -127,7 +127,7 @@ namespace App.Networking
         /// <summary>
         /// Hands on what has arrived, waiting up to timeout milliseconds when nothing has.
         /// </summary>
-        protected internal void MO(int timeout)
+        protected internal void ProcessIncoming(int timeout)
         {
             lock (fd)
             {
@@ -139,9 +139,9 @@ namespace App.Networking
             }
         }
 
-        internal override void v()
+        internal override void ProcessPending()
         {
-            MO(0);
+            ProcessIncoming(0);
         }
 
         private bool Dispatch()
@@ -156,10 +156,10 @@ namespace App.Networking
                     item = inbound.Dequeue();
                 }
                 any = true;
-                Z();
+                StartClock();
                 if (item is SftpPacket) ReceiveData(channel, (SftpPacket)item);
                 else if (item is SftpException) ReportError(((SftpException)item).D(), ((SftpException)item).V());
-                else if (item is string) pV((string)item);
+                else if (item is string) Log((string)item);
                 else if (channel != null) HandleChannelClosed(channel);
             }
         }
@@ -196,7 +196,7 @@ namespace App.Networking
         /// Tears the connection down and reports Disconnected (unless quiet), with error 32000 when
         /// failed is set.
         /// </summary>
-        protected internal void q(bool failed, bool quiet)
+        protected internal void CloseConnection(bool failed, bool quiet)
         {
             lock (fd)
             {
@@ -306,7 +306,7 @@ namespace App.Networking
             this.maxPacket = maxPacket;
         }
 
-        internal void u(byte[] data, int offset, int count)
+        internal void Write(byte[] data, int offset, int count)
         {
             for (int sent = 0; sent < count; sent += maxPacket)
             {
@@ -318,7 +318,7 @@ namespace App.Networking
         /// The window the channel may send into; the pipes of the stand-in transport take what is
         /// written, so it stays the window the channel was opened with.
         /// </summary>
-        internal long m()
+        internal long GetWindow()
         {
             return window;
         }

@@ -5,7 +5,7 @@ namespace App.Networking
         /// <summary>
         /// In POSIX mode, an absolute name wins and a separator is inserted when missing. For
         /// example, ("/home", "a") gives "/home/a". With backslashes allowed, Path.Combine is used
-        /// and its backslashes are swapped for G.
+        /// and its backslashes are swapped for PathConstants.Separator.
         /// </summary>
         private string CombinePath(string directory, string name)
         {
@@ -18,7 +18,7 @@ namespace App.Networking
                 return directory + name;
             }
             string combined = System.IO.Path.Combine(directory, name);
-            return combined.Replace("\\", PathConstants.G);
+            return combined.Replace("\\", PathConstants.Separator);
         }
 
         public int NegotiatedVersion = 0;
@@ -49,15 +49,15 @@ namespace App.Networking
         private ObjectList receivedPackets = new ObjectList();
         private int receiveState = 0;
         private int requestId = 0;
-        private byte[] directoryHandle = ProtocolBase.er;
+        private byte[] directoryHandle = ProtocolBase.EmptyHandle;
         private RemoteFileAttributes fileAttributes = null;
         private string fileTimeFormat = "";
         private ObjectList directoryEntries = new ObjectList();
         private bool overwrite = false;
         private bool allowBackslash = false;
         private TransferEventSink eventSink = null;
-        private byte[] serverEol = ProtocolBase.ex;
-        private byte[] localEol = ProtocolBase.o;
+        private byte[] serverEol = ProtocolBase.ServerLineEnding;
+        private byte[] localEol = ProtocolBase.LocalLineEnding;
         private bool realTimeUpload = false;
         private bool checkInterrupt = true;
         private int realTimeUploadAgeLimit = 1;
@@ -74,12 +74,12 @@ namespace App.Networking
                 eventSink = (TransferEventSink)owner;
             }
             lengthBytes = new byte[4];
-            ((IConnectionControl)this).J(true);
-            ((IConnectionControl)this).h(true);
+            ((IConnectionControl)this).SetKeepAlive(true);
+            ((IConnectionControl)this).SetNoDelay(true);
             SetBufferSize(32768);
-            ((ProtocolBase)this).W("UTF-8");
-            Pu(262144);
-            Pf(262144);
+            SetCharset("UTF-8");
+            SetWindowSize(262144);
+            SetMaxPacketSize(262144);
         }
 
         public override void AttachEventSink(object owner)
@@ -552,8 +552,8 @@ namespace App.Networking
 
         private void LogPacket(SftpPacket packet, bool outgoing)
         {
-            if (!o()) return;
-            pV(FormatPacketLog(packet, outgoing, false));
+            if (!IsLoggingPackets()) return;
+            Log(FormatPacketLog(packet, outgoing, false));
         }
 
         private void ResetRemotePath(string path)
@@ -576,7 +576,7 @@ namespace App.Networking
         /// </summary>
         internal override void DisconnectSession()
         {
-            if (!ee()) return;
+            if (!IsConnected()) return;
             bool idle = !IsTransferring();
             lock (fd)
             {
@@ -587,20 +587,20 @@ namespace App.Networking
             if (idle)
             {
                 base.DisconnectSession();
-                q(false, false);
+                CloseConnection(false, false);
             }
         }
 
         private string GetPathRoot()
         {
-            if (allowBackslash && ProtocolBase.G.Equals("\\")) return "/";
-            return ProtocolBase.G;
+            if (allowBackslash && ProtocolBase.RootPath.Equals("\\")) return "/";
+            return ProtocolBase.RootPath;
         }
 
         /// <summary>
         /// Runs one numbered action. Only one may run at a time: any other action while
         /// currentAction is non-zero throws 143. Action 0 disconnects instead, and actions other
-        /// than 1, 2 and 11 first open the session if it is not connected. Errors are passed to i()
+        /// than 1, 2 and 11 first open the session if it is not connected. Errors are passed to ThrowError()
         /// rather than thrown from here.
         /// </summary>
         private void Execute(int action)
@@ -627,7 +627,7 @@ namespace App.Networking
                     case 11:
                         break;
                     default:
-                        if (!ee())
+                        if (!IsConnected())
                         {
                             this.RunAction(1);
                         }
@@ -636,7 +636,7 @@ namespace App.Networking
                 currentAction = action;
                 interrupted = false;
             }
-            ((ISessionControl)this).Z();
+            StartClock();
             try
             {
                 try
@@ -646,19 +646,19 @@ namespace App.Networking
                         case 1:
                             {
                                 base.OpenSession();
-                                ((ISessionControl)this).Z();
+                                StartClock();
                                 // If the server refuses the sftp subsystem, a plain shell is
                                 // requested on the same channel and the INIT exchange is attempted
                                 // over it.
-                                channel = Cl("session");
+                                channel = OpenChannel("session");
                                 try
                                 {
-                                    f(channel, "subsystem", "sftp");
+                                    SendChannelRequest(channel, "subsystem", "sftp");
                                 }
                                 catch (SftpException)
                                 {
-                                    pV("Request for sftp subsystem failed; attempting fallback.");
-                                    f(channel, "shell", null);
+                                    Log("Request for sftp subsystem failed; attempting fallback.");
+                                    SendChannelRequest(channel, "shell", null);
                                 }
                                 SftpPacket request = CreatePacket(1);
                                 request.W(requestedVersion);
@@ -683,7 +683,7 @@ namespace App.Networking
                                         }
                                     }
                                 }
-                                pV("Negotiated SFTP protocol draft version: " + NegotiatedVersion);
+                                Log("Negotiated SFTP protocol draft version: " + NegotiatedVersion);
                                 if (resolveInitialPath)
                                 {
                                     ResolveInitialRemotePath();
@@ -711,7 +711,7 @@ namespace App.Networking
                                     target = this.CombinePath(remotePath, commandPath);
                                 }
                                 SftpPacket request = CreatePacket(13);
-                                request.x(target, c());
+                                request.x(target, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "File delete");
                                 break;
                             }
@@ -731,8 +731,8 @@ namespace App.Networking
                                 // against the path root.
                                 string oldName = this.CombinePath(remotePath, remoteFile);
                                 SftpPacket request = CreatePacket(18);
-                                request.x(oldName, c());
-                                request.x(newName, c());
+                                request.x(oldName, GetCharset());
+                                request.x(newName, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "File rename");
                                 break;
                             }
@@ -746,7 +746,7 @@ namespace App.Networking
                                 // then "/home/a/b". An empty attribute flags word is sent; from
                                 // version 4 on, a type byte of 2 follows.
                                 string current = null;
-                                if (commandPath.StartsWith(PathConstants.G))
+                                if (commandPath.StartsWith(PathConstants.Separator))
                                 {
                                     current = "/";
                                 }
@@ -754,14 +754,14 @@ namespace App.Networking
                                 {
                                     current = remotePath;
                                 }
-                                string[] parts = CertificateHelper.V(commandPath, PathConstants.G);
+                                string[] parts = CertificateHelper.V(commandPath, PathConstants.Separator);
                                 for (int index = 0; index < parts.Length; index++)
                                 {
                                     current = this.CombinePath(current, parts[index]);
                                     if (!RemoteFileExists(current))
                                     {
                                         SftpPacket request = CreatePacket(14);
-                                        request.x(current, c());
+                                        request.x(current, GetCharset());
                                         request.W(0);
                                         if (NegotiatedVersion >= 4)
                                         {
@@ -775,7 +775,7 @@ namespace App.Networking
                         case 10:
                             {
                                 string target = "";
-                                if (commandPath.StartsWith(PathConstants.G))
+                                if (commandPath.StartsWith(PathConstants.Separator))
                                 {
                                     target = commandPath;
                                 }
@@ -784,7 +784,7 @@ namespace App.Networking
                                     target = this.CombinePath(remotePath, commandPath);
                                 }
                                 SftpPacket request = CreatePacket(15);
-                                request.x(target, c());
+                                request.x(target, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "Remove directory");
                                 break;
                             }
@@ -803,7 +803,7 @@ namespace App.Networking
                                 {
                                     target = this.CombinePath(remotePath, target);
                                 }
-                                if (ee() && resolveInitialPath)
+                                if (IsConnected() && resolveInitialPath)
                                 {
                                     target = RealPath(target);
                                 }
@@ -838,14 +838,14 @@ namespace App.Networking
                                     {
                                         string target = this.CombinePath(remotePath, remoteFile);
                                         request = CreatePacket(9);
-                                        request.x(target, c());
+                                        request.x(target, GetCharset());
                                     }
                                     fileAttributes.b(request, NegotiatedVersion);
                                     SendAndReceive(request, (byte)101, 0, "Set file properties");
                                 }
                                 finally
                                 {
-                                    if (NegotiatedVersion >= 4 && ee() && handle != null)
+                                    if (NegotiatedVersion >= 4 && IsConnected() && handle != null)
                                     {
                                         CloseFileHandle(handle.GetHandle());
                                     }
@@ -860,12 +860,12 @@ namespace App.Networking
                 }
                 catch (SftpException error)
                 {
-                    ((ProtocolBase)this).i(error);
+                    ThrowError(error);
                 }
             }
             finally
             {
-                ((ISessionControl)this).u();
+                StopClock();
                 lock (fd)
                 {
                     // The command argument is kept after a session open but cleared after every
@@ -875,7 +875,7 @@ namespace App.Networking
                         commandPath = "";
                     }
                     currentAction = previousAction;
-                    ((ProtocolBase)this).v();
+                    ProcessPending();
                 }
             }
         }
@@ -917,7 +917,7 @@ namespace App.Networking
                 path = this.CombinePath(remotePath, path);
             }
             SftpPacket request = CreatePacket(17);
-            request.x(path, c());
+            request.x(path, GetCharset());
             if (NegotiatedVersion >= 4)
             {
                 request.W(65535);
@@ -970,17 +970,17 @@ namespace App.Networking
 
         private string SendRawPacket(string text)
         {
-            byte[] payload = CC(text);
+            byte[] payload = FromHex(text);
             SftpPacket packet = new SftpPacket();
             packet.W(0);
             packet.n(payload);
             SftpPacket reply = SendAndReceive(packet, (byte)0, -1, "");
-            return CG(reply.u());
+            return ToHex(reply.u());
         }
 
         protected internal override bool IsReadyForCommands()
         {
-            return base.IsReadyForCommands() && !yc;
+            return base.IsReadyForCommands() && !rekeying;
         }
 
         /// <summary>
@@ -993,11 +993,11 @@ namespace App.Networking
             {
                 while (sending)
                 {
-                    this.Uf();
+                    WaitForData();
                 }
                 while (!IsReadyForCommands())
                 {
-                    this.Uf();
+                    WaitForData();
                 }
                 sending = true;
             }
@@ -1012,7 +1012,7 @@ namespace App.Networking
                 {
                     packet.L(5, requestId = requestId + 1);
                 }
-                channel.u(packet.P(), 0, packet.s());
+                channel.Write(packet.P(), 0, packet.s());
             }
             finally
             {
@@ -1039,8 +1039,8 @@ namespace App.Networking
                 {
                     while (receivedPackets.v() == 0)
                     {
-                        this.Uf();
-                        if (!ee())
+                        WaitForData();
+                        if (!IsConnected())
                         {
                             throw new SftpException(1001, "Encountered error while waiting for packet: server disconnected.");
                         }
@@ -1079,7 +1079,7 @@ namespace App.Networking
                         // that table.
                         if (NegotiatedVersion > 2)
                         {
-                            detail = response.uu(c());
+                            detail = response.uu(GetCharset());
                         }
                         else
                         {
@@ -1102,10 +1102,10 @@ namespace App.Networking
                     throw new SftpException(1105, operation + " failed: received invalid response from server (expected response type " + expectedType + "; received " + type + ").");
                 }
             }
-            // Waits until the channel reports m() above zero before the response is returned.
-            while (channel.m() <= 0L)
+            // Waits until the channel reports a window above zero before the response is returned.
+            while (channel.GetWindow() <= 0L)
             {
-                this.Uf();
+                WaitForData();
             }
             LogPacket(response, false);
             return response;
@@ -1113,10 +1113,10 @@ namespace App.Networking
 
         private void CloseHandle(byte[] handle)
         {
-            if (!ee()) return;
+            if (!IsConnected()) return;
             // A handle equal to the empty marker is never sent for closing. This makes closing an
             // unopened directory do nothing.
-            if (!ByteBuffer.y(handle, ProtocolBase.er))
+            if (!ByteBuffer.y(handle, ProtocolBase.EmptyHandle))
             {
                 SftpPacket request = CreatePacket(4);
                 request.K(handle);
@@ -1127,7 +1127,7 @@ namespace App.Networking
         private void OpenDirectory(string path)
         {
             SftpPacket request = CreatePacket(11);
-            request.x(path, c());
+            request.x(path, GetCharset());
             SftpPacket reply = SendAndReceive(request, (byte)102, 0, "Open remote directory");
             directoryHandle = reply.v();
         }
@@ -1135,7 +1135,7 @@ namespace App.Networking
         private void CloseDirectory()
         {
             CloseHandle(directoryHandle);
-            directoryHandle = ProtocolBase.er;
+            directoryHandle = ProtocolBase.EmptyHandle;
         }
 
         private void ReadDirectory()
@@ -1161,20 +1161,20 @@ namespace App.Networking
                         int count = reply.A();
                         for (int index = 0; index < count; index++)
                         {
-                            string fileName = reply.uu(c());
+                            string fileName = reply.uu(GetCharset());
                             string longName = fileName;
                             // Up to version 3, each name entry carries a long name after the short
                             // name. Later versions do not, so the short name is used for both.
                             if (NegotiatedVersion <= 3)
                             {
-                                longName = reply.uu(c());
+                                longName = reply.uu(GetCharset());
                             }
                             RemoteFileAttributes attributes = new RemoteFileAttributes(reply, NegotiatedVersion);
                             DirectoryEntry entry = new DirectoryEntry(longName, fileName, attributes.t, attributes.w, FormatFileTime(attributes.abp, "MM/dd/yyyy HH:mm:ss"));
                             // An empty remoteFile lists everything. Otherwise it acts as a mask
                             // matched against each file name, with casing governed by
                             // ignoreCasing.
-                            if (remoteFile == null || remoteFile.Length == 0 || PathMatcher.n(fileName, remoteFile, ignoreCasing))
+                            if (remoteFile == null || remoteFile.Length == 0 || PathMatcher.IsMatch(fileName, remoteFile, ignoreCasing))
                             {
                                 AddDirectoryEntry(entry);
                             }
@@ -1215,7 +1215,7 @@ namespace App.Networking
                 existing = FetchAttributes(path);
             }
             SftpPacket request = CreatePacket(3);
-            request.x(fullPath, c());
+            request.x(fullPath, GetCharset());
             int flags = 0;
             int access;
             // Open flags differ by version. Up to version 4 they are pflags, where 1 is read, 2
@@ -1330,7 +1330,7 @@ namespace App.Networking
             {
                 while (pendingCommands.v() >= 2 && transfers.v() < this.simultaneousTransferLimit)
                 {
-                    if (!ee())
+                    if (!IsConnected())
                     {
                         throw new SftpException(32000, "Connection closed unexpectedly.");
                     }
@@ -1403,7 +1403,7 @@ namespace App.Networking
         {
             if (NegotiatedVersion < 3) throw new SftpException(1103, "Not supported for SFTP version " + NegotiatedVersion);
             SftpPacket request = CreatePacket(19);
-            request.x(path, c());
+            request.x(path, GetCharset());
             // A "no such file" status means the link target is missing and is turned into error
             // 1106.
             SftpPacket reply = SendAndReceive(request, (byte)104, 2, "Read link.");
@@ -1412,7 +1412,7 @@ namespace App.Networking
                 throw new SftpException(1106, "Cannot resolve symbol link \"" + path + "\": link target does not exist.");
             }
             reply.A();
-            path = reply.uu(c());
+            path = reply.uu(GetCharset());
             return path;
         }
 
@@ -1440,7 +1440,7 @@ namespace App.Networking
                     {
                         if (outputStream != null)
                         {
-                            handle.SetTarget(outputStream, ((ISessionControl)this).F);
+                            handle.SetTarget(outputStream, CloseStreams);
                         }
                         else
                         {
@@ -1464,7 +1464,7 @@ namespace App.Networking
                     startByte = 0L;
                 }
             }
-            if (!ee())
+            if (!IsConnected())
             {
                 throw new SftpException(32000, "Connection closed unexpectedly.");
             }
@@ -1477,12 +1477,12 @@ namespace App.Networking
                         bool anyFinished = false;
                         for (int index = 0; index < transfers.v(); index++)
                         {
-                            if (!ee())
+                            if (!IsConnected())
                             {
                                 throw new SftpException(32000, "Connection closed unexpectedly.");
                             }
                             CheckInterrupted();
-                            ((ProtocolBase)this).v();
+                            ProcessPending();
                             handle = (RemoteFileHandle)transfers.h(index);
                             if (handle.IsFinished())
                             {
@@ -1593,7 +1593,7 @@ namespace App.Networking
                         }
                         if (!singleMode)
                         {
-                            this.MO(0);
+                            ProcessIncoming(0);
                             StartPendingTransfers(transfers);
                         }
                         if (transfers.v() <= 0)
@@ -1627,7 +1627,7 @@ namespace App.Networking
             RemoteFileHandle handle;
             lock (fd)
             {
-                ((ISessionControl)this).Z();
+                StartClock();
                 if (pendingCommands.v() > 0)
                 {
                     StartPendingTransfers(transfers);
@@ -1663,8 +1663,8 @@ namespace App.Networking
                             }
                         }
                         // When the caller supplied the stream, it is closed on failure only if
-                        // flag F is set.
-                        if (inputStream != null && ((ISessionControl)this).F)
+                        // CloseStreams is set.
+                        if (inputStream != null && CloseStreams)
                         {
                             try
                             {
@@ -1680,7 +1680,7 @@ namespace App.Networking
                     {
                         if (inputStream != null)
                         {
-                            handle.SetSource("", inputStream, ((ISessionControl)this).F);
+                            handle.SetSource("", inputStream, CloseStreams);
                         }
                         else
                         {
@@ -1705,7 +1705,7 @@ namespace App.Networking
                     startByte = 0L;
                 }
             }
-            if (!ee())
+            if (!IsConnected())
             {
                 throw new SftpException(32000, "Connection closed unexpectedly.");
             }
@@ -1719,12 +1719,12 @@ namespace App.Networking
                         bool anyFinished = false;
                         for (int index = 0; index < transfers.v(); index++)
                         {
-                            if (!ee())
+                            if (!IsConnected())
                             {
                                 throw new SftpException(32000, "Connection closed unexpectedly.");
                             }
                             CheckInterrupted();
-                            ((ProtocolBase)this).v();
+                            ProcessPending();
                             handle = (RemoteFileHandle)transfers.h(index);
                             if (handle.IsFinished())
                             {
@@ -1783,12 +1783,12 @@ namespace App.Networking
                                     {
                                         SendPacket(request);
                                         pendingWrites.y(requestId);
-                                        // After more than 200 unanswered writes, MO(0) is called.
+                                        // After more than 200 unanswered writes, ProcessIncoming(0) is called.
                                         // Replies are then consumed in send order, keeping only
                                         // the first error.
                                         if (pendingWrites.v() > 200)
                                         {
-                                            this.MO(0);
+                                            ProcessIncoming(0);
                                         }
                                         while (receivedPackets.v() > 0)
                                         {
@@ -1904,7 +1904,7 @@ namespace App.Networking
                         // refill from the command queue.
                         if (pendingWrites == null)
                         {
-                            this.MO(0);
+                            ProcessIncoming(0);
                             StartPendingTransfers(transfers);
                         }
                         if (transfers.v() <= 0)
@@ -1955,7 +1955,7 @@ namespace App.Networking
         private string RealPath(string path)
         {
             SftpPacket request = CreatePacket(16);
-            request.x(path, c());
+            request.x(path, GetCharset());
             if (realPathControlFlag == 2 || realPathControlFlag == 3)
             {
                 request.X((byte)realPathControlFlag);
@@ -1966,10 +1966,10 @@ namespace App.Networking
                 throw new SftpException(1106, "Cannot resolve path \"" + path + "\": path does not exist.");
             }
             reply.A();
-            path = reply.uu(c());
-            if (!path.EndsWith(PathConstants.G))
+            path = reply.uu(GetCharset());
+            if (!path.EndsWith(PathConstants.Separator))
             {
-                path += PathConstants.G;
+                path += PathConstants.Separator;
             }
             return path;
         }
@@ -1986,7 +1986,7 @@ namespace App.Networking
         /// </summary>
         public bool RemoteFileExists(string path)
         {
-            if (!ee())
+            if (!IsConnected())
             {
                 return false;
             }
@@ -1995,7 +1995,7 @@ namespace App.Networking
                 path = this.CombinePath(remotePath, path);
             }
             SftpPacket request = CreatePacket(17);
-            request.x(path, c());
+            request.x(path, GetCharset());
             if (NegotiatedVersion >= 4)
             {
                 request.W(0);
@@ -2213,7 +2213,7 @@ namespace App.Networking
         protected internal override void HandleChannelClosed(SessionChannel closedChannel)
         {
             base.HandleChannelClosed(closedChannel);
-            q(false, false);
+            CloseConnection(false, false);
         }
 
         public void AddDirectoryEntry(DirectoryEntry entry)

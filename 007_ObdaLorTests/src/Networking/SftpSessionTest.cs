@@ -38,7 +38,7 @@ namespace ObdaLor.Tests.Networking
         [TearDown]
         public void TearDown()
         {
-            session.q(false, false);
+            session.CloseConnection(false, false);
             Directory.Delete(folder, true);
         }
 
@@ -86,7 +86,7 @@ namespace ObdaLor.Tests.Networking
             session.Connect();
 
             Assert.That(events.Lines, Has.Member("connected 0"));
-            Assert.That(session.ee(), Is.True);
+            Assert.That(session.IsConnected(), Is.True);
         }
 
         [Test]
@@ -163,7 +163,7 @@ namespace ObdaLor.Tests.Networking
             events.OnTransfer = cancel => session.DisconnectSession();
 
             Assert.That(ErrorOf(() => session.ResumeUpload()), Is.EqualTo(301));
-            Assert.That(session.ee(), Is.True);
+            Assert.That(session.IsConnected(), Is.True);
         }
 
         [Test]
