@@ -57,7 +57,7 @@ namespace AppNetworking.Example
             }
             catch (SftpException error)
             {
-                Console.WriteLine("failed: [" + error.D() + "] " + error.V());
+                Console.WriteLine("failed: [" + error.GetCode() + "] " + error.GetMessage());
                 return 1;
             }
             finally

@@ -39,27 +39,27 @@ namespace App.Networking
 			/// </summary>
 			public override void NotifyStatus (int code, string text)
 			{
-					manager.t (Id, code, text);
+					manager.RaiseConnectionStatus (Id, code, text);
 			}
 
 			public override void Disconnect ()
 			{
-					manager.f (Id);
+					manager.RaiseDisconnected (Id);
 			}
 
 			public override void SendBytes (byte[] data, bool flag)
 			{
-					manager.C ((object)Id, data, flag);
+					manager.RaiseDataIn (Id, data, flag);
 			}
 
 			public override void NotifyError (int code, string text)
 			{
-					manager.r (Id, code, text);
+					manager.RaiseError (Id, code, text);
 			}
 
 			public override void NotifyMessage (int code, string text)
 			{
-					manager.L (Id, code, text);
+					manager.RaiseMessage (Id, code, text);
 			}
 			#endregion
 

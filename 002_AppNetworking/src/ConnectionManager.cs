@@ -84,12 +84,12 @@ namespace App.Networking
             }
         }
 
-        internal void t(string id, int code, string text)
+        internal void RaiseConnectionStatus(string id, int code, string text)
         {
             ConnectionStatus?.Invoke(id, code, text);
         }
 
-        internal void f(string id)
+        internal void RaiseDisconnected(string id)
         {
             lock (connections)
             {
@@ -98,17 +98,17 @@ namespace App.Networking
             Disconnected?.Invoke(id);
         }
 
-        internal void C(object id, byte[] data, bool eol)
+        internal void RaiseDataIn(object id, byte[] data, bool eol)
         {
             DataIn?.Invoke((string)id, data, eol);
         }
 
-        internal void r(string id, int code, string text)
+        internal void RaiseError(string id, int code, string text)
         {
             Error?.Invoke(id, code, text);
         }
 
-        internal void L(string id, int code, string text)
+        internal void RaiseMessage(string id, int code, string text)
         {
             Message?.Invoke(id, code, text);
         }

@@ -5,19 +5,19 @@ namespace App.Networking
     /// </summary>
     internal class DirectoryEntry
     {
-        internal string t;
-        internal string e;
-        internal bool c;
-        internal long I;
-        internal string kh;
+        internal string LongName;
+        internal string FileName;
+        internal bool IsDir;
+        internal long Size;
+        internal string FileTime;
 
         public DirectoryEntry(string longName, string fileName, bool isDir, long size, string fileTime)
         {
-            t = longName;
-            e = fileName;
-            c = isDir;
-            I = size;
-            kh = fileTime;
+            LongName = longName;
+            FileName = fileName;
+            IsDir = isDir;
+            Size = size;
+            FileTime = fileTime;
         }
     }
 }

@@ -10,22 +10,22 @@ namespace App.Networking
     {
         protected internal Stream Stream;
 
-        internal void k(byte[] data)
+        internal void Write(byte[] data)
         {
             Stream.Write(data, 0, data.Length);
         }
 
-        internal void x(byte[] data, int offset, int count)
+        internal void Write(byte[] data, int offset, int count)
         {
             Stream.Write(data, offset, count);
         }
 
-        internal int p(byte[] buffer, int offset, int count)
+        internal int Read(byte[] buffer, int offset, int count)
         {
             return Stream.Read(buffer, offset, count);
         }
 
-        internal void g()
+        internal void Close()
         {
             Stream.Close();
         }

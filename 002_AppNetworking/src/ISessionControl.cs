@@ -122,11 +122,11 @@ namespace App.Networking
         {
             byte[] buffer = new byte[65536];
             int count;
-            while ((count = stream.p(buffer, 0, buffer.Length)) > 0)
+            while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
             {
                 Write(buffer, 0, count);
             }
-            if (CloseStreams) stream.g();
+            if (CloseStreams) stream.Close();
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace App.Networking
     /// </summary>
     internal static class MonitorSignal
     {
-        internal static void T(object target)
+        internal static void PulseAll(object target)
         {
             lock (target)
             {
@@ -15,7 +15,7 @@ namespace App.Networking
             }
         }
 
-        internal static void C(object target, int timeout)
+        internal static void Wait(object target, int timeout)
         {
             lock (target)
             {

@@ -7,9 +7,9 @@ namespace App.Networking
     /// </summary>
     internal class RemoteFileAttributes
     {
-        internal bool t;
-        internal long w;
-        internal long abp;
+        internal bool IsDir;
+        internal long Size;
+        internal long ModifyTime;
         private int flags;
         private int permissions;
         private int type = 5;
@@ -31,7 +31,7 @@ namespace App.Networking
         {
             flags = packet.A();
             if (version >= 4) type = packet.h();
-            if ((flags & 1) != 0) w = packet.F();
+            if ((flags & 1) != 0) Size = packet.F();
             if (version >= 6 && (flags & 0x400) != 0) packet.F();
             if (version <= 3 && (flags & 2) != 0)
             {
@@ -49,14 +49,14 @@ namespace App.Networking
                 if ((flags & 8) != 0)
                 {
                     accessTime = (uint)packet.A();
-                    abp = (uint)packet.A();
+                    ModifyTime = (uint)packet.A();
                 }
             }
             else
             {
                 accessTime = ReadTime(packet, 8);
                 createTime = ReadTime(packet, 0x10);
-                abp = ReadTime(packet, 0x20);
+                ModifyTime = ReadTime(packet, 0x20);
                 if (version >= 6) ReadTime(packet, 0x8000);
                 if ((flags & 0x40) != 0) packet.v();
                 if ((flags & 0x200) != 0)
@@ -80,7 +80,7 @@ namespace App.Networking
                     packet.v();
                 }
             }
-            t = version >= 4 ? type == 2 : (permissions & 0xF000) == 0x4000;
+            IsDir = version >= 4 ? type == 2 : (permissions & 0xF000) == 0x4000;
         }
 
         /// <summary>
@@ -95,12 +95,12 @@ namespace App.Networking
             return time;
         }
 
-        internal void r(int value)
+        internal void SetFlags(int value)
         {
             flags = value;
         }
 
-        internal void C(int value)
+        internal void SetPermissions(int value)
         {
             permissions = value;
         }
@@ -108,12 +108,12 @@ namespace App.Networking
         /// <summary>
         /// Writes the flagged size, owner, permissions and times in the layout of version.
         /// </summary>
-        internal void b(SftpPacket packet, int version)
+        internal void Write(SftpPacket packet, int version)
         {
             int written = flags & (version <= 3 ? 0xF : 0xBD);
             packet.W(written);
             if (version >= 4) packet.T(type);
-            if ((written & 1) != 0) packet.C(w);
+            if ((written & 1) != 0) packet.C(Size);
             if (version <= 3 && (written & 2) != 0)
             {
                 packet.W(uid);
@@ -130,13 +130,13 @@ namespace App.Networking
                 if ((written & 8) != 0)
                 {
                     packet.W((int)accessTime);
-                    packet.W((int)abp);
+                    packet.W((int)ModifyTime);
                 }
                 return;
             }
             if ((written & 8) != 0) packet.C(accessTime);
             if ((written & 0x10) != 0) packet.C(createTime);
-            if ((written & 0x20) != 0) packet.C(abp);
+            if ((written & 0x20) != 0) packet.C(ModifyTime);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace App.Networking
             }
             catch (Exception error)
             {
-                throw new SftpException(304, "Cannot write LocalFile: " + SftpException.s(error));
+                throw new SftpException(304, "Cannot write LocalFile: " + SftpException.MessageOf(error));
             }
             localName = localFile;
             closeWhenDone = true;
@@ -132,12 +132,12 @@ namespace App.Networking
             if (!closeWhenDone) return;
             try
             {
-                if (target != null) target.g();
-                if (source != null) source.g();
+                if (target != null) target.Close();
+                if (source != null) source.Close();
             }
             catch (IOException error)
             {
-                throw new SftpException(304, "Cannot write LocalFile: " + SftpException.s(error));
+                throw new SftpException(304, "Cannot write LocalFile: " + SftpException.MessageOf(error));
             }
         }
 
@@ -167,7 +167,7 @@ namespace App.Networking
             }
             catch (Exception error)
             {
-                throw new SftpException(305, "Cannot read LocalFile: " + SftpException.s(error));
+                throw new SftpException(305, "Cannot read LocalFile: " + SftpException.MessageOf(error));
             }
         }
     }

@@ -158,7 +158,7 @@ namespace App.Networking
                 any = true;
                 StartClock();
                 if (item is SftpPacket) ReceiveData(channel, (SftpPacket)item);
-                else if (item is SftpException) ReportError(((SftpException)item).D(), ((SftpException)item).V());
+                else if (item is SftpException) ReportError(((SftpException)item).GetCode(), ((SftpException)item).GetMessage());
                 else if (item is string) Log((string)item);
                 else if (channel != null) HandleChannelClosed(channel);
             }

@@ -14,17 +14,17 @@ namespace App.Networking
             this.code = code;
         }
 
-        internal int D()
+        internal int GetCode()
         {
             return code;
         }
 
-        internal string V()
+        internal string GetMessage()
         {
             return Message;
         }
 
-        internal static string s(Exception error)
+        internal static string MessageOf(Exception error)
         {
             return error.Message;
         }

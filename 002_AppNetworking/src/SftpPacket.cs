@@ -176,7 +176,7 @@ namespace App.Networking
         /// <summary>
         /// The type byte of a received packet, leaving the read position alone.
         /// </summary>
-        internal static int CU(SftpPacket packet)
+        internal static int TypeOf(SftpPacket packet)
         {
             return packet.u(0);
         }

@@ -582,7 +582,7 @@ namespace App.Networking
             {
                 if (interrupted) return;
                 interrupted = true;
-                MonitorSignal.T(fd);
+                MonitorSignal.PulseAll(fd);
             }
             if (idle)
             {
@@ -840,7 +840,7 @@ namespace App.Networking
                                         request = CreatePacket(9);
                                         request.x(target, GetCharset());
                                     }
-                                    fileAttributes.b(request, NegotiatedVersion);
+                                    fileAttributes.Write(request, NegotiatedVersion);
                                     SendAndReceive(request, (byte)101, 0, "Set file properties");
                                 }
                                 finally
@@ -893,7 +893,7 @@ namespace App.Networking
             }
             catch (SftpException error)
             {
-                ReportError(error.D(), "Could not resolve initial remote path \"" + remotePath + "\": " + error.V());
+                ReportError(error.GetCode(), "Could not resolve initial remote path \"" + remotePath + "\": " + error.GetMessage());
             }
             try
             {
@@ -905,7 +905,7 @@ namespace App.Networking
             }
             catch (SftpException error)
             {
-                ReportError(error.D(), "Could not resolve initial remote path \".\": " + error.V());
+                ReportError(error.GetCode(), "Could not resolve initial remote path \".\": " + error.GetMessage());
             }
             remotePath = "";
         }
@@ -963,7 +963,7 @@ namespace App.Networking
                 lock (fd)
                 {
                     waitingForResponse = false;
-                    MonitorSignal.T(fd);
+                    MonitorSignal.PulseAll(fd);
                 }
             }
         }
@@ -1020,7 +1020,7 @@ namespace App.Networking
                 lock (fd)
                 {
                     sending = false;
-                    MonitorSignal.T(fd);
+                    MonitorSignal.PulseAll(fd);
                 }
             }
         }
@@ -1049,12 +1049,12 @@ namespace App.Networking
                 finally
                 {
                     waitingForResponse = false;
-                    MonitorSignal.T(fd);
+                    MonitorSignal.PulseAll(fd);
                 }
             }
             SftpPacket response = (SftpPacket)receivedPackets.F(0);
             receivedPackets.E(0);
-            int type = PacketReader.CU(response);
+            int type = PacketReader.TypeOf(response);
             if (type != 2)
             {
                 lastResponseId = response.A();
@@ -1156,7 +1156,7 @@ namespace App.Networking
                     SftpPacket request = CreatePacket(12);
                     request.K(directoryHandle);
                     SftpPacket reply = SendAndReceive(request, (byte)104, 1, "Read remote directory");
-                    if (PacketReader.CU(reply) == 104)
+                    if (PacketReader.TypeOf(reply) == 104)
                     {
                         int count = reply.A();
                         for (int index = 0; index < count; index++)
@@ -1170,7 +1170,7 @@ namespace App.Networking
                                 longName = reply.uu(GetCharset());
                             }
                             RemoteFileAttributes attributes = new RemoteFileAttributes(reply, NegotiatedVersion);
-                            DirectoryEntry entry = new DirectoryEntry(longName, fileName, attributes.t, attributes.w, FormatFileTime(attributes.abp, "MM/dd/yyyy HH:mm:ss"));
+                            DirectoryEntry entry = new DirectoryEntry(longName, fileName, attributes.IsDir, attributes.Size, FormatFileTime(attributes.ModifyTime, "MM/dd/yyyy HH:mm:ss"));
                             // An empty remoteFile lists everything. Otherwise it acts as a mask
                             // matched against each file name, with casing governed by
                             // ignoreCasing.
@@ -1180,7 +1180,7 @@ namespace App.Networking
                             }
                         }
                     }
-                    else if (PacketReader.CU(reply) == 101)
+                    else if (PacketReader.TypeOf(reply) == 101)
                     {
                         // Always true, so any STATUS reply, including end-of-file (1), ends the
                         // listing.
@@ -1294,14 +1294,14 @@ namespace App.Networking
             request.W(flags);
             // Every open carries an attribute block with the permissions bit set and a value of 0.
             RemoteFileAttributes attributes = new RemoteFileAttributes();
-            attributes.r(1);
-            attributes.C(0);
-            attributes.b(request, NegotiatedVersion);
+            attributes.SetFlags(1);
+            attributes.SetPermissions(0);
+            attributes.Write(request, NegotiatedVersion);
             SftpPacket reply = SendAndReceive(request, (byte)102, 0, "Open remote file");
             RemoteFileHandle handle = new RemoteFileHandle(path, reply.v());
             if (currentAction == 5 && existing != null)
             {
-                handle.SetOffset(existing.w);
+                handle.SetOffset(existing.Size);
             }
             else
             {
@@ -1309,7 +1309,7 @@ namespace App.Networking
             }
             if (existing != null)
             {
-                handle.SetSize(existing.w);
+                handle.SetSize(existing.Size);
             }
             return handle;
         }
@@ -1377,7 +1377,7 @@ namespace App.Networking
                                 {
                                     try
                                     {
-                                        source.g();
+                                        source.Close();
                                     }
                                     catch (System.IO.IOException)
                                     {
@@ -1393,7 +1393,7 @@ namespace App.Networking
                     }
                     catch (SftpException error)
                     {
-                        RaiseErrorWithPaths(error.D(), error.V(), localName, remoteName);
+                        RaiseErrorWithPaths(error.GetCode(), error.GetMessage(), localName, remoteName);
                     }
                 }
             }
@@ -1501,7 +1501,7 @@ namespace App.Networking
                                 request.C(handle.GetOffset());
                                 request.W(bufferSize);
                                 SftpPacket reply = SendAndReceive(request, (byte)103, 1, "Remote remote file");
-                                if (PacketReader.CU(reply) == 103)
+                                if (PacketReader.TypeOf(reply) == 103)
                                 {
                                     byte[] data = reply.v();
                                     handle.SetOffset(handle.GetOffset() + data.Length);
@@ -1514,7 +1514,7 @@ namespace App.Networking
                                         }
                                         else
                                         {
-                                            target.k(data);
+                                            target.Write(data);
                                         }
                                     }
                                     // Percent is -1 when the size is unknown (0). For example,
@@ -1524,7 +1524,7 @@ namespace App.Networking
                                     RaiseTransfer(1, handle.GetLocalName(), handle.GetRemoteName(), handle.GetOffset(), percent, data, cancel);
                                     finished = cancel[0];
                                 }
-                                else if (PacketReader.CU(reply) == 101)
+                                else if (PacketReader.TypeOf(reply) == 101)
                                 {
                                     finished = lastStatus == 1;
                                 }
@@ -1535,7 +1535,7 @@ namespace App.Networking
                             }
                             catch (System.IO.IOException error)
                             {
-                                failure = new SftpException(304, "Cannot write LocalFile: " + SftpException.s(error));
+                                failure = new SftpException(304, "Cannot write LocalFile: " + SftpException.MessageOf(error));
                             }
                             if (finished || failure != null)
                             {
@@ -1544,7 +1544,7 @@ namespace App.Networking
                                 // After error 201 the remote handle is not closed. A close failure
                                 // replaces a null failure; otherwise it is reported separately so
                                 // the first error is kept.
-                                if (!(failure != null && failure.D() == 201))
+                                if (!(failure != null && failure.GetCode() == 201))
                                 {
                                     try
                                     {
@@ -1558,7 +1558,7 @@ namespace App.Networking
                                         }
                                         else
                                         {
-                                            RaiseErrorWithPaths(closeError.D(), "Failed to close remote file: " + closeError.V(), handle.GetLocalName(), handle.GetRemoteName());
+                                            RaiseErrorWithPaths(closeError.GetCode(), "Failed to close remote file: " + closeError.GetMessage(), handle.GetLocalName(), handle.GetRemoteName());
                                         }
                                     }
                                 }
@@ -1569,7 +1569,7 @@ namespace App.Networking
                                 {
                                     throw failure;
                                 }
-                                RaiseErrorWithPaths(failure.D(), failure.V(), handle.GetLocalName(), handle.GetRemoteName());
+                                RaiseErrorWithPaths(failure.GetCode(), failure.GetMessage(), handle.GetLocalName(), handle.GetRemoteName());
                             }
                             else if (finished)
                             {
@@ -1656,7 +1656,7 @@ namespace App.Networking
                         {
                             try
                             {
-                                source.g();
+                                source.Close();
                             }
                             catch (System.IO.IOException)
                             {
@@ -1668,7 +1668,7 @@ namespace App.Networking
                         {
                             try
                             {
-                                inputStream.g();
+                                inputStream.Close();
                             }
                             catch (System.IO.IOException)
                             {
@@ -1740,7 +1740,7 @@ namespace App.Networking
                             byte[] sent = null;
                             try
                             {
-                                int count = handle.GetSource().p(buffer, 0, buffer.Length);
+                                int count = handle.GetSource().Read(buffer, 0, buffer.Length);
                                 if (count <= 0)
                                 {
                                     // In real-time upload, reaching the end of the local data does
@@ -1834,7 +1834,7 @@ namespace App.Networking
                             }
                             catch (System.IO.IOException error)
                             {
-                                failure = new SftpException(305, "Cannot read LocalFile: " + SftpException.s(error));
+                                failure = new SftpException(305, "Cannot read LocalFile: " + SftpException.MessageOf(error));
                             }
                             if (finished || failure != null)
                             {
@@ -1880,7 +1880,7 @@ namespace App.Networking
                                 {
                                     throw failure;
                                 }
-                                RaiseErrorWithPaths(failure.D(), failure.V(), handle.GetLocalName(), handle.GetRemoteName());
+                                RaiseErrorWithPaths(failure.GetCode(), failure.GetMessage(), handle.GetLocalName(), handle.GetRemoteName());
                             }
                             else if (finished)
                             {
@@ -1938,7 +1938,7 @@ namespace App.Networking
             {
                 lock (fd)
                 {
-                    MonitorSignal.C(fd, 0);
+                    MonitorSignal.Wait(fd, 0);
                     if (interrupted)
                     {
                         throw new SftpException(301, "Interrupted.");
@@ -2001,11 +2001,11 @@ namespace App.Networking
                 request.W(0);
             }
             SftpPacket reply = SendAndReceive(request, (byte)105, 2, "Get file properties");
-            if (PacketReader.CU(reply) == 101)
+            if (PacketReader.TypeOf(reply) == 101)
             {
                 return lastStatus != 2;
             }
-            return PacketReader.CU(reply) == 105;
+            return PacketReader.TypeOf(reply) == 105;
         }
 
         public RemoteFileAttributes GetFileProperties()
@@ -2068,12 +2068,12 @@ namespace App.Networking
                 }
                 if (match)
                 {
-                    output.k(to);
+                    output.Write(to);
                     position += from.Length;
                 }
                 else
                 {
-                    output.x(data, position, 1);
+                    output.Write(data, position, 1);
                     position++;
                 }
             }
@@ -2196,7 +2196,7 @@ namespace App.Networking
                         receivedPackets.y(packet);
                         lengthBytesRead = 0;
                         receiveState = 0;
-                        MonitorSignal.T(fd);
+                        MonitorSignal.PulseAll(fd);
                     }
                 }
             }
@@ -2221,7 +2221,7 @@ namespace App.Networking
             for (int index = 0; index < ignoredEntries.Length; index++)
             {
                 // Both sides are lower-cased, so the ignore list matches in any casing.
-                if (entry.e.ToLower().Equals(ignoredEntries[index].ToLower()))
+                if (entry.FileName.ToLower().Equals(ignoredEntries[index].ToLower()))
                 {
                     return;
                 }
@@ -2229,7 +2229,7 @@ namespace App.Networking
             directoryEntries.y(entry);
             if (eventSink != null)
             {
-                eventSink.FireDirList(entry.t, entry.e, entry.c, entry.I, entry.kh);
+                eventSink.FireDirList(entry.LongName, entry.FileName, entry.IsDir, entry.Size, entry.FileTime);
             }
         }
 

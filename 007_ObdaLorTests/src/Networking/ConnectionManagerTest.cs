@@ -102,7 +102,7 @@ namespace ObdaLor.Tests.Networking
         {
             ClientConnection connection = new ClientConnection(manager, null, null, "1");
 
-            Assert.That(Assert.Throws<SftpException>(() => connection.Clone()).D(), Is.EqualTo(702));
+            Assert.That(Assert.Throws<SftpException>(() => connection.Clone()).GetCode(), Is.EqualTo(702));
         }
     }
 }

@@ -25,8 +25,8 @@ namespace ObdaLor.Tests.Networking
 
         private static void Write(FileWriter writer, string text)
         {
-            writer.k(Encoding.ASCII.GetBytes(text));
-            writer.g();
+            writer.Write(Encoding.ASCII.GetBytes(text));
+            writer.Close();
         }
 
         [Test]

@@ -56,7 +56,7 @@ namespace ObdaLor.Tests.Networking
 
         private static int ErrorOf(TestDelegate action)
         {
-            return Assert.Throws<SftpException>(action).D();
+            return Assert.Throws<SftpException>(action).GetCode();
         }
 
         private string Local(string name, byte[] data)
@@ -103,7 +103,7 @@ namespace ObdaLor.Tests.Networking
 
             session.SetRemoteFile("*.TXT");
             session.ListDirectory();
-            Assert.That(session.GetDirectoryListing().Cast<DirectoryEntry>().Select(entry => entry.e), Is.EqualTo(new[] { "a.txt" }));
+            Assert.That(session.GetDirectoryListing().Cast<DirectoryEntry>().Select(entry => entry.FileName), Is.EqualTo(new[] { "a.txt" }));
         }
 
         [Test]
@@ -115,7 +115,7 @@ namespace ObdaLor.Tests.Networking
 
             session.ListDirectory();
 
-            Assert.That(session.GetDirectoryListing().Cast<DirectoryEntry>().Select(entry => entry.e), Is.EqualTo(new[] { "keep.txt" }));
+            Assert.That(session.GetDirectoryListing().Cast<DirectoryEntry>().Select(entry => entry.FileName), Is.EqualTo(new[] { "keep.txt" }));
         }
 
         [Test]
@@ -207,8 +207,8 @@ namespace ObdaLor.Tests.Networking
         {
             SftpException error = Assert.Throws<SftpException>(() => Download("missing.txt", Path.Combine(local, "missing.txt")));
 
-            Assert.That(error.D(), Is.EqualTo(1103));
-            Assert.That(error.V(), Does.Contain("[2]"));
+            Assert.That(error.GetCode(), Is.EqualTo(1103));
+            Assert.That(error.GetMessage(), Does.Contain("[2]"));
         }
 
         [Test]
@@ -331,10 +331,10 @@ namespace ObdaLor.Tests.Networking
             session.SetRemoteFile("props.txt");
 
             RemoteFileAttributes attributes = session.GetFileProperties();
-            Assert.That(attributes.w, Is.EqualTo(3));
-            Assert.That(attributes.t, Is.False);
+            Assert.That(attributes.Size, Is.EqualTo(3));
+            Assert.That(attributes.IsDir, Is.False);
 
-            attributes.abp = 1000000000;
+            attributes.ModifyTime = 1000000000;
             session.SetFileProperties(attributes);
             session.UpdateFileProperties();
             Assert.That(File.GetLastWriteTimeUtc(remote + "props.txt"), Is.EqualTo(new DateTime(2001, 9, 9, 1, 46, 40, DateTimeKind.Utc)));
