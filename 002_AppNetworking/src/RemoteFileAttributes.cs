@@ -29,27 +29,27 @@ namespace App.Networking
         /// </summary>
         public RemoteFileAttributes(SftpPacket packet, int version)
         {
-            flags = packet.A();
-            if (version >= 4) type = packet.h();
-            if ((flags & 1) != 0) Size = packet.F();
-            if (version >= 6 && (flags & 0x400) != 0) packet.F();
+            flags = packet.ReadInt();
+            if (version >= 4) type = packet.ReadByte();
+            if ((flags & 1) != 0) Size = packet.ReadLong();
+            if (version >= 6 && (flags & 0x400) != 0) packet.ReadLong();
             if (version <= 3 && (flags & 2) != 0)
             {
-                uid = packet.A();
-                gid = packet.A();
+                uid = packet.ReadInt();
+                gid = packet.ReadInt();
             }
             if (version >= 4 && (flags & 0x80) != 0)
             {
-                owner = packet.l();
-                group = packet.l();
+                owner = packet.ReadString();
+                group = packet.ReadString();
             }
-            if ((flags & 4) != 0) permissions = packet.A();
+            if ((flags & 4) != 0) permissions = packet.ReadInt();
             if (version <= 3)
             {
                 if ((flags & 8) != 0)
                 {
-                    accessTime = (uint)packet.A();
-                    ModifyTime = (uint)packet.A();
+                    accessTime = (uint)packet.ReadInt();
+                    ModifyTime = (uint)packet.ReadInt();
                 }
             }
             else
@@ -58,26 +58,26 @@ namespace App.Networking
                 createTime = ReadTime(packet, 0x10);
                 ModifyTime = ReadTime(packet, 0x20);
                 if (version >= 6) ReadTime(packet, 0x8000);
-                if ((flags & 0x40) != 0) packet.v();
+                if ((flags & 0x40) != 0) packet.ReadBytes();
                 if ((flags & 0x200) != 0)
                 {
-                    packet.A();
-                    if (version >= 6) packet.A();
+                    packet.ReadInt();
+                    if (version >= 6) packet.ReadInt();
                 }
                 if (version >= 6)
                 {
-                    if ((flags & 0x800) != 0) packet.h();
-                    if ((flags & 0x1000) != 0) packet.v();
-                    if ((flags & 0x2000) != 0) packet.A();
-                    if ((flags & 0x4000) != 0) packet.v();
+                    if ((flags & 0x800) != 0) packet.ReadByte();
+                    if ((flags & 0x1000) != 0) packet.ReadBytes();
+                    if ((flags & 0x2000) != 0) packet.ReadInt();
+                    if ((flags & 0x4000) != 0) packet.ReadBytes();
                 }
             }
             if ((flags & int.MinValue) != 0)
             {
-                for (int count = packet.A(); count > 0; count--)
+                for (int count = packet.ReadInt(); count > 0; count--)
                 {
-                    packet.v();
-                    packet.v();
+                    packet.ReadBytes();
+                    packet.ReadBytes();
                 }
             }
             IsDir = version >= 4 ? type == 2 : (permissions & 0xF000) == 0x4000;
@@ -90,8 +90,8 @@ namespace App.Networking
         private long ReadTime(SftpPacket packet, int flag)
         {
             if ((flags & flag) == 0) return 0;
-            long time = packet.F();
-            if ((flags & 0x100) != 0) packet.A();
+            long time = packet.ReadLong();
+            if ((flags & 0x100) != 0) packet.ReadInt();
             return time;
         }
 
@@ -111,32 +111,32 @@ namespace App.Networking
         internal void Write(SftpPacket packet, int version)
         {
             int written = flags & (version <= 3 ? 0xF : 0xBD);
-            packet.W(written);
-            if (version >= 4) packet.T(type);
-            if ((written & 1) != 0) packet.C(Size);
+            packet.WriteInt(written);
+            if (version >= 4) packet.WriteByte(type);
+            if ((written & 1) != 0) packet.WriteLong(Size);
             if (version <= 3 && (written & 2) != 0)
             {
-                packet.W(uid);
-                packet.W(gid);
+                packet.WriteInt(uid);
+                packet.WriteInt(gid);
             }
             if (version >= 4 && (written & 0x80) != 0)
             {
-                packet.x(owner, "UTF-8");
-                packet.x(group, "UTF-8");
+                packet.WriteString(owner, "UTF-8");
+                packet.WriteString(group, "UTF-8");
             }
-            if ((written & 4) != 0) packet.W(permissions);
+            if ((written & 4) != 0) packet.WriteInt(permissions);
             if (version <= 3)
             {
                 if ((written & 8) != 0)
                 {
-                    packet.W((int)accessTime);
-                    packet.W((int)ModifyTime);
+                    packet.WriteInt((int)accessTime);
+                    packet.WriteInt((int)ModifyTime);
                 }
                 return;
             }
-            if ((written & 8) != 0) packet.C(accessTime);
-            if ((written & 0x10) != 0) packet.C(createTime);
-            if ((written & 0x20) != 0) packet.C(ModifyTime);
+            if ((written & 8) != 0) packet.WriteLong(accessTime);
+            if ((written & 0x10) != 0) packet.WriteLong(createTime);
+            if ((written & 0x20) != 0) packet.WriteLong(ModifyTime);
         }
     }
 }

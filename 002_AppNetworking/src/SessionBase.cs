@@ -269,7 +269,7 @@ namespace App.Networking
         public override void SendBytes(byte[] data, bool flag)
         {
             SftpPacket message = new SftpPacket();
-            message.K(data);
+            message.WriteBytes(data);
             Enqueue(message);
         }
 

@@ -29,116 +29,116 @@ namespace App.Networking
             length = count;
         }
 
-        internal int h()
+        internal int ReadByte()
         {
             return data[position++];
         }
 
-        internal int A()
+        internal int ReadInt()
         {
             int value = CertificateHelper.z(data, position);
             position += 4;
             return value;
         }
 
-        internal long F()
+        internal long ReadLong()
         {
-            long high = (uint)A();
-            return high << 32 | (uint)A();
+            long high = (uint)ReadInt();
+            return high << 32 | (uint)ReadInt();
         }
 
-        internal string l()
+        internal string ReadString()
         {
-            return uu("UTF-8");
+            return ReadString("UTF-8");
         }
 
-        internal string uu(string charset)
+        internal string ReadString(string charset)
         {
-            return Encoding.GetEncoding(charset).GetString(v());
+            return Encoding.GetEncoding(charset).GetString(ReadBytes());
         }
 
-        internal byte[] v()
+        internal byte[] ReadBytes()
         {
-            byte[] value = new byte[A()];
-            B(value, 0, value.Length);
+            byte[] value = new byte[ReadInt()];
+            ReadBytes(value, 0, value.Length);
             return value;
         }
 
-        internal void B(byte[] target, int offset, int count)
+        internal void ReadBytes(byte[] target, int offset, int count)
         {
             Array.Copy(data, position, target, offset, count);
             position += count;
         }
 
-        internal int r()
+        internal int GetPosition()
         {
             return position;
         }
 
-        internal void Z(int value)
+        internal void SetPosition(int value)
         {
             position = value;
         }
 
-        internal byte u(int offset)
+        internal byte ByteAt(int offset)
         {
             return data[offset];
         }
 
-        internal byte[] u()
+        internal byte[] ToArray()
         {
             byte[] copy = new byte[length];
             Array.Copy(data, copy, length);
             return copy;
         }
 
-        internal byte[] P()
+        internal byte[] GetBuffer()
         {
             return data;
         }
 
-        internal int s()
+        internal int GetLength()
         {
             return length;
         }
 
-        internal void W(int value)
+        internal void WriteInt(int value)
         {
             Grow(4);
-            L(length, value);
+            SetInt(length, value);
             length += 4;
         }
 
-        internal void X(byte value)
+        internal void WriteByte(byte value)
         {
             Grow(1);
             data[length++] = value;
         }
 
-        internal void T(int value)
+        internal void WriteByte(int value)
         {
-            X((byte)value);
+            WriteByte((byte)value);
         }
 
-        internal void C(long value)
+        internal void WriteLong(long value)
         {
-            W((int)(value >> 32));
-            W((int)value);
+            WriteInt((int)(value >> 32));
+            WriteInt((int)value);
         }
 
-        internal void x(string value, string charset)
+        internal void WriteString(string value, string charset)
         {
-            K(Encoding.GetEncoding(charset).GetBytes(value));
+            WriteBytes(Encoding.GetEncoding(charset).GetBytes(value));
         }
 
-        internal void K(byte[] value)
+        internal void WriteBytes(byte[] value)
         {
-            L(value, 0, value.Length);
+            WriteBytes(value, 0, value.Length);
         }
 
-        internal void L(byte[] value, int offset, int count)
+        internal void WriteBytes(byte[] value, int offset, int count)
         {
-            W(count);
+            WriteInt(count);
             Grow(count);
             Array.Copy(value, offset, data, length, count);
             length += count;
@@ -147,7 +147,7 @@ namespace App.Networking
         /// <summary>
         /// Overwrites the uint32 at offset without moving the end.
         /// </summary>
-        internal void L(int offset, int value)
+        internal void SetInt(int offset, int value)
         {
             data[offset] = (byte)(value >> 24);
             data[offset + 1] = (byte)(value >> 16);
@@ -155,7 +155,7 @@ namespace App.Networking
             data[offset + 3] = (byte)value;
         }
 
-        internal void n(byte[] value)
+        internal void WriteRaw(byte[] value)
         {
             Grow(value.Length);
             Array.Copy(value, 0, data, length, value.Length);
@@ -178,7 +178,7 @@ namespace App.Networking
         /// </summary>
         internal static int TypeOf(SftpPacket packet)
         {
-            return packet.u(0);
+            return packet.ByteAt(0);
         }
     }
 }

@@ -457,8 +457,8 @@ namespace App.Networking
             text.L(" packet type ");
             int offset = outgoing ? 4 : 0;
             string typeName = "------";
-            text.L("(" + packet.u(offset) + ")");
-            switch (packet.u(offset))
+            text.L("(" + packet.ByteAt(offset) + ")");
+            switch (packet.ByteAt(offset))
             {
                 case 1: typeName = "SSH_FXP_INIT"; break;
                 case 2: typeName = "SSH_FXP_VERSION"; break;
@@ -487,35 +487,35 @@ namespace App.Networking
                 case 105: typeName = "SSH_FXP_ATTRS"; break;
             }
             text.L(typeName);
-            SftpPacket reader = new SftpPacket(packet.u());
-            reader.Z(offset);
+            SftpPacket reader = new SftpPacket(packet.ToArray());
+            reader.SetPosition(offset);
             long length = 0L;
-            switch (packet.u(offset))
+            switch (packet.ByteAt(offset))
             {
                 case 5:
-                    reader.h(); reader.A(); reader.l(); reader.F();
+                    reader.ReadByte(); reader.ReadInt(); reader.ReadString(); reader.ReadLong();
                     // The masks read the 32-bit length as unsigned.
-                    length = reader.A() & 4294967295L;
+                    length = reader.ReadInt() & 4294967295L;
                     text.L(" (Len=" + length + ")");
                     break;
                 case 6:
-                    reader.h(); reader.A(); reader.l(); reader.F();
-                    length = reader.A() & 4294967295L;
+                    reader.ReadByte(); reader.ReadInt(); reader.ReadString(); reader.ReadLong();
+                    length = reader.ReadInt() & 4294967295L;
                     text.L(" (Len=" + length + ")");
                     break;
                 case 17:
-                    reader.h(); reader.A();
-                    text.L(" (Path=" + reader.uu("UTF-8") + ")");
+                    reader.ReadByte(); reader.ReadInt();
+                    text.L(" (Path=" + reader.ReadString("UTF-8") + ")");
                     break;
                 case 103:
-                    reader.h(); reader.A();
-                    text.L(" (Len=" + reader.A() + ")");
+                    reader.ReadByte(); reader.ReadInt();
+                    text.L(" (Len=" + reader.ReadInt() + ")");
                     break;
             }
             if (includeDump)
             {
-                byte[] data = packet.P();
-                int count = packet.s() - offset;
+                byte[] data = packet.GetBuffer();
+                int count = packet.GetLength() - offset;
                 int padded = count + (16 - count % 16);
                 text.L(data[offset]);
                 text.L(".");
@@ -661,9 +661,9 @@ namespace App.Networking
                                     SendChannelRequest(channel, "shell", null);
                                 }
                                 SftpPacket request = CreatePacket(1);
-                                request.W(requestedVersion);
+                                request.WriteInt(requestedVersion);
                                 SftpPacket reply = SendAndReceive(request, (byte)2, 0, "FXP initialization");
-                                int serverVersion = reply.A();
+                                int serverVersion = reply.ReadInt();
                                 // Uses the lower of the requested and server versions. For
                                 // example, requesting 3 from a server offering 6 yields 3.
                                 NegotiatedVersion = System.Math.Min(requestedVersion, serverVersion);
@@ -672,10 +672,10 @@ namespace App.Networking
                                 // server line ending for ASCII conversion.
                                 if (NegotiatedVersion > 3)
                                 {
-                                    while (reply.r() < reply.s())
+                                    while (reply.GetPosition() < reply.GetLength())
                                     {
-                                        string extensionName = reply.l();
-                                        string extensionData = reply.l();
+                                        string extensionName = reply.ReadString();
+                                        string extensionData = reply.ReadString();
                                         if (extensionName.Equals("newline"))
                                         {
                                             serverEol = CertificateHelper.Qr(extensionData);
@@ -711,7 +711,7 @@ namespace App.Networking
                                     target = this.CombinePath(remotePath, commandPath);
                                 }
                                 SftpPacket request = CreatePacket(13);
-                                request.x(target, GetCharset());
+                                request.WriteString(target, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "File delete");
                                 break;
                             }
@@ -731,8 +731,8 @@ namespace App.Networking
                                 // against the path root.
                                 string oldName = this.CombinePath(remotePath, remoteFile);
                                 SftpPacket request = CreatePacket(18);
-                                request.x(oldName, GetCharset());
-                                request.x(newName, GetCharset());
+                                request.WriteString(oldName, GetCharset());
+                                request.WriteString(newName, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "File rename");
                                 break;
                             }
@@ -761,11 +761,11 @@ namespace App.Networking
                                     if (!RemoteFileExists(current))
                                     {
                                         SftpPacket request = CreatePacket(14);
-                                        request.x(current, GetCharset());
-                                        request.W(0);
+                                        request.WriteString(current, GetCharset());
+                                        request.WriteInt(0);
                                         if (NegotiatedVersion >= 4)
                                         {
-                                            request.T(2);
+                                            request.WriteByte(2);
                                         }
                                         SendAndReceive(request, (byte)101, 0, "Make directory");
                                     }
@@ -784,7 +784,7 @@ namespace App.Networking
                                     target = this.CombinePath(remotePath, commandPath);
                                 }
                                 SftpPacket request = CreatePacket(15);
-                                request.x(target, GetCharset());
+                                request.WriteString(target, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "Remove directory");
                                 break;
                             }
@@ -832,13 +832,13 @@ namespace App.Networking
                                     if (handle != null)
                                     {
                                         request = CreatePacket(10);
-                                        request.K(handle.GetHandle());
+                                        request.WriteBytes(handle.GetHandle());
                                     }
                                     else
                                     {
                                         string target = this.CombinePath(remotePath, remoteFile);
                                         request = CreatePacket(9);
-                                        request.x(target, GetCharset());
+                                        request.WriteString(target, GetCharset());
                                     }
                                     fileAttributes.Write(request, NegotiatedVersion);
                                     SendAndReceive(request, (byte)101, 0, "Set file properties");
@@ -917,10 +917,10 @@ namespace App.Networking
                 path = this.CombinePath(remotePath, path);
             }
             SftpPacket request = CreatePacket(17);
-            request.x(path, GetCharset());
+            request.WriteString(path, GetCharset());
             if (NegotiatedVersion >= 4)
             {
-                request.W(65535);
+                request.WriteInt(65535);
             }
             SftpPacket reply = SendAndReceive(request, (byte)105, 0, "Get file properties");
             return new RemoteFileAttributes(reply, NegotiatedVersion);
@@ -933,11 +933,11 @@ namespace App.Networking
         private SftpPacket CreatePacket(byte type)
         {
             SftpPacket packet = new SftpPacket();
-            packet.W(0);
-            packet.X(type);
+            packet.WriteInt(0);
+            packet.WriteByte(type);
             if (type != 1)
             {
-                packet.W(0);
+                packet.WriteInt(0);
             }
             return packet;
         }
@@ -972,10 +972,10 @@ namespace App.Networking
         {
             byte[] payload = FromHex(text);
             SftpPacket packet = new SftpPacket();
-            packet.W(0);
-            packet.n(payload);
+            packet.WriteInt(0);
+            packet.WriteRaw(payload);
             SftpPacket reply = SendAndReceive(packet, (byte)0, -1, "");
-            return ToHex(reply.u());
+            return ToHex(reply.ToArray());
         }
 
         protected internal override bool IsReadyForCommands()
@@ -1007,12 +1007,12 @@ namespace App.Networking
                 // at offset 5 is incremented per packet and also stored in requestId, which
                 // SendAndReceive and pipelined writes use for matching. INIT (type 1) has no id
                 // field.
-                packet.L(0, packet.s() - 4);
-                if (packet.u(4) != 1)
+                packet.SetInt(0, packet.GetLength() - 4);
+                if (packet.ByteAt(4) != 1)
                 {
-                    packet.L(5, requestId = requestId + 1);
+                    packet.SetInt(5, requestId = requestId + 1);
                 }
-                channel.Write(packet.P(), 0, packet.s());
+                channel.Write(packet.GetBuffer(), 0, packet.GetLength());
             }
             finally
             {
@@ -1057,7 +1057,7 @@ namespace App.Networking
             int type = PacketReader.TypeOf(response);
             if (type != 2)
             {
-                lastResponseId = response.A();
+                lastResponseId = response.ReadInt();
                 if (lastResponseId != expectedId)
                 {
                     throw new SftpException(1105, operation + " failed: received invalid response from server (expected response id " + expectedId + "; received " + lastResponseId + ").");
@@ -1070,7 +1070,7 @@ namespace App.Networking
             {
                 if (type == 101)
                 {
-                    lastStatus = response.A();
+                    lastStatus = response.ReadInt();
                     if (lastStatus != 0 && lastStatus != allowedStatus)
                     {
                         string detail = null;
@@ -1079,7 +1079,7 @@ namespace App.Networking
                         // that table.
                         if (NegotiatedVersion > 2)
                         {
-                            detail = response.uu(GetCharset());
+                            detail = response.ReadString(GetCharset());
                         }
                         else
                         {
@@ -1119,7 +1119,7 @@ namespace App.Networking
             if (!ByteBuffer.y(handle, ProtocolBase.EmptyHandle))
             {
                 SftpPacket request = CreatePacket(4);
-                request.K(handle);
+                request.WriteBytes(handle);
                 SendAndReceive(request, (byte)101, 0, "Close file handle");
             }
         }
@@ -1127,9 +1127,9 @@ namespace App.Networking
         private void OpenDirectory(string path)
         {
             SftpPacket request = CreatePacket(11);
-            request.x(path, GetCharset());
+            request.WriteString(path, GetCharset());
             SftpPacket reply = SendAndReceive(request, (byte)102, 0, "Open remote directory");
-            directoryHandle = reply.v();
+            directoryHandle = reply.ReadBytes();
         }
 
         private void CloseDirectory()
@@ -1154,20 +1154,20 @@ namespace App.Networking
                 {
                     CheckInterrupted();
                     SftpPacket request = CreatePacket(12);
-                    request.K(directoryHandle);
+                    request.WriteBytes(directoryHandle);
                     SftpPacket reply = SendAndReceive(request, (byte)104, 1, "Read remote directory");
                     if (PacketReader.TypeOf(reply) == 104)
                     {
-                        int count = reply.A();
+                        int count = reply.ReadInt();
                         for (int index = 0; index < count; index++)
                         {
-                            string fileName = reply.uu(GetCharset());
+                            string fileName = reply.ReadString(GetCharset());
                             string longName = fileName;
                             // Up to version 3, each name entry carries a long name after the short
                             // name. Later versions do not, so the short name is used for both.
                             if (NegotiatedVersion <= 3)
                             {
-                                longName = reply.uu(GetCharset());
+                                longName = reply.ReadString(GetCharset());
                             }
                             RemoteFileAttributes attributes = new RemoteFileAttributes(reply, NegotiatedVersion);
                             DirectoryEntry entry = new DirectoryEntry(longName, fileName, attributes.IsDir, attributes.Size, FormatFileTime(attributes.ModifyTime, "MM/dd/yyyy HH:mm:ss"));
@@ -1215,7 +1215,7 @@ namespace App.Networking
                 existing = FetchAttributes(path);
             }
             SftpPacket request = CreatePacket(3);
-            request.x(fullPath, GetCharset());
+            request.WriteString(fullPath, GetCharset());
             int flags = 0;
             int access;
             // Open flags differ by version. Up to version 4 they are pflags, where 1 is read, 2
@@ -1227,7 +1227,7 @@ namespace App.Networking
                 case 3:
                     if (NegotiatedVersion >= 5)
                     {
-                        request.W(129);
+                        request.WriteInt(129);
                     }
                     flags = NegotiatedVersion <= 4 ? 1 : 2;
                     break;
@@ -1235,7 +1235,7 @@ namespace App.Networking
                     if (NegotiatedVersion >= 5)
                     {
                         access = 258;
-                        request.W(access);
+                        request.WriteInt(access);
                     }
                     flags = NegotiatedVersion <= 4 ? 1 : 2;
                     break;
@@ -1247,7 +1247,7 @@ namespace App.Networking
                         {
                             access |= 4;
                         }
-                        request.W(access);
+                        request.WriteInt(access);
                     }
                     if (NegotiatedVersion <= 4)
                     {
@@ -1273,7 +1273,7 @@ namespace App.Networking
                 case 5:
                     if (NegotiatedVersion >= 5)
                     {
-                        request.W(262);
+                        request.WriteInt(262);
                     }
                     flags = NegotiatedVersion <= 4 ? 14 : 11;
                     break;
@@ -1291,14 +1291,14 @@ namespace App.Networking
                     flags |= 32;
                 }
             }
-            request.W(flags);
+            request.WriteInt(flags);
             // Every open carries an attribute block with the permissions bit set and a value of 0.
             RemoteFileAttributes attributes = new RemoteFileAttributes();
             attributes.SetFlags(1);
             attributes.SetPermissions(0);
             attributes.Write(request, NegotiatedVersion);
             SftpPacket reply = SendAndReceive(request, (byte)102, 0, "Open remote file");
-            RemoteFileHandle handle = new RemoteFileHandle(path, reply.v());
+            RemoteFileHandle handle = new RemoteFileHandle(path, reply.ReadBytes());
             if (currentAction == 5 && existing != null)
             {
                 handle.SetOffset(existing.Size);
@@ -1403,7 +1403,7 @@ namespace App.Networking
         {
             if (NegotiatedVersion < 3) throw new SftpException(1103, "Not supported for SFTP version " + NegotiatedVersion);
             SftpPacket request = CreatePacket(19);
-            request.x(path, GetCharset());
+            request.WriteString(path, GetCharset());
             // A "no such file" status means the link target is missing and is turned into error
             // 1106.
             SftpPacket reply = SendAndReceive(request, (byte)104, 2, "Read link.");
@@ -1411,8 +1411,8 @@ namespace App.Networking
             {
                 throw new SftpException(1106, "Cannot resolve symbol link \"" + path + "\": link target does not exist.");
             }
-            reply.A();
-            path = reply.uu(GetCharset());
+            reply.ReadInt();
+            path = reply.ReadString(GetCharset());
             return path;
         }
 
@@ -1497,13 +1497,13 @@ namespace App.Networking
                                 // bytes at its current offset. The offset advances by the bytes
                                 // actually received, so short reads are handled.
                                 SftpPacket request = CreatePacket(5);
-                                request.K(handle.GetHandle());
-                                request.C(handle.GetOffset());
-                                request.W(bufferSize);
+                                request.WriteBytes(handle.GetHandle());
+                                request.WriteLong(handle.GetOffset());
+                                request.WriteInt(bufferSize);
                                 SftpPacket reply = SendAndReceive(request, (byte)103, 1, "Remote remote file");
                                 if (PacketReader.TypeOf(reply) == 103)
                                 {
-                                    byte[] data = reply.v();
+                                    byte[] data = reply.ReadBytes();
                                     handle.SetOffset(handle.GetOffset() + data.Length);
                                     IFileStream target = handle.GetTarget();
                                     if (target != null)
@@ -1755,8 +1755,8 @@ namespace App.Networking
                                 if (!finished)
                                 {
                                     SftpPacket request = CreatePacket(6);
-                                    request.K(handle.GetHandle());
-                                    request.C(handle.GetOffset());
+                                    request.WriteBytes(handle.GetHandle());
+                                    request.WriteLong(handle.GetOffset());
                                     if (this.transferMode == 1 && NeedsEolConversion())
                                     {
                                         int originalCount = count;
@@ -1766,7 +1766,7 @@ namespace App.Networking
                                         // For example, 10 LF lines turned into CRLF add 10.
                                         sent = ConvertEol(buffer, localEol, serverEol, count);
                                         count = sent.Length;
-                                        request.L(sent, 0, count);
+                                        request.WriteBytes(sent, 0, count);
                                         if (!realTimeUpload)
                                         {
                                             handle.SetSize(handle.GetSize() + (count - originalCount));
@@ -1774,7 +1774,7 @@ namespace App.Networking
                                     }
                                     else
                                     {
-                                        request.L(buffer, 0, count);
+                                        request.WriteBytes(buffer, 0, count);
                                         sent = new byte[count];
                                         ArrayUtil.A(buffer, 0, sent, 0, count);
                                     }
@@ -1955,18 +1955,18 @@ namespace App.Networking
         private string RealPath(string path)
         {
             SftpPacket request = CreatePacket(16);
-            request.x(path, GetCharset());
+            request.WriteString(path, GetCharset());
             if (realPathControlFlag == 2 || realPathControlFlag == 3)
             {
-                request.X((byte)realPathControlFlag);
+                request.WriteByte((byte)realPathControlFlag);
             }
             SftpPacket reply = SendAndReceive(request, (byte)104, 2, "Canonicalize path");
             if (lastStatus == 2)
             {
                 throw new SftpException(1106, "Cannot resolve path \"" + path + "\": path does not exist.");
             }
-            reply.A();
-            path = reply.uu(GetCharset());
+            reply.ReadInt();
+            path = reply.ReadString(GetCharset());
             if (!path.EndsWith(PathConstants.Separator))
             {
                 path += PathConstants.Separator;
@@ -1995,10 +1995,10 @@ namespace App.Networking
                 path = this.CombinePath(remotePath, path);
             }
             SftpPacket request = CreatePacket(17);
-            request.x(path, GetCharset());
+            request.WriteString(path, GetCharset());
             if (NegotiatedVersion >= 4)
             {
-                request.W(0);
+                request.WriteInt(0);
             }
             SftpPacket reply = SendAndReceive(request, (byte)105, 2, "Get file properties");
             if (PacketReader.TypeOf(reply) == 101)
@@ -2147,7 +2147,7 @@ namespace App.Networking
         /// </summary>
         protected internal override void ReceiveData(SessionChannel source, SftpPacket data)
         {
-            int remaining = data.A();
+            int remaining = data.ReadInt();
             while (remaining > 0)
             {
                 int chunk;
@@ -2156,7 +2156,7 @@ namespace App.Networking
                     // Takes only as many bytes as the prefix still lacks. If a chunk ends after 2
                     // header bytes, the next call adds the other 2.
                     chunk = System.Math.Min(remaining, 4 - lengthBytesRead);
-                    data.B(lengthBytes, lengthBytesRead, chunk);
+                    data.ReadBytes(lengthBytes, lengthBytesRead, chunk);
                     lengthBytesRead += chunk;
                     remaining -= chunk;
                     if (lengthBytesRead >= 4)
@@ -2186,13 +2186,13 @@ namespace App.Networking
                     // Never reads past the current packet. The rest of the chunk is left in
                     // remaining and starts the next length prefix.
                     chunk = System.Math.Min(remaining, packetLength - packetBytesRead);
-                    data.B(packetBuffer, packetBytesRead, chunk);
+                    data.ReadBytes(packetBuffer, packetBytesRead, chunk);
                     packetBytesRead += chunk;
                     remaining -= chunk;
                     if (packetBytesRead == packetLength)
                     {
                         SftpPacket packet = new SftpPacket(packetBuffer, 0, packetLength);
-                        packet.h();
+                        packet.ReadByte();
                         receivedPackets.y(packet);
                         lengthBytesRead = 0;
                         receiveState = 0;
