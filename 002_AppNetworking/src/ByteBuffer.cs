@@ -10,17 +10,17 @@ namespace App.Networking
     {
         private readonly MemoryStream data = new MemoryStream();
 
-        internal static bool y(byte[] a, byte[] b)
+        internal static bool AreEqual(byte[] a, byte[] b)
         {
             return a.SequenceEqual(b);
         }
 
-        internal void d(byte value)
+        internal void Append(byte value)
         {
             data.WriteByte(value);
         }
 
-        internal byte[] W()
+        internal byte[] ToArray()
         {
             return data.ToArray();
         }
@@ -28,7 +28,7 @@ namespace App.Networking
 
     internal static class ArrayUtil
     {
-        internal static void A(byte[] source, int sourceOffset, byte[] target, int targetOffset, int count)
+        internal static void Copy(byte[] source, int sourceOffset, byte[] target, int targetOffset, int count)
         {
             System.Array.Copy(source, sourceOffset, target, targetOffset, count);
         }

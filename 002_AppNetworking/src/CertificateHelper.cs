@@ -11,17 +11,17 @@ namespace App.Networking
     {
         private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 
-        internal static string QG(byte[] data)
+        internal static string Latin1Text(byte[] data)
         {
             return Latin1.GetString(data);
         }
 
-        internal static byte[] Qr(string text)
+        internal static byte[] Latin1Bytes(string text)
         {
             return Latin1.GetBytes(text);
         }
 
-        internal static string UU(string[] items, string separator)
+        internal static string Join(string[] items, string separator)
         {
             return string.Join(separator, items);
         }
@@ -30,7 +30,7 @@ namespace App.Networking
         /// Splits text at separator, trimming the parts when trim is set and dropping empty parts
         /// unless keepEmpty is set.
         /// </summary>
-        internal static string[] y(string text, string separator, bool trim, bool keepEmpty)
+        internal static string[] Split(string text, string separator, bool trim, bool keepEmpty)
         {
             return text.Split(new[] { separator }, StringSplitOptions.None)
                 .Select(part => trim ? part.Trim() : part)
@@ -40,12 +40,12 @@ namespace App.Networking
         /// <summary>
         /// Hexadecimal digits of value, two per byte of width.
         /// </summary>
-        internal static string k(int value, int width, bool upper)
+        internal static string Hex(int value, int width, bool upper)
         {
             return value.ToString((upper ? "X" : "x") + (width * 2));
         }
 
-        internal static string[] V(string text, string separator)
+        internal static string[] SplitNonEmpty(string text, string separator)
         {
             return text.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries);
         }
@@ -53,7 +53,7 @@ namespace App.Networking
         /// <summary>
         /// The big-endian 32-bit number at offset.
         /// </summary>
-        internal static int z(byte[] data, int offset)
+        internal static int ReadBigEndianInt(byte[] data, int offset)
         {
             return data[offset] << 24 | data[offset + 1] << 16 | data[offset + 2] << 8 | data[offset + 3];
         }

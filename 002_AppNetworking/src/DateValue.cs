@@ -26,30 +26,30 @@ namespace App.Networking
             this.value = value;
         }
 
-        internal static DateValue d()
+        internal static DateValue Now()
         {
             return new DateValue();
         }
 
-        internal DateValue d(long seconds)
+        internal DateValue AddSeconds(long seconds)
         {
             return new DateValue(value.AddSeconds(seconds));
         }
 
-        internal DateValue E(int seconds)
+        internal DateValue Add(int seconds)
         {
-            return d(seconds);
+            return AddSeconds(seconds);
         }
 
         /// <summary>
         /// Above zero when this is later than other.
         /// </summary>
-        internal int f(DateValue other)
+        internal int CompareTo(DateValue other)
         {
             return value.CompareTo(other.value);
         }
 
-        internal string q(string format)
+        internal string Format(string format)
         {
             return value.ToLocalTime().ToString(format, CultureInfo.InvariantCulture);
         }
@@ -57,7 +57,7 @@ namespace App.Networking
         /// <summary>
         /// The year, so that times of earlier years can be told from this year's.
         /// </summary>
-        internal long l()
+        internal long GetYear()
         {
             return value.ToLocalTime().Year;
         }

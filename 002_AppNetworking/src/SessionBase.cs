@@ -9,12 +9,12 @@ namespace App.Networking
     /// The SSH client beneath an SFTP session: connection state, its channel, settings, logging
     /// and events, over SshTransport. The receive thread only queues what arrives; the thread of
     /// the action hands it on (ReceiveData, HandleChannelClosed, ReportError, Log) while it pumps
-    /// inside lock(fd): WaitForData(), ProcessIncoming() and ProcessPending().
+    /// inside lock(syncRoot): WaitForData(), ProcessIncoming() and ProcessPending().
     /// </summary>
     internal abstract class SessionBase : ISessionControl
     {
         private static readonly object ChannelEnd = new object();
-        protected internal object fd = new object();
+        protected internal object syncRoot = new object();
         /// <summary>Set while channel data has to wait; the stand-in transport never re-keys.</summary>
         protected internal bool rekeying;
         private readonly SshTransport transport = new SshTransport();
@@ -115,11 +115,11 @@ namespace App.Networking
         /// </summary>
         protected internal void WaitForData()
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 if (Dispatch()) return;
                 if (Expired()) throw new SftpException(1002, "Timeout: no reply from the server.");
-                Monitor.Wait(fd, 50);
+                Monitor.Wait(syncRoot, 50);
                 Dispatch();
             }
         }
@@ -129,11 +129,11 @@ namespace App.Networking
         /// </summary>
         protected internal void ProcessIncoming(int timeout)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 if (!Dispatch() && timeout > 0)
                 {
-                    Monitor.Wait(fd, timeout);
+                    Monitor.Wait(syncRoot, timeout);
                     Dispatch();
                 }
             }
@@ -170,15 +170,15 @@ namespace App.Networking
             {
                 inbound.Enqueue(item);
             }
-            if (Monitor.TryEnter(fd))
+            if (Monitor.TryEnter(syncRoot))
             {
                 try
                 {
-                    Monitor.PulseAll(fd);
+                    Monitor.PulseAll(syncRoot);
                 }
                 finally
                 {
-                    Monitor.Exit(fd);
+                    Monitor.Exit(syncRoot);
                 }
             }
         }
@@ -198,7 +198,7 @@ namespace App.Networking
         /// </summary>
         protected internal void CloseConnection(bool failed, bool quiet)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 if (!connected) return;
                 connected = false;
@@ -209,7 +209,7 @@ namespace App.Networking
                 {
                     inbound.Clear();
                 }
-                Monitor.PulseAll(fd);
+                Monitor.PulseAll(syncRoot);
             }
             if (!quiet) RaiseDisconnected(failed ? 32000 : 0, failed ? "Connection closed unexpectedly." : "Disconnected.");
         }

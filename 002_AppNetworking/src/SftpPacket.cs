@@ -36,7 +36,7 @@ namespace App.Networking
 
         internal int ReadInt()
         {
-            int value = CertificateHelper.z(data, position);
+            int value = CertificateHelper.ReadBigEndianInt(data, position);
             position += 4;
             return value;
         }

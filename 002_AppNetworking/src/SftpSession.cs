@@ -140,22 +140,22 @@ namespace App.Networking
 
         private string GetLocalEol()
         {
-            return CertificateHelper.QG(localEol);
+            return CertificateHelper.Latin1Text(localEol);
         }
 
         private void SetLocalEol(string value)
         {
-            localEol = CertificateHelper.Qr(value);
+            localEol = CertificateHelper.Latin1Bytes(value);
         }
 
         private string GetServerEol()
         {
-            return CertificateHelper.QG(serverEol);
+            return CertificateHelper.Latin1Text(serverEol);
         }
 
         private void SetServerEol(string value)
         {
-            serverEol = CertificateHelper.Qr(value);
+            serverEol = CertificateHelper.Latin1Bytes(value);
         }
 
         public void SetTransferMode(int mode)
@@ -215,7 +215,7 @@ namespace App.Networking
 
         public void ChangeDirectory(string path)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 SetLocalFile(path);
                 Execute(11);
@@ -224,7 +224,7 @@ namespace App.Networking
 
         public string GetCurrentDirectory()
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 return remotePath;
             }
@@ -315,7 +315,7 @@ namespace App.Networking
         /// </summary>
         public void AddPendingCommand(string localFile, string remoteName)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 pendingCommands.Add(remoteName);
                 pendingCommands.Add(localFile);
@@ -324,7 +324,7 @@ namespace App.Networking
 
         public void ClearPendingCommands()
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 pendingCommands.Clear();
             }
@@ -399,8 +399,8 @@ namespace App.Networking
             }
             else if (setting.b("IgnoreEntries"))
             {
-                if (setting.g()) return CertificateHelper.UU(ignoredEntries, ",");
-                ignoredEntries = CertificateHelper.y(setting.d(), ",", true, false);
+                if (setting.g()) return CertificateHelper.Join(ignoredEntries, ",");
+                ignoredEntries = CertificateHelper.Split(setting.d(), ",", true, false);
             }
             else if (setting.b("SimultaneousTransferLimit"))
             {
@@ -523,7 +523,7 @@ namespace App.Networking
                 while (position < padded)
                 {
                     text.L("\r\n");
-                    text.L(CertificateHelper.k(position, 4, true));
+                    text.L(CertificateHelper.Hex(position, 4, true));
                     text.L("  ");
                     ascii.E(0);
                     for (int column = 0; column < 16; column++)
@@ -531,7 +531,7 @@ namespace App.Networking
                         char shown;
                         if (position < count)
                         {
-                            text.L(CertificateHelper.k(data[offset + position], 1, true));
+                            text.L(CertificateHelper.Hex(data[offset + position], 1, true));
                             int value = data[offset + position];
                             shown = (value >= 32 && value <= 126) ? (char)value : '.';
                         }
@@ -563,7 +563,7 @@ namespace App.Networking
 
         private bool IsTransferring()
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 return currentAction == 3 || currentAction == 4 || currentAction == 5 || currentAction == 8;
             }
@@ -578,11 +578,11 @@ namespace App.Networking
         {
             if (!IsConnected()) return;
             bool idle = !IsTransferring();
-            lock (fd)
+            lock (syncRoot)
             {
                 if (interrupted) return;
                 interrupted = true;
-                MonitorSignal.PulseAll(fd);
+                MonitorSignal.PulseAll(syncRoot);
             }
             if (idle)
             {
@@ -609,7 +609,7 @@ namespace App.Networking
             // RunAction(1) issued from inside the lock return currentAction to 0 after it
             // finishes.
             int previousAction = currentAction;
-            lock (fd)
+            lock (syncRoot)
             {
                 if (action == 0)
                 {
@@ -678,7 +678,7 @@ namespace App.Networking
                                         string extensionData = reply.ReadString();
                                         if (extensionName.Equals("newline"))
                                         {
-                                            serverEol = CertificateHelper.Qr(extensionData);
+                                            serverEol = CertificateHelper.Latin1Bytes(extensionData);
                                             break;
                                         }
                                     }
@@ -754,7 +754,7 @@ namespace App.Networking
                                 {
                                     current = remotePath;
                                 }
-                                string[] parts = CertificateHelper.V(commandPath, PathConstants.Separator);
+                                string[] parts = CertificateHelper.SplitNonEmpty(commandPath, PathConstants.Separator);
                                 for (int index = 0; index < parts.Length; index++)
                                 {
                                     current = this.CombinePath(current, parts[index]);
@@ -866,7 +866,7 @@ namespace App.Networking
             finally
             {
                 StopClock();
-                lock (fd)
+                lock (syncRoot)
                 {
                     // The command argument is kept after a session open but cleared after every
                     // other action, so each command must set it again.
@@ -950,7 +950,7 @@ namespace App.Networking
         {
             try
             {
-                lock (fd)
+                lock (syncRoot)
                 {
                     waitingForResponse = true;
                     lastStatus = 0;
@@ -960,10 +960,10 @@ namespace App.Networking
             }
             finally
             {
-                lock (fd)
+                lock (syncRoot)
                 {
                     waitingForResponse = false;
-                    MonitorSignal.PulseAll(fd);
+                    MonitorSignal.PulseAll(syncRoot);
                 }
             }
         }
@@ -984,12 +984,12 @@ namespace App.Networking
         }
 
         /// <summary>
-        /// Only one packet is written at a time. Writers wait on fd while another send is in
+        /// Only one packet is written at a time. Writers wait on syncRoot while another send is in
         /// progress and until the session accepts commands.
         /// </summary>
         private void SendPacket(SftpPacket packet)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 while (sending)
                 {
@@ -1017,10 +1017,10 @@ namespace App.Networking
             finally
             {
                 LogPacket(packet, true);
-                lock (fd)
+                lock (syncRoot)
                 {
                     sending = false;
-                    MonitorSignal.PulseAll(fd);
+                    MonitorSignal.PulseAll(syncRoot);
                 }
             }
         }
@@ -1032,7 +1032,7 @@ namespace App.Networking
         /// </summary>
         protected internal SftpPacket ReceiveResponse(int expectedType, int allowedStatus, int expectedId, string operation)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 waitingForResponse = true;
                 try
@@ -1049,7 +1049,7 @@ namespace App.Networking
                 finally
                 {
                     waitingForResponse = false;
-                    MonitorSignal.PulseAll(fd);
+                    MonitorSignal.PulseAll(syncRoot);
                 }
             }
             SftpPacket response = (SftpPacket)receivedPackets.F(0);
@@ -1116,7 +1116,7 @@ namespace App.Networking
             if (!IsConnected()) return;
             // A handle equal to the empty marker is never sent for closing. This makes closing an
             // unopened directory do nothing.
-            if (!ByteBuffer.y(handle, ProtocolBase.EmptyHandle))
+            if (!ByteBuffer.AreEqual(handle, ProtocolBase.EmptyHandle))
             {
                 SftpPacket request = CreatePacket(4);
                 request.WriteBytes(handle);
@@ -1326,7 +1326,7 @@ namespace App.Networking
         /// </summary>
         private void StartPendingTransfers(ObjectList transfers)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 while (pendingCommands.v() >= 2 && transfers.v() < this.simultaneousTransferLimit)
                 {
@@ -1422,7 +1422,7 @@ namespace App.Networking
             bool throwErrors = false;
             bool singleMode = false;
             RemoteFileHandle handle;
-            lock (fd)
+            lock (syncRoot)
             {
                 if (pendingCommands.v() > 0)
                 {
@@ -1468,7 +1468,7 @@ namespace App.Networking
             {
                 throw new SftpException(32000, "Connection closed unexpectedly.");
             }
-            lock (fd)
+            lock (syncRoot)
             {
                 try
                 {
@@ -1625,7 +1625,7 @@ namespace App.Networking
             bool throwErrors = false;
             ObjectList pendingWrites = null;
             RemoteFileHandle handle;
-            lock (fd)
+            lock (syncRoot)
             {
                 StartClock();
                 if (pendingCommands.v() > 0)
@@ -1709,7 +1709,7 @@ namespace App.Networking
             {
                 throw new SftpException(32000, "Connection closed unexpectedly.");
             }
-            lock (fd)
+            lock (syncRoot)
             {
                 try
                 {
@@ -1733,7 +1733,7 @@ namespace App.Networking
                             }
                             if (realTimeUpload && handle.GetDeadline() == null)
                             {
-                                handle.SetDeadline(new DateValue().E(realTimeUploadAgeLimit));
+                                handle.SetDeadline(new DateValue().Add(realTimeUploadAgeLimit));
                             }
                             SftpException failure = null;
                             bool finished = false;
@@ -1746,7 +1746,7 @@ namespace App.Networking
                                     // In real-time upload, reaching the end of the local data does
                                     // not finish the transfer until the age limit set after the
                                     // last write has passed, so data appended later is still sent.
-                                    if (realTimeUpload && handle.GetDeadline().f(DateValue.d()) > 0)
+                                    if (realTimeUpload && handle.GetDeadline().CompareTo(DateValue.Now()) > 0)
                                     {
                                         continue;
                                     }
@@ -1776,7 +1776,7 @@ namespace App.Networking
                                     {
                                         request.WriteBytes(buffer, 0, count);
                                         sent = new byte[count];
-                                        ArrayUtil.A(buffer, 0, sent, 0, count);
+                                        ArrayUtil.Copy(buffer, 0, sent, 0, count);
                                     }
                                     lastStatus = 0;
                                     if (pendingWrites != null)
@@ -1824,7 +1824,7 @@ namespace App.Networking
                                     finished = cancel[0];
                                     if (realTimeUpload)
                                     {
-                                        handle.SetDeadline(new DateValue().E(realTimeUploadAgeLimit));
+                                        handle.SetDeadline(new DateValue().Add(realTimeUploadAgeLimit));
                                     }
                                 }
                             }
@@ -1929,16 +1929,16 @@ namespace App.Networking
         }
 
         /// <summary>
-        /// Called between packets in transfers and listings. Waits on fd with 0 and throws 301 if
+        /// Called between packets in transfers and listings. Waits on syncRoot with 0 and throws 301 if
         /// DisconnectSession has set interrupted. It does nothing when checkInterrupt is off.
         /// </summary>
         private void CheckInterrupted()
         {
             if (checkInterrupt)
             {
-                lock (fd)
+                lock (syncRoot)
                 {
-                    MonitorSignal.Wait(fd, 0);
+                    MonitorSignal.Wait(syncRoot, 0);
                     if (interrupted)
                     {
                         throw new SftpException(301, "Interrupted.");
@@ -2029,20 +2029,20 @@ namespace App.Networking
         private string FormatFileTime(long seconds, string defaultFormat)
         {
             DateValue now = new DateValue();
-            DateValue time = new DateValue("19700101000000+00:00").d(seconds);
+            DateValue time = new DateValue("19700101000000+00:00").AddSeconds(seconds);
             if (fileTimeFormat.Length > 0)
             {
-                return time.q(fileTimeFormat);
+                return time.Format(fileTimeFormat);
             }
             if (defaultFormat != null && defaultFormat.Length > 0)
             {
-                return time.q(defaultFormat);
+                return time.Format(defaultFormat);
             }
-            if (time.l() < now.l())
+            if (time.GetYear() < now.GetYear())
             {
-                return time.q("MMM dd  yyyy");
+                return time.Format("MMM dd  yyyy");
             }
-            return time.q("MMM dd HH:mm");
+            return time.Format("MMM dd HH:mm");
         }
 
         /// <summary>
@@ -2106,19 +2106,19 @@ namespace App.Networking
                 {
                     for (int index = 0; index < to.Length; index++)
                     {
-                        output.d(to[index]);
+                        output.Append(to[index]);
                     }
                     growth += to.Length - from.Length;
                     position += from.Length;
                 }
                 else
                 {
-                    output.d(data[position]);
+                    output.Append(data[position]);
                     position++;
                 }
             }
             byte[] result = new byte[count + growth];
-            ArrayUtil.A(output.W(), 0, result, 0, result.Length);
+            ArrayUtil.Copy(output.ToArray(), 0, result, 0, result.Length);
             return result;
         }
 
@@ -2143,7 +2143,7 @@ namespace App.Networking
         /// <summary>
         /// Reassembles SFTP packets from channel data that may split or join packets at any byte.
         /// State 0 collects the 4-byte length prefix, and state 1 collects that many payload bytes.
-        /// Each completed packet is queued and waiters on fd are signalled.
+        /// Each completed packet is queued and waiters on syncRoot are signalled.
         /// </summary>
         protected internal override void ReceiveData(SessionChannel source, SftpPacket data)
         {
@@ -2161,7 +2161,7 @@ namespace App.Networking
                     remaining -= chunk;
                     if (lengthBytesRead >= 4)
                     {
-                        packetLength = CertificateHelper.z(lengthBytes, 0);
+                        packetLength = CertificateHelper.ReadBigEndianInt(lengthBytes, 0);
                         // A length outside 1..max(262144, bufferSize + 256) is rejected before any
                         // allocation, so a corrupt header cannot force a huge buffer. The length
                         // prefix is reset first so a later read starts a fresh header.
@@ -2196,7 +2196,7 @@ namespace App.Networking
                         receivedPackets.y(packet);
                         lengthBytesRead = 0;
                         receiveState = 0;
-                        MonitorSignal.PulseAll(fd);
+                        MonitorSignal.PulseAll(syncRoot);
                     }
                 }
             }
