@@ -226,15 +226,15 @@ namespace App.Networking
         /// </summary>
         protected internal virtual string ReadSessionSetting(SettingsReader setting)
         {
-            if (setting.b("Timeout"))
+            if (setting.IsNamed("Timeout"))
             {
-                if (setting.g()) return "" + Timeout;
-                Timeout = setting.A();
+                if (setting.IsQuery()) return "" + Timeout;
+                Timeout = setting.GetInt();
             }
-            else if (setting.b("LogPackets"))
+            else if (setting.IsNamed("LogPackets"))
             {
-                if (setting.g()) return "" + logPackets;
-                logPackets = setting.T();
+                if (setting.IsQuery()) return "" + logPackets;
+                logPackets = setting.GetBool();
             }
             else
             {

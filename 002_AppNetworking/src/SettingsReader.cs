@@ -21,32 +21,32 @@ namespace App.Networking
             if (!query) value = text.Substring(equals + 1);
         }
 
-        internal bool b(string setting)
+        internal bool IsNamed(string setting)
         {
             return string.Equals(name.Trim(), setting, StringComparison.OrdinalIgnoreCase);
         }
 
-        internal bool g()
+        internal bool IsQuery()
         {
             return query;
         }
 
-        internal string d()
+        internal string GetValue()
         {
             return value;
         }
 
-        internal int A()
+        internal int GetInt()
         {
             return int.Parse(value.Trim(), CultureInfo.InvariantCulture);
         }
 
-        internal long C()
+        internal long GetLong()
         {
             return long.Parse(value.Trim(), CultureInfo.InvariantCulture);
         }
 
-        internal bool T()
+        internal bool GetBool()
         {
             string text = value.Trim();
             return text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase);

@@ -332,110 +332,110 @@ namespace App.Networking
 
         protected internal override string ReadSessionSetting(SettingsReader setting)
         {
-            if (setting.b("FileTimeFormat"))
+            if (setting.IsNamed("FileTimeFormat"))
             {
-                if (setting.g()) return fileTimeFormat;
-                fileTimeFormat = setting.d();
+                if (setting.IsQuery()) return fileTimeFormat;
+                fileTimeFormat = setting.GetValue();
             }
-            else if (setting.b("TransferMode"))
+            else if (setting.IsNamed("TransferMode"))
             {
-                if (setting.g()) return "" + GetTransferMode();
-                SetTransferMode(setting.A());
+                if (setting.IsQuery()) return "" + GetTransferMode();
+                SetTransferMode(setting.GetInt());
             }
-            else if (setting.b("DisableRealPath"))
+            else if (setting.IsNamed("DisableRealPath"))
             {
-                if (setting.g()) return "" + !IsResolvingInitialPath();
-                SetResolveInitialPath(!setting.T());
+                if (setting.IsQuery()) return "" + !IsResolvingInitialPath();
+                SetResolveInitialPath(!setting.GetBool());
             }
-            else if (setting.b("MaxFileData"))
+            else if (setting.IsNamed("MaxFileData"))
             {
-                if (setting.g()) return "" + GetBufferSize();
-                SetBufferSize(setting.A());
+                if (setting.IsQuery()) return "" + GetBufferSize();
+                SetBufferSize(setting.GetInt());
             }
-            else if (setting.b("ProtocolVersion"))
+            else if (setting.IsNamed("ProtocolVersion"))
             {
-                if (setting.g()) return "" + requestedVersion;
-                requestedVersion = setting.A();
+                if (setting.IsQuery()) return "" + requestedVersion;
+                requestedVersion = setting.GetInt();
             }
-            else if (setting.b("IgnoreFileMaskCasing"))
+            else if (setting.IsNamed("IgnoreFileMaskCasing"))
             {
-                if (setting.g()) return "" + IsIgnoringCasing();
-                this.SetIgnoreCasing(setting.T());
+                if (setting.IsQuery()) return "" + IsIgnoringCasing();
+                this.SetIgnoreCasing(setting.GetBool());
             }
-            else if (setting.b("StartByte"))
+            else if (setting.IsNamed("StartByte"))
             {
-                if (setting.g()) return "" + GetStartByte();
-                SetStartByte(setting.C());
+                if (setting.IsQuery()) return "" + GetStartByte();
+                SetStartByte(setting.GetLong());
             }
-            else if (setting.b("ResetRemotePath"))
+            else if (setting.IsNamed("ResetRemotePath"))
             {
-                if (setting.g()) return remotePath;
-                ResetRemotePath(setting.d());
+                if (setting.IsQuery()) return remotePath;
+                ResetRemotePath(setting.GetValue());
             }
-            else if (setting.b("LocalEOL"))
+            else if (setting.IsNamed("LocalEOL"))
             {
-                if (setting.g()) return "" + GetLocalEol();
-                SetLocalEol(setting.d());
+                if (setting.IsQuery()) return "" + GetLocalEol();
+                SetLocalEol(setting.GetValue());
             }
-            else if (setting.b("ServerEOL"))
+            else if (setting.IsNamed("ServerEOL"))
             {
-                if (setting.g()) return "" + GetServerEol();
-                SetServerEol(setting.d());
+                if (setting.IsQuery()) return "" + GetServerEol();
+                SetServerEol(setting.GetValue());
             }
-            else if (setting.b("RealTimeUpload"))
+            else if (setting.IsNamed("RealTimeUpload"))
             {
-                if (setting.g()) return "" + realTimeUpload;
-                realTimeUpload = setting.T();
+                if (setting.IsQuery()) return "" + realTimeUpload;
+                realTimeUpload = setting.GetBool();
             }
-            else if (setting.b("CheckInterrupt"))
+            else if (setting.IsNamed("CheckInterrupt"))
             {
-                if (setting.g()) return "" + checkInterrupt;
-                checkInterrupt = setting.T();
+                if (setting.IsQuery()) return "" + checkInterrupt;
+                checkInterrupt = setting.GetBool();
             }
-            else if (setting.b("RealTimeUploadAgeLimit"))
+            else if (setting.IsNamed("RealTimeUploadAgeLimit"))
             {
-                if (setting.g()) return "" + realTimeUploadAgeLimit;
-                realTimeUploadAgeLimit = setting.A();
+                if (setting.IsQuery()) return "" + realTimeUploadAgeLimit;
+                realTimeUploadAgeLimit = setting.GetInt();
             }
-            else if (setting.b("IgnoreEntries"))
+            else if (setting.IsNamed("IgnoreEntries"))
             {
-                if (setting.g()) return CertificateHelper.Join(ignoredEntries, ",");
-                ignoredEntries = CertificateHelper.Split(setting.d(), ",", true, false);
+                if (setting.IsQuery()) return CertificateHelper.Join(ignoredEntries, ",");
+                ignoredEntries = CertificateHelper.Split(setting.GetValue(), ",", true, false);
             }
-            else if (setting.b("SimultaneousTransferLimit"))
+            else if (setting.IsNamed("SimultaneousTransferLimit"))
             {
-                if (setting.g()) return "" + this.simultaneousTransferLimit;
-                this.simultaneousTransferLimit = setting.A();
+                if (setting.IsQuery()) return "" + this.simultaneousTransferLimit;
+                this.simultaneousTransferLimit = setting.GetInt();
             }
             else
             {
                 // NegotiatedProtocolVersion is read-only; setting it falls through to the checks
                 // below.
-                if (setting.b("NegotiatedProtocolVersion") && setting.g())
+                if (setting.IsNamed("NegotiatedProtocolVersion") && setting.IsQuery())
                 {
                     return "" + NegotiatedVersion;
                 }
-                if (setting.b("RealPathControlFlag"))
+                if (setting.IsNamed("RealPathControlFlag"))
                 {
-                    if (setting.g()) return "" + realPathControlFlag;
-                    realPathControlFlag = setting.A();
+                    if (setting.IsQuery()) return "" + realPathControlFlag;
+                    realPathControlFlag = setting.GetInt();
                 }
-                else if (setting.b("AllowBackslashInName"))
+                else if (setting.IsNamed("AllowBackslashInName"))
                 {
-                    if (setting.g()) return "" + allowBackslash;
-                    allowBackslash = setting.T();
+                    if (setting.IsQuery()) return "" + allowBackslash;
+                    allowBackslash = setting.GetBool();
                 }
                 else
                 {
                     // ReadLink and SendSFTPPacket act only on set, and return the result as the
                     // setting's value.
-                    if (setting.b("ReadLink") && !setting.g())
+                    if (setting.IsNamed("ReadLink") && !setting.IsQuery())
                     {
-                        return ReadLink(setting.d());
+                        return ReadLink(setting.GetValue());
                     }
-                    if (setting.b("SendSFTPPacket") && !setting.g())
+                    if (setting.IsNamed("SendSFTPPacket") && !setting.IsQuery())
                     {
-                        return SendRawPacket(setting.d());
+                        return SendRawPacket(setting.GetValue());
                     }
                     return base.ReadSessionSetting(setting);
                 }

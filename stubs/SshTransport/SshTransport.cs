@@ -15,9 +15,9 @@ namespace App.Networking
         /// </summary>
         internal string ReadSetting(SettingsReader setting)
         {
-            if (!setting.b("SftpServerProgram")) throw new SftpException(202, "Unknown setting.");
-            if (setting.g()) return program;
-            program = setting.d();
+            if (!setting.IsNamed("SftpServerProgram")) throw new SftpException(202, "Unknown setting.");
+            if (setting.IsQuery()) return program;
+            program = setting.GetValue();
             return "";
         }
 
