@@ -4,7 +4,7 @@ namespace App.Networking
 {
     internal class ObjectList : ArrayList
     {
-        internal int v()
+        internal int GetCount()
         {
             return Count;
         }

@@ -1037,7 +1037,7 @@ namespace App.Networking
                 waitingForResponse = true;
                 try
                 {
-                    while (receivedPackets.v() == 0)
+                    while (receivedPackets.GetCount() == 0)
                     {
                         WaitForData();
                         if (!IsConnected())
@@ -1328,7 +1328,7 @@ namespace App.Networking
         {
             lock (syncRoot)
             {
-                while (pendingCommands.v() >= 2 && transfers.v() < this.simultaneousTransferLimit)
+                while (pendingCommands.GetCount() >= 2 && transfers.GetCount() < this.simultaneousTransferLimit)
                 {
                     if (!IsConnected())
                     {
@@ -1424,7 +1424,7 @@ namespace App.Networking
             RemoteFileHandle handle;
             lock (syncRoot)
             {
-                if (pendingCommands.v() > 0)
+                if (pendingCommands.GetCount() > 0)
                 {
                     StartPendingTransfers(transfers);
                 }
@@ -1475,7 +1475,7 @@ namespace App.Networking
                     while (true)
                     {
                         bool anyFinished = false;
-                        for (int index = 0; index < transfers.v(); index++)
+                        for (int index = 0; index < transfers.GetCount(); index++)
                         {
                             if (!IsConnected())
                             {
@@ -1579,7 +1579,7 @@ namespace App.Networking
                         // Finished handles are removed only after the pass, so indices stay valid
                         // inside the loop.
                         int position = 0;
-                        while (anyFinished && position < transfers.v())
+                        while (anyFinished && position < transfers.GetCount())
                         {
                             handle = (RemoteFileHandle)transfers.h(position);
                             if (handle.IsFinished())
@@ -1596,18 +1596,18 @@ namespace App.Networking
                             ProcessIncoming(0);
                             StartPendingTransfers(transfers);
                         }
-                        if (transfers.v() <= 0)
+                        if (transfers.GetCount() <= 0)
                         {
                             break;
                         }
                         // Errors are thrown only while a single transfer remains. With more open,
                         // they become error events so the others continue.
-                        throwErrors = throwErrors && transfers.v() <= 1;
+                        throwErrors = throwErrors && transfers.GetCount() <= 1;
                     }
                 }
                 finally
                 {
-                    for (int index = 0; index < transfers.v(); index++)
+                    for (int index = 0; index < transfers.GetCount(); index++)
                     {
                         handle = (RemoteFileHandle)transfers.h(index);
                         if (!handle.IsFinished())
@@ -1628,7 +1628,7 @@ namespace App.Networking
             lock (syncRoot)
             {
                 StartClock();
-                if (pendingCommands.v() > 0)
+                if (pendingCommands.GetCount() > 0)
                 {
                     StartPendingTransfers(transfers);
                 }
@@ -1717,7 +1717,7 @@ namespace App.Networking
                     while (true)
                     {
                         bool anyFinished = false;
-                        for (int index = 0; index < transfers.v(); index++)
+                        for (int index = 0; index < transfers.GetCount(); index++)
                         {
                             if (!IsConnected())
                             {
@@ -1786,11 +1786,11 @@ namespace App.Networking
                                         // After more than 200 unanswered writes, ProcessIncoming(0) is called.
                                         // Replies are then consumed in send order, keeping only
                                         // the first error.
-                                        if (pendingWrites.v() > 200)
+                                        if (pendingWrites.GetCount() > 200)
                                         {
                                             ProcessIncoming(0);
                                         }
-                                        while (receivedPackets.v() > 0)
+                                        while (receivedPackets.GetCount() > 0)
                                         {
                                             try
                                             {
@@ -1845,7 +1845,7 @@ namespace App.Networking
                                     // Before closing, every outstanding write reply is collected
                                     // so a late write error is not lost and ids stay in step with
                                     // later requests.
-                                    while (pendingWrites != null && pendingWrites.v() > 0)
+                                    while (pendingWrites != null && pendingWrites.GetCount() > 0)
                                     {
                                         try
                                         {
@@ -1888,7 +1888,7 @@ namespace App.Networking
                             }
                         }
                         int position = 0;
-                        while (anyFinished && position < transfers.v())
+                        while (anyFinished && position < transfers.GetCount())
                         {
                             handle = (RemoteFileHandle)transfers.h(position);
                             if (handle.IsFinished())
@@ -1907,16 +1907,16 @@ namespace App.Networking
                             ProcessIncoming(0);
                             StartPendingTransfers(transfers);
                         }
-                        if (transfers.v() <= 0)
+                        if (transfers.GetCount() <= 0)
                         {
                             break;
                         }
-                        throwErrors = throwErrors && transfers.v() <= 1;
+                        throwErrors = throwErrors && transfers.GetCount() <= 1;
                     }
                 }
                 finally
                 {
-                    for (int index = 0; index < transfers.v(); index++)
+                    for (int index = 0; index < transfers.GetCount(); index++)
                     {
                         handle = (RemoteFileHandle)transfers.h(index);
                         if (!handle.IsFinished())
