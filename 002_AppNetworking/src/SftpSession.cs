@@ -5,7 +5,7 @@ namespace App.Networking
         /// <summary>
         /// In POSIX mode, an absolute name wins and a separator is inserted when missing. For
         /// example, ("/home", "a") gives "/home/a". With backslashes allowed, Path.Combine is used
-        /// and its backslashes are swapped for G.
+        /// and its backslashes are swapped for PathConstants.Separator.
         /// </summary>
         private string CombinePath(string directory, string name)
         {
@@ -18,7 +18,7 @@ namespace App.Networking
                 return directory + name;
             }
             string combined = System.IO.Path.Combine(directory, name);
-            return combined.Replace("\\", PathConstants.G);
+            return combined.Replace("\\", PathConstants.Separator);
         }
 
         public int NegotiatedVersion = 0;
@@ -49,15 +49,15 @@ namespace App.Networking
         private ObjectList receivedPackets = new ObjectList();
         private int receiveState = 0;
         private int requestId = 0;
-        private byte[] directoryHandle = ProtocolBase.er;
+        private byte[] directoryHandle = ProtocolBase.EmptyHandle;
         private RemoteFileAttributes fileAttributes = null;
         private string fileTimeFormat = "";
         private ObjectList directoryEntries = new ObjectList();
         private bool overwrite = false;
         private bool allowBackslash = false;
         private TransferEventSink eventSink = null;
-        private byte[] serverEol = ProtocolBase.ex;
-        private byte[] localEol = ProtocolBase.o;
+        private byte[] serverEol = ProtocolBase.ServerLineEnding;
+        private byte[] localEol = ProtocolBase.LocalLineEnding;
         private bool realTimeUpload = false;
         private bool checkInterrupt = true;
         private int realTimeUploadAgeLimit = 1;
@@ -74,12 +74,12 @@ namespace App.Networking
                 eventSink = (TransferEventSink)owner;
             }
             lengthBytes = new byte[4];
-            ((IConnectionControl)this).J(true);
-            ((IConnectionControl)this).h(true);
+            ((IConnectionControl)this).SetKeepAlive(true);
+            ((IConnectionControl)this).SetNoDelay(true);
             SetBufferSize(32768);
-            ((ProtocolBase)this).W("UTF-8");
-            Pu(262144);
-            Pf(262144);
+            SetCharset("UTF-8");
+            SetWindowSize(262144);
+            SetMaxPacketSize(262144);
         }
 
         public override void AttachEventSink(object owner)
@@ -140,22 +140,22 @@ namespace App.Networking
 
         private string GetLocalEol()
         {
-            return CertificateHelper.QG(localEol);
+            return CertificateHelper.Latin1Text(localEol);
         }
 
         private void SetLocalEol(string value)
         {
-            localEol = CertificateHelper.Qr(value);
+            localEol = CertificateHelper.Latin1Bytes(value);
         }
 
         private string GetServerEol()
         {
-            return CertificateHelper.QG(serverEol);
+            return CertificateHelper.Latin1Text(serverEol);
         }
 
         private void SetServerEol(string value)
         {
-            serverEol = CertificateHelper.Qr(value);
+            serverEol = CertificateHelper.Latin1Bytes(value);
         }
 
         public void SetTransferMode(int mode)
@@ -215,7 +215,7 @@ namespace App.Networking
 
         public void ChangeDirectory(string path)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 SetLocalFile(path);
                 Execute(11);
@@ -224,7 +224,7 @@ namespace App.Networking
 
         public string GetCurrentDirectory()
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 return remotePath;
             }
@@ -315,7 +315,7 @@ namespace App.Networking
         /// </summary>
         public void AddPendingCommand(string localFile, string remoteName)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 pendingCommands.Add(remoteName);
                 pendingCommands.Add(localFile);
@@ -324,7 +324,7 @@ namespace App.Networking
 
         public void ClearPendingCommands()
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 pendingCommands.Clear();
             }
@@ -332,110 +332,110 @@ namespace App.Networking
 
         protected internal override string ReadSessionSetting(SettingsReader setting)
         {
-            if (setting.b("FileTimeFormat"))
+            if (setting.IsNamed("FileTimeFormat"))
             {
-                if (setting.g()) return fileTimeFormat;
-                fileTimeFormat = setting.d();
+                if (setting.IsQuery()) return fileTimeFormat;
+                fileTimeFormat = setting.GetValue();
             }
-            else if (setting.b("TransferMode"))
+            else if (setting.IsNamed("TransferMode"))
             {
-                if (setting.g()) return "" + GetTransferMode();
-                SetTransferMode(setting.A());
+                if (setting.IsQuery()) return "" + GetTransferMode();
+                SetTransferMode(setting.GetInt());
             }
-            else if (setting.b("DisableRealPath"))
+            else if (setting.IsNamed("DisableRealPath"))
             {
-                if (setting.g()) return "" + !IsResolvingInitialPath();
-                SetResolveInitialPath(!setting.T());
+                if (setting.IsQuery()) return "" + !IsResolvingInitialPath();
+                SetResolveInitialPath(!setting.GetBool());
             }
-            else if (setting.b("MaxFileData"))
+            else if (setting.IsNamed("MaxFileData"))
             {
-                if (setting.g()) return "" + GetBufferSize();
-                SetBufferSize(setting.A());
+                if (setting.IsQuery()) return "" + GetBufferSize();
+                SetBufferSize(setting.GetInt());
             }
-            else if (setting.b("ProtocolVersion"))
+            else if (setting.IsNamed("ProtocolVersion"))
             {
-                if (setting.g()) return "" + requestedVersion;
-                requestedVersion = setting.A();
+                if (setting.IsQuery()) return "" + requestedVersion;
+                requestedVersion = setting.GetInt();
             }
-            else if (setting.b("IgnoreFileMaskCasing"))
+            else if (setting.IsNamed("IgnoreFileMaskCasing"))
             {
-                if (setting.g()) return "" + IsIgnoringCasing();
-                this.SetIgnoreCasing(setting.T());
+                if (setting.IsQuery()) return "" + IsIgnoringCasing();
+                this.SetIgnoreCasing(setting.GetBool());
             }
-            else if (setting.b("StartByte"))
+            else if (setting.IsNamed("StartByte"))
             {
-                if (setting.g()) return "" + GetStartByte();
-                SetStartByte(setting.C());
+                if (setting.IsQuery()) return "" + GetStartByte();
+                SetStartByte(setting.GetLong());
             }
-            else if (setting.b("ResetRemotePath"))
+            else if (setting.IsNamed("ResetRemotePath"))
             {
-                if (setting.g()) return remotePath;
-                ResetRemotePath(setting.d());
+                if (setting.IsQuery()) return remotePath;
+                ResetRemotePath(setting.GetValue());
             }
-            else if (setting.b("LocalEOL"))
+            else if (setting.IsNamed("LocalEOL"))
             {
-                if (setting.g()) return "" + GetLocalEol();
-                SetLocalEol(setting.d());
+                if (setting.IsQuery()) return "" + GetLocalEol();
+                SetLocalEol(setting.GetValue());
             }
-            else if (setting.b("ServerEOL"))
+            else if (setting.IsNamed("ServerEOL"))
             {
-                if (setting.g()) return "" + GetServerEol();
-                SetServerEol(setting.d());
+                if (setting.IsQuery()) return "" + GetServerEol();
+                SetServerEol(setting.GetValue());
             }
-            else if (setting.b("RealTimeUpload"))
+            else if (setting.IsNamed("RealTimeUpload"))
             {
-                if (setting.g()) return "" + realTimeUpload;
-                realTimeUpload = setting.T();
+                if (setting.IsQuery()) return "" + realTimeUpload;
+                realTimeUpload = setting.GetBool();
             }
-            else if (setting.b("CheckInterrupt"))
+            else if (setting.IsNamed("CheckInterrupt"))
             {
-                if (setting.g()) return "" + checkInterrupt;
-                checkInterrupt = setting.T();
+                if (setting.IsQuery()) return "" + checkInterrupt;
+                checkInterrupt = setting.GetBool();
             }
-            else if (setting.b("RealTimeUploadAgeLimit"))
+            else if (setting.IsNamed("RealTimeUploadAgeLimit"))
             {
-                if (setting.g()) return "" + realTimeUploadAgeLimit;
-                realTimeUploadAgeLimit = setting.A();
+                if (setting.IsQuery()) return "" + realTimeUploadAgeLimit;
+                realTimeUploadAgeLimit = setting.GetInt();
             }
-            else if (setting.b("IgnoreEntries"))
+            else if (setting.IsNamed("IgnoreEntries"))
             {
-                if (setting.g()) return CertificateHelper.UU(ignoredEntries, ",");
-                ignoredEntries = CertificateHelper.y(setting.d(), ",", true, false);
+                if (setting.IsQuery()) return CertificateHelper.Join(ignoredEntries, ",");
+                ignoredEntries = CertificateHelper.Split(setting.GetValue(), ",", true, false);
             }
-            else if (setting.b("SimultaneousTransferLimit"))
+            else if (setting.IsNamed("SimultaneousTransferLimit"))
             {
-                if (setting.g()) return "" + this.simultaneousTransferLimit;
-                this.simultaneousTransferLimit = setting.A();
+                if (setting.IsQuery()) return "" + this.simultaneousTransferLimit;
+                this.simultaneousTransferLimit = setting.GetInt();
             }
             else
             {
                 // NegotiatedProtocolVersion is read-only; setting it falls through to the checks
                 // below.
-                if (setting.b("NegotiatedProtocolVersion") && setting.g())
+                if (setting.IsNamed("NegotiatedProtocolVersion") && setting.IsQuery())
                 {
                     return "" + NegotiatedVersion;
                 }
-                if (setting.b("RealPathControlFlag"))
+                if (setting.IsNamed("RealPathControlFlag"))
                 {
-                    if (setting.g()) return "" + realPathControlFlag;
-                    realPathControlFlag = setting.A();
+                    if (setting.IsQuery()) return "" + realPathControlFlag;
+                    realPathControlFlag = setting.GetInt();
                 }
-                else if (setting.b("AllowBackslashInName"))
+                else if (setting.IsNamed("AllowBackslashInName"))
                 {
-                    if (setting.g()) return "" + allowBackslash;
-                    allowBackslash = setting.T();
+                    if (setting.IsQuery()) return "" + allowBackslash;
+                    allowBackslash = setting.GetBool();
                 }
                 else
                 {
                     // ReadLink and SendSFTPPacket act only on set, and return the result as the
                     // setting's value.
-                    if (setting.b("ReadLink") && !setting.g())
+                    if (setting.IsNamed("ReadLink") && !setting.IsQuery())
                     {
-                        return ReadLink(setting.d());
+                        return ReadLink(setting.GetValue());
                     }
-                    if (setting.b("SendSFTPPacket") && !setting.g())
+                    if (setting.IsNamed("SendSFTPPacket") && !setting.IsQuery())
                     {
-                        return SendRawPacket(setting.d());
+                        return SendRawPacket(setting.GetValue());
                     }
                     return base.ReadSessionSetting(setting);
                 }
@@ -457,8 +457,8 @@ namespace App.Networking
             text.L(" packet type ");
             int offset = outgoing ? 4 : 0;
             string typeName = "------";
-            text.L("(" + packet.u(offset) + ")");
-            switch (packet.u(offset))
+            text.L("(" + packet.ByteAt(offset) + ")");
+            switch (packet.ByteAt(offset))
             {
                 case 1: typeName = "SSH_FXP_INIT"; break;
                 case 2: typeName = "SSH_FXP_VERSION"; break;
@@ -487,35 +487,35 @@ namespace App.Networking
                 case 105: typeName = "SSH_FXP_ATTRS"; break;
             }
             text.L(typeName);
-            SftpPacket reader = new SftpPacket(packet.u());
-            reader.Z(offset);
+            SftpPacket reader = new SftpPacket(packet.ToArray());
+            reader.SetPosition(offset);
             long length = 0L;
-            switch (packet.u(offset))
+            switch (packet.ByteAt(offset))
             {
                 case 5:
-                    reader.h(); reader.A(); reader.l(); reader.F();
+                    reader.ReadByte(); reader.ReadInt(); reader.ReadString(); reader.ReadLong();
                     // The masks read the 32-bit length as unsigned.
-                    length = reader.A() & 4294967295L;
+                    length = reader.ReadInt() & 4294967295L;
                     text.L(" (Len=" + length + ")");
                     break;
                 case 6:
-                    reader.h(); reader.A(); reader.l(); reader.F();
-                    length = reader.A() & 4294967295L;
+                    reader.ReadByte(); reader.ReadInt(); reader.ReadString(); reader.ReadLong();
+                    length = reader.ReadInt() & 4294967295L;
                     text.L(" (Len=" + length + ")");
                     break;
                 case 17:
-                    reader.h(); reader.A();
-                    text.L(" (Path=" + reader.uu("UTF-8") + ")");
+                    reader.ReadByte(); reader.ReadInt();
+                    text.L(" (Path=" + reader.ReadString("UTF-8") + ")");
                     break;
                 case 103:
-                    reader.h(); reader.A();
-                    text.L(" (Len=" + reader.A() + ")");
+                    reader.ReadByte(); reader.ReadInt();
+                    text.L(" (Len=" + reader.ReadInt() + ")");
                     break;
             }
             if (includeDump)
             {
-                byte[] data = packet.P();
-                int count = packet.s() - offset;
+                byte[] data = packet.GetBuffer();
+                int count = packet.GetLength() - offset;
                 int padded = count + (16 - count % 16);
                 text.L(data[offset]);
                 text.L(".");
@@ -523,7 +523,7 @@ namespace App.Networking
                 while (position < padded)
                 {
                     text.L("\r\n");
-                    text.L(CertificateHelper.k(position, 4, true));
+                    text.L(CertificateHelper.Hex(position, 4, true));
                     text.L("  ");
                     ascii.E(0);
                     for (int column = 0; column < 16; column++)
@@ -531,7 +531,7 @@ namespace App.Networking
                         char shown;
                         if (position < count)
                         {
-                            text.L(CertificateHelper.k(data[offset + position], 1, true));
+                            text.L(CertificateHelper.Hex(data[offset + position], 1, true));
                             int value = data[offset + position];
                             shown = (value >= 32 && value <= 126) ? (char)value : '.';
                         }
@@ -552,8 +552,8 @@ namespace App.Networking
 
         private void LogPacket(SftpPacket packet, bool outgoing)
         {
-            if (!o()) return;
-            pV(FormatPacketLog(packet, outgoing, false));
+            if (!IsLoggingPackets()) return;
+            Log(FormatPacketLog(packet, outgoing, false));
         }
 
         private void ResetRemotePath(string path)
@@ -563,7 +563,7 @@ namespace App.Networking
 
         private bool IsTransferring()
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 return currentAction == 3 || currentAction == 4 || currentAction == 5 || currentAction == 8;
             }
@@ -576,31 +576,31 @@ namespace App.Networking
         /// </summary>
         internal override void DisconnectSession()
         {
-            if (!ee()) return;
+            if (!IsConnected()) return;
             bool idle = !IsTransferring();
-            lock (fd)
+            lock (syncRoot)
             {
                 if (interrupted) return;
                 interrupted = true;
-                MonitorSignal.T(fd);
+                MonitorSignal.PulseAll(syncRoot);
             }
             if (idle)
             {
                 base.DisconnectSession();
-                q(false, false);
+                CloseConnection(false, false);
             }
         }
 
         private string GetPathRoot()
         {
-            if (allowBackslash && ProtocolBase.G.Equals("\\")) return "/";
-            return ProtocolBase.G;
+            if (allowBackslash && ProtocolBase.RootPath.Equals("\\")) return "/";
+            return ProtocolBase.RootPath;
         }
 
         /// <summary>
         /// Runs one numbered action. Only one may run at a time: any other action while
         /// currentAction is non-zero throws 143. Action 0 disconnects instead, and actions other
-        /// than 1, 2 and 11 first open the session if it is not connected. Errors are passed to i()
+        /// than 1, 2 and 11 first open the session if it is not connected. Errors are passed to ThrowError()
         /// rather than thrown from here.
         /// </summary>
         private void Execute(int action)
@@ -609,7 +609,7 @@ namespace App.Networking
             // RunAction(1) issued from inside the lock return currentAction to 0 after it
             // finishes.
             int previousAction = currentAction;
-            lock (fd)
+            lock (syncRoot)
             {
                 if (action == 0)
                 {
@@ -627,7 +627,7 @@ namespace App.Networking
                     case 11:
                         break;
                     default:
-                        if (!ee())
+                        if (!IsConnected())
                         {
                             this.RunAction(1);
                         }
@@ -636,7 +636,7 @@ namespace App.Networking
                 currentAction = action;
                 interrupted = false;
             }
-            ((ISessionControl)this).Z();
+            StartClock();
             try
             {
                 try
@@ -646,24 +646,24 @@ namespace App.Networking
                         case 1:
                             {
                                 base.OpenSession();
-                                ((ISessionControl)this).Z();
+                                StartClock();
                                 // If the server refuses the sftp subsystem, a plain shell is
                                 // requested on the same channel and the INIT exchange is attempted
                                 // over it.
-                                channel = Cl("session");
+                                channel = OpenChannel("session");
                                 try
                                 {
-                                    f(channel, "subsystem", "sftp");
+                                    SendChannelRequest(channel, "subsystem", "sftp");
                                 }
                                 catch (SftpException)
                                 {
-                                    pV("Request for sftp subsystem failed; attempting fallback.");
-                                    f(channel, "shell", null);
+                                    Log("Request for sftp subsystem failed; attempting fallback.");
+                                    SendChannelRequest(channel, "shell", null);
                                 }
                                 SftpPacket request = CreatePacket(1);
-                                request.W(requestedVersion);
+                                request.WriteInt(requestedVersion);
                                 SftpPacket reply = SendAndReceive(request, (byte)2, 0, "FXP initialization");
-                                int serverVersion = reply.A();
+                                int serverVersion = reply.ReadInt();
                                 // Uses the lower of the requested and server versions. For
                                 // example, requesting 3 from a server offering 6 yields 3.
                                 NegotiatedVersion = System.Math.Min(requestedVersion, serverVersion);
@@ -672,18 +672,18 @@ namespace App.Networking
                                 // server line ending for ASCII conversion.
                                 if (NegotiatedVersion > 3)
                                 {
-                                    while (reply.r() < reply.s())
+                                    while (reply.GetPosition() < reply.GetLength())
                                     {
-                                        string extensionName = reply.l();
-                                        string extensionData = reply.l();
+                                        string extensionName = reply.ReadString();
+                                        string extensionData = reply.ReadString();
                                         if (extensionName.Equals("newline"))
                                         {
-                                            serverEol = CertificateHelper.Qr(extensionData);
+                                            serverEol = CertificateHelper.Latin1Bytes(extensionData);
                                             break;
                                         }
                                     }
                                 }
-                                pV("Negotiated SFTP protocol draft version: " + NegotiatedVersion);
+                                Log("Negotiated SFTP protocol draft version: " + NegotiatedVersion);
                                 if (resolveInitialPath)
                                 {
                                     ResolveInitialRemotePath();
@@ -711,7 +711,7 @@ namespace App.Networking
                                     target = this.CombinePath(remotePath, commandPath);
                                 }
                                 SftpPacket request = CreatePacket(13);
-                                request.x(target, c());
+                                request.WriteString(target, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "File delete");
                                 break;
                             }
@@ -731,8 +731,8 @@ namespace App.Networking
                                 // against the path root.
                                 string oldName = this.CombinePath(remotePath, remoteFile);
                                 SftpPacket request = CreatePacket(18);
-                                request.x(oldName, c());
-                                request.x(newName, c());
+                                request.WriteString(oldName, GetCharset());
+                                request.WriteString(newName, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "File rename");
                                 break;
                             }
@@ -746,7 +746,7 @@ namespace App.Networking
                                 // then "/home/a/b". An empty attribute flags word is sent; from
                                 // version 4 on, a type byte of 2 follows.
                                 string current = null;
-                                if (commandPath.StartsWith(PathConstants.G))
+                                if (commandPath.StartsWith(PathConstants.Separator))
                                 {
                                     current = "/";
                                 }
@@ -754,18 +754,18 @@ namespace App.Networking
                                 {
                                     current = remotePath;
                                 }
-                                string[] parts = CertificateHelper.V(commandPath, PathConstants.G);
+                                string[] parts = CertificateHelper.SplitNonEmpty(commandPath, PathConstants.Separator);
                                 for (int index = 0; index < parts.Length; index++)
                                 {
                                     current = this.CombinePath(current, parts[index]);
                                     if (!RemoteFileExists(current))
                                     {
                                         SftpPacket request = CreatePacket(14);
-                                        request.x(current, c());
-                                        request.W(0);
+                                        request.WriteString(current, GetCharset());
+                                        request.WriteInt(0);
                                         if (NegotiatedVersion >= 4)
                                         {
-                                            request.T(2);
+                                            request.WriteByte(2);
                                         }
                                         SendAndReceive(request, (byte)101, 0, "Make directory");
                                     }
@@ -775,7 +775,7 @@ namespace App.Networking
                         case 10:
                             {
                                 string target = "";
-                                if (commandPath.StartsWith(PathConstants.G))
+                                if (commandPath.StartsWith(PathConstants.Separator))
                                 {
                                     target = commandPath;
                                 }
@@ -784,7 +784,7 @@ namespace App.Networking
                                     target = this.CombinePath(remotePath, commandPath);
                                 }
                                 SftpPacket request = CreatePacket(15);
-                                request.x(target, c());
+                                request.WriteString(target, GetCharset());
                                 SendAndReceive(request, (byte)101, 0, "Remove directory");
                                 break;
                             }
@@ -803,7 +803,7 @@ namespace App.Networking
                                 {
                                     target = this.CombinePath(remotePath, target);
                                 }
-                                if (ee() && resolveInitialPath)
+                                if (IsConnected() && resolveInitialPath)
                                 {
                                     target = RealPath(target);
                                 }
@@ -832,22 +832,22 @@ namespace App.Networking
                                     if (handle != null)
                                     {
                                         request = CreatePacket(10);
-                                        request.K(handle.s());
+                                        request.WriteBytes(handle.GetHandle());
                                     }
                                     else
                                     {
                                         string target = this.CombinePath(remotePath, remoteFile);
                                         request = CreatePacket(9);
-                                        request.x(target, c());
+                                        request.WriteString(target, GetCharset());
                                     }
-                                    fileAttributes.b(request, NegotiatedVersion);
+                                    fileAttributes.Write(request, NegotiatedVersion);
                                     SendAndReceive(request, (byte)101, 0, "Set file properties");
                                 }
                                 finally
                                 {
-                                    if (NegotiatedVersion >= 4 && ee() && handle != null)
+                                    if (NegotiatedVersion >= 4 && IsConnected() && handle != null)
                                     {
-                                        CloseFileHandle(handle.s());
+                                        CloseFileHandle(handle.GetHandle());
                                     }
                                 }
                                 fileAttributes = FetchAttributes(remoteFile);
@@ -860,13 +860,13 @@ namespace App.Networking
                 }
                 catch (SftpException error)
                 {
-                    ((ProtocolBase)this).i(error);
+                    ThrowError(error);
                 }
             }
             finally
             {
-                ((ISessionControl)this).u();
-                lock (fd)
+                StopClock();
+                lock (syncRoot)
                 {
                     // The command argument is kept after a session open but cleared after every
                     // other action, so each command must set it again.
@@ -875,7 +875,7 @@ namespace App.Networking
                         commandPath = "";
                     }
                     currentAction = previousAction;
-                    ((ProtocolBase)this).v();
+                    ProcessPending();
                 }
             }
         }
@@ -893,7 +893,7 @@ namespace App.Networking
             }
             catch (SftpException error)
             {
-                ReportError(error.D(), "Could not resolve initial remote path \"" + remotePath + "\": " + error.V());
+                ReportError(error.GetCode(), "Could not resolve initial remote path \"" + remotePath + "\": " + error.GetMessage());
             }
             try
             {
@@ -905,7 +905,7 @@ namespace App.Networking
             }
             catch (SftpException error)
             {
-                ReportError(error.D(), "Could not resolve initial remote path \".\": " + error.V());
+                ReportError(error.GetCode(), "Could not resolve initial remote path \".\": " + error.GetMessage());
             }
             remotePath = "";
         }
@@ -917,10 +917,10 @@ namespace App.Networking
                 path = this.CombinePath(remotePath, path);
             }
             SftpPacket request = CreatePacket(17);
-            request.x(path, c());
+            request.WriteString(path, GetCharset());
             if (NegotiatedVersion >= 4)
             {
-                request.W(65535);
+                request.WriteInt(65535);
             }
             SftpPacket reply = SendAndReceive(request, (byte)105, 0, "Get file properties");
             return new RemoteFileAttributes(reply, NegotiatedVersion);
@@ -933,11 +933,11 @@ namespace App.Networking
         private SftpPacket CreatePacket(byte type)
         {
             SftpPacket packet = new SftpPacket();
-            packet.W(0);
-            packet.X(type);
+            packet.WriteInt(0);
+            packet.WriteByte(type);
             if (type != 1)
             {
-                packet.W(0);
+                packet.WriteInt(0);
             }
             return packet;
         }
@@ -950,7 +950,7 @@ namespace App.Networking
         {
             try
             {
-                lock (fd)
+                lock (syncRoot)
                 {
                     waitingForResponse = true;
                     lastStatus = 0;
@@ -960,44 +960,44 @@ namespace App.Networking
             }
             finally
             {
-                lock (fd)
+                lock (syncRoot)
                 {
                     waitingForResponse = false;
-                    MonitorSignal.T(fd);
+                    MonitorSignal.PulseAll(syncRoot);
                 }
             }
         }
 
         private string SendRawPacket(string text)
         {
-            byte[] payload = CC(text);
+            byte[] payload = FromHex(text);
             SftpPacket packet = new SftpPacket();
-            packet.W(0);
-            packet.n(payload);
+            packet.WriteInt(0);
+            packet.WriteRaw(payload);
             SftpPacket reply = SendAndReceive(packet, (byte)0, -1, "");
-            return CG(reply.u());
+            return ToHex(reply.ToArray());
         }
 
         protected internal override bool IsReadyForCommands()
         {
-            return base.IsReadyForCommands() && !yc;
+            return base.IsReadyForCommands() && !rekeying;
         }
 
         /// <summary>
-        /// Only one packet is written at a time. Writers wait on fd while another send is in
+        /// Only one packet is written at a time. Writers wait on syncRoot while another send is in
         /// progress and until the session accepts commands.
         /// </summary>
         private void SendPacket(SftpPacket packet)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 while (sending)
                 {
-                    this.Uf();
+                    WaitForData();
                 }
                 while (!IsReadyForCommands())
                 {
-                    this.Uf();
+                    WaitForData();
                 }
                 sending = true;
             }
@@ -1007,20 +1007,20 @@ namespace App.Networking
                 // at offset 5 is incremented per packet and also stored in requestId, which
                 // SendAndReceive and pipelined writes use for matching. INIT (type 1) has no id
                 // field.
-                packet.L(0, packet.s() - 4);
-                if (packet.u(4) != 1)
+                packet.SetInt(0, packet.GetLength() - 4);
+                if (packet.ByteAt(4) != 1)
                 {
-                    packet.L(5, requestId = requestId + 1);
+                    packet.SetInt(5, requestId = requestId + 1);
                 }
-                channel.u(packet.P(), 0, packet.s());
+                channel.Write(packet.GetBuffer(), 0, packet.GetLength());
             }
             finally
             {
                 LogPacket(packet, true);
-                lock (fd)
+                lock (syncRoot)
                 {
                     sending = false;
-                    MonitorSignal.T(fd);
+                    MonitorSignal.PulseAll(syncRoot);
                 }
             }
         }
@@ -1032,15 +1032,15 @@ namespace App.Networking
         /// </summary>
         protected internal SftpPacket ReceiveResponse(int expectedType, int allowedStatus, int expectedId, string operation)
         {
-            lock (fd)
+            lock (syncRoot)
             {
                 waitingForResponse = true;
                 try
                 {
-                    while (receivedPackets.v() == 0)
+                    while (receivedPackets.GetCount() == 0)
                     {
-                        this.Uf();
-                        if (!ee())
+                        WaitForData();
+                        if (!IsConnected())
                         {
                             throw new SftpException(1001, "Encountered error while waiting for packet: server disconnected.");
                         }
@@ -1049,15 +1049,15 @@ namespace App.Networking
                 finally
                 {
                     waitingForResponse = false;
-                    MonitorSignal.T(fd);
+                    MonitorSignal.PulseAll(syncRoot);
                 }
             }
             SftpPacket response = (SftpPacket)receivedPackets.F(0);
             receivedPackets.E(0);
-            int type = PacketReader.CU(response);
+            int type = PacketReader.TypeOf(response);
             if (type != 2)
             {
-                lastResponseId = response.A();
+                lastResponseId = response.ReadInt();
                 if (lastResponseId != expectedId)
                 {
                     throw new SftpException(1105, operation + " failed: received invalid response from server (expected response id " + expectedId + "; received " + lastResponseId + ").");
@@ -1070,7 +1070,7 @@ namespace App.Networking
             {
                 if (type == 101)
                 {
-                    lastStatus = response.A();
+                    lastStatus = response.ReadInt();
                     if (lastStatus != 0 && lastStatus != allowedStatus)
                     {
                         string detail = null;
@@ -1079,7 +1079,7 @@ namespace App.Networking
                         // that table.
                         if (NegotiatedVersion > 2)
                         {
-                            detail = response.uu(c());
+                            detail = response.ReadString(GetCharset());
                         }
                         else
                         {
@@ -1102,10 +1102,10 @@ namespace App.Networking
                     throw new SftpException(1105, operation + " failed: received invalid response from server (expected response type " + expectedType + "; received " + type + ").");
                 }
             }
-            // Waits until the channel reports m() above zero before the response is returned.
-            while (channel.m() <= 0L)
+            // Waits until the channel reports a window above zero before the response is returned.
+            while (channel.GetWindow() <= 0L)
             {
-                this.Uf();
+                WaitForData();
             }
             LogPacket(response, false);
             return response;
@@ -1113,13 +1113,13 @@ namespace App.Networking
 
         private void CloseHandle(byte[] handle)
         {
-            if (!ee()) return;
+            if (!IsConnected()) return;
             // A handle equal to the empty marker is never sent for closing. This makes closing an
             // unopened directory do nothing.
-            if (!ByteBuffer.y(handle, ProtocolBase.er))
+            if (!ByteBuffer.AreEqual(handle, ProtocolBase.EmptyHandle))
             {
                 SftpPacket request = CreatePacket(4);
-                request.K(handle);
+                request.WriteBytes(handle);
                 SendAndReceive(request, (byte)101, 0, "Close file handle");
             }
         }
@@ -1127,15 +1127,15 @@ namespace App.Networking
         private void OpenDirectory(string path)
         {
             SftpPacket request = CreatePacket(11);
-            request.x(path, c());
+            request.WriteString(path, GetCharset());
             SftpPacket reply = SendAndReceive(request, (byte)102, 0, "Open remote directory");
-            directoryHandle = reply.v();
+            directoryHandle = reply.ReadBytes();
         }
 
         private void CloseDirectory()
         {
             CloseHandle(directoryHandle);
-            directoryHandle = ProtocolBase.er;
+            directoryHandle = ProtocolBase.EmptyHandle;
         }
 
         private void ReadDirectory()
@@ -1154,33 +1154,33 @@ namespace App.Networking
                 {
                     CheckInterrupted();
                     SftpPacket request = CreatePacket(12);
-                    request.K(directoryHandle);
+                    request.WriteBytes(directoryHandle);
                     SftpPacket reply = SendAndReceive(request, (byte)104, 1, "Read remote directory");
-                    if (PacketReader.CU(reply) == 104)
+                    if (PacketReader.TypeOf(reply) == 104)
                     {
-                        int count = reply.A();
+                        int count = reply.ReadInt();
                         for (int index = 0; index < count; index++)
                         {
-                            string fileName = reply.uu(c());
+                            string fileName = reply.ReadString(GetCharset());
                             string longName = fileName;
                             // Up to version 3, each name entry carries a long name after the short
                             // name. Later versions do not, so the short name is used for both.
                             if (NegotiatedVersion <= 3)
                             {
-                                longName = reply.uu(c());
+                                longName = reply.ReadString(GetCharset());
                             }
                             RemoteFileAttributes attributes = new RemoteFileAttributes(reply, NegotiatedVersion);
-                            DirectoryEntry entry = new DirectoryEntry(longName, fileName, attributes.t, attributes.w, FormatFileTime(attributes.abp, "MM/dd/yyyy HH:mm:ss"));
+                            DirectoryEntry entry = new DirectoryEntry(longName, fileName, attributes.IsDir, attributes.Size, FormatFileTime(attributes.ModifyTime, "MM/dd/yyyy HH:mm:ss"));
                             // An empty remoteFile lists everything. Otherwise it acts as a mask
                             // matched against each file name, with casing governed by
                             // ignoreCasing.
-                            if (remoteFile == null || remoteFile.Length == 0 || PathMatcher.n(fileName, remoteFile, ignoreCasing))
+                            if (remoteFile == null || remoteFile.Length == 0 || PathMatcher.IsMatch(fileName, remoteFile, ignoreCasing))
                             {
                                 AddDirectoryEntry(entry);
                             }
                         }
                     }
-                    else if (PacketReader.CU(reply) == 101)
+                    else if (PacketReader.TypeOf(reply) == 101)
                     {
                         // Always true, so any STATUS reply, including end-of-file (1), ends the
                         // listing.
@@ -1215,7 +1215,7 @@ namespace App.Networking
                 existing = FetchAttributes(path);
             }
             SftpPacket request = CreatePacket(3);
-            request.x(fullPath, c());
+            request.WriteString(fullPath, GetCharset());
             int flags = 0;
             int access;
             // Open flags differ by version. Up to version 4 they are pflags, where 1 is read, 2
@@ -1227,7 +1227,7 @@ namespace App.Networking
                 case 3:
                     if (NegotiatedVersion >= 5)
                     {
-                        request.W(129);
+                        request.WriteInt(129);
                     }
                     flags = NegotiatedVersion <= 4 ? 1 : 2;
                     break;
@@ -1235,7 +1235,7 @@ namespace App.Networking
                     if (NegotiatedVersion >= 5)
                     {
                         access = 258;
-                        request.W(access);
+                        request.WriteInt(access);
                     }
                     flags = NegotiatedVersion <= 4 ? 1 : 2;
                     break;
@@ -1247,7 +1247,7 @@ namespace App.Networking
                         {
                             access |= 4;
                         }
-                        request.W(access);
+                        request.WriteInt(access);
                     }
                     if (NegotiatedVersion <= 4)
                     {
@@ -1273,7 +1273,7 @@ namespace App.Networking
                 case 5:
                     if (NegotiatedVersion >= 5)
                     {
-                        request.W(262);
+                        request.WriteInt(262);
                     }
                     flags = NegotiatedVersion <= 4 ? 14 : 11;
                     break;
@@ -1291,25 +1291,25 @@ namespace App.Networking
                     flags |= 32;
                 }
             }
-            request.W(flags);
+            request.WriteInt(flags);
             // Every open carries an attribute block with the permissions bit set and a value of 0.
             RemoteFileAttributes attributes = new RemoteFileAttributes();
-            attributes.r(1);
-            attributes.C(0);
-            attributes.b(request, NegotiatedVersion);
+            attributes.SetFlags(1);
+            attributes.SetPermissions(0);
+            attributes.Write(request, NegotiatedVersion);
             SftpPacket reply = SendAndReceive(request, (byte)102, 0, "Open remote file");
-            RemoteFileHandle handle = new RemoteFileHandle(path, reply.v());
+            RemoteFileHandle handle = new RemoteFileHandle(path, reply.ReadBytes());
             if (currentAction == 5 && existing != null)
             {
-                handle.d(existing.w);
+                handle.SetOffset(existing.Size);
             }
             else
             {
-                handle.d(offset);
+                handle.SetOffset(offset);
             }
             if (existing != null)
             {
-                handle.o(existing.w);
+                handle.SetSize(existing.Size);
             }
             return handle;
         }
@@ -1326,11 +1326,11 @@ namespace App.Networking
         /// </summary>
         private void StartPendingTransfers(ObjectList transfers)
         {
-            lock (fd)
+            lock (syncRoot)
             {
-                while (pendingCommands.v() >= 2 && transfers.v() < this.simultaneousTransferLimit)
+                while (pendingCommands.GetCount() >= 2 && transfers.GetCount() < this.simultaneousTransferLimit)
                 {
-                    if (!ee())
+                    if (!IsConnected())
                     {
                         throw new SftpException(32000, "Connection closed unexpectedly.");
                     }
@@ -1346,16 +1346,16 @@ namespace App.Networking
                             handle = OpenRemoteFile(remoteName, 0L);
                             try
                             {
-                                handle.s(localName, overwrite);
+                                handle.OpenTarget(localName, overwrite);
                             }
                             catch (SftpException)
                             {
                                 // The remote file is closed again when the local one cannot be
                                 // written.
-                                CloseFileHandle(handle.s());
+                                CloseFileHandle(handle.GetHandle());
                                 throw;
                             }
-                            RaiseStartTransfer(1, handle.C(), handle.n());
+                            RaiseStartTransfer(1, handle.GetLocalName(), handle.GetRemoteName());
                         }
                         else
                         {
@@ -1365,11 +1365,11 @@ namespace App.Networking
                             IFileStream source = null;
                             try
                             {
-                                source = RemoteFileHandle.U(localName, fileSize, 0L);
+                                source = RemoteFileHandle.OpenSource(localName, fileSize, 0L);
                                 handle = OpenRemoteFile(remoteName, 0L);
-                                handle.j(localName, source, true);
-                                handle.o(fileSize[0]);
-                                RaiseStartTransfer(0, handle.C(), handle.n());
+                                handle.SetSource(localName, source, true);
+                                handle.SetSize(fileSize[0]);
+                                RaiseStartTransfer(0, handle.GetLocalName(), handle.GetRemoteName());
                             }
                             catch (SftpException)
                             {
@@ -1377,7 +1377,7 @@ namespace App.Networking
                                 {
                                     try
                                     {
-                                        source.g();
+                                        source.Close();
                                     }
                                     catch (System.IO.IOException)
                                     {
@@ -1393,7 +1393,7 @@ namespace App.Networking
                     }
                     catch (SftpException error)
                     {
-                        RaiseErrorWithPaths(error.D(), error.V(), localName, remoteName);
+                        RaiseErrorWithPaths(error.GetCode(), error.GetMessage(), localName, remoteName);
                     }
                 }
             }
@@ -1403,7 +1403,7 @@ namespace App.Networking
         {
             if (NegotiatedVersion < 3) throw new SftpException(1103, "Not supported for SFTP version " + NegotiatedVersion);
             SftpPacket request = CreatePacket(19);
-            request.x(path, c());
+            request.WriteString(path, GetCharset());
             // A "no such file" status means the link target is missing and is turned into error
             // 1106.
             SftpPacket reply = SendAndReceive(request, (byte)104, 2, "Read link.");
@@ -1411,8 +1411,8 @@ namespace App.Networking
             {
                 throw new SftpException(1106, "Cannot resolve symbol link \"" + path + "\": link target does not exist.");
             }
-            reply.A();
-            path = reply.uu(c());
+            reply.ReadInt();
+            path = reply.ReadString(GetCharset());
             return path;
         }
 
@@ -1422,9 +1422,9 @@ namespace App.Networking
             bool throwErrors = false;
             bool singleMode = false;
             RemoteFileHandle handle;
-            lock (fd)
+            lock (syncRoot)
             {
-                if (pendingCommands.v() > 0)
+                if (pendingCommands.GetCount() > 0)
                 {
                     StartPendingTransfers(transfers);
                 }
@@ -1440,19 +1440,19 @@ namespace App.Networking
                     {
                         if (outputStream != null)
                         {
-                            handle.r(outputStream, ((ISessionControl)this).F);
+                            handle.SetTarget(outputStream, CloseStreams);
                         }
                         else
                         {
-                            handle.s(localPath, overwrite);
+                            handle.OpenTarget(localPath, overwrite);
                         }
                     }
                     catch (SftpException)
                     {
                         try
                         {
-                            handle.b();
-                            CloseFileHandle(handle.s());
+                            handle.Finish();
+                            CloseFileHandle(handle.GetHandle());
                         }
                         catch (SftpException)
                         {
@@ -1460,31 +1460,31 @@ namespace App.Networking
                         throw;
                     }
                     transfers.Add(handle);
-                    RaiseStartTransfer(1, handle.C(), handle.n());
+                    RaiseStartTransfer(1, handle.GetLocalName(), handle.GetRemoteName());
                     startByte = 0L;
                 }
             }
-            if (!ee())
+            if (!IsConnected())
             {
                 throw new SftpException(32000, "Connection closed unexpectedly.");
             }
-            lock (fd)
+            lock (syncRoot)
             {
                 try
                 {
                     while (true)
                     {
                         bool anyFinished = false;
-                        for (int index = 0; index < transfers.v(); index++)
+                        for (int index = 0; index < transfers.GetCount(); index++)
                         {
-                            if (!ee())
+                            if (!IsConnected())
                             {
                                 throw new SftpException(32000, "Connection closed unexpectedly.");
                             }
                             CheckInterrupted();
-                            ((ProtocolBase)this).v();
+                            ProcessPending();
                             handle = (RemoteFileHandle)transfers.h(index);
-                            if (handle.i())
+                            if (handle.IsFinished())
                             {
                                 anyFinished = true;
                                 continue;
@@ -1497,15 +1497,15 @@ namespace App.Networking
                                 // bytes at its current offset. The offset advances by the bytes
                                 // actually received, so short reads are handled.
                                 SftpPacket request = CreatePacket(5);
-                                request.K(handle.s());
-                                request.C(handle.y());
-                                request.W(bufferSize);
+                                request.WriteBytes(handle.GetHandle());
+                                request.WriteLong(handle.GetOffset());
+                                request.WriteInt(bufferSize);
                                 SftpPacket reply = SendAndReceive(request, (byte)103, 1, "Remote remote file");
-                                if (PacketReader.CU(reply) == 103)
+                                if (PacketReader.TypeOf(reply) == 103)
                                 {
-                                    byte[] data = reply.v();
-                                    handle.d(handle.y() + data.Length);
-                                    IFileStream target = handle.u();
+                                    byte[] data = reply.ReadBytes();
+                                    handle.SetOffset(handle.GetOffset() + data.Length);
+                                    IFileStream target = handle.GetTarget();
                                     if (target != null)
                                     {
                                         if (this.transferMode == 1 && NeedsEolConversion())
@@ -1514,17 +1514,17 @@ namespace App.Networking
                                         }
                                         else
                                         {
-                                            target.k(data);
+                                            target.Write(data);
                                         }
                                     }
                                     // Percent is -1 when the size is unknown (0). For example,
                                     // 2500 of 10000 bytes gives 25.
-                                    int percent = handle.l() == 0L ? -1 : (int)((double)handle.y() / (double)handle.l() * 100d);
+                                    int percent = handle.GetSize() == 0L ? -1 : (int)((double)handle.GetOffset() / (double)handle.GetSize() * 100d);
                                     bool[] cancel = new bool[1];
-                                    RaiseTransfer(1, handle.C(), handle.n(), handle.y(), percent, data, cancel);
+                                    RaiseTransfer(1, handle.GetLocalName(), handle.GetRemoteName(), handle.GetOffset(), percent, data, cancel);
                                     finished = cancel[0];
                                 }
-                                else if (PacketReader.CU(reply) == 101)
+                                else if (PacketReader.TypeOf(reply) == 101)
                                 {
                                     finished = lastStatus == 1;
                                 }
@@ -1535,20 +1535,20 @@ namespace App.Networking
                             }
                             catch (System.IO.IOException error)
                             {
-                                failure = new SftpException(304, "Cannot write LocalFile: " + SftpException.s(error));
+                                failure = new SftpException(304, "Cannot write LocalFile: " + SftpException.MessageOf(error));
                             }
                             if (finished || failure != null)
                             {
                                 anyFinished = true;
-                                handle.b();
+                                handle.Finish();
                                 // After error 201 the remote handle is not closed. A close failure
                                 // replaces a null failure; otherwise it is reported separately so
                                 // the first error is kept.
-                                if (!(failure != null && failure.D() == 201))
+                                if (!(failure != null && failure.GetCode() == 201))
                                 {
                                     try
                                     {
-                                        CloseFileHandle(handle.s());
+                                        CloseFileHandle(handle.GetHandle());
                                     }
                                     catch (SftpException closeError)
                                     {
@@ -1558,7 +1558,7 @@ namespace App.Networking
                                         }
                                         else
                                         {
-                                            RaiseErrorWithPaths(closeError.D(), "Failed to close remote file: " + closeError.V(), handle.C(), handle.n());
+                                            RaiseErrorWithPaths(closeError.GetCode(), "Failed to close remote file: " + closeError.GetMessage(), handle.GetLocalName(), handle.GetRemoteName());
                                         }
                                     }
                                 }
@@ -1569,20 +1569,20 @@ namespace App.Networking
                                 {
                                     throw failure;
                                 }
-                                RaiseErrorWithPaths(failure.D(), failure.V(), handle.C(), handle.n());
+                                RaiseErrorWithPaths(failure.GetCode(), failure.GetMessage(), handle.GetLocalName(), handle.GetRemoteName());
                             }
                             else if (finished)
                             {
-                                RaiseEndTransfer(1, handle.C(), handle.n());
+                                RaiseEndTransfer(1, handle.GetLocalName(), handle.GetRemoteName());
                             }
                         }
                         // Finished handles are removed only after the pass, so indices stay valid
                         // inside the loop.
                         int position = 0;
-                        while (anyFinished && position < transfers.v())
+                        while (anyFinished && position < transfers.GetCount())
                         {
                             handle = (RemoteFileHandle)transfers.h(position);
-                            if (handle.i())
+                            if (handle.IsFinished())
                             {
                                 transfers.E(position);
                             }
@@ -1593,26 +1593,26 @@ namespace App.Networking
                         }
                         if (!singleMode)
                         {
-                            this.MO(0);
+                            ProcessIncoming(0);
                             StartPendingTransfers(transfers);
                         }
-                        if (transfers.v() <= 0)
+                        if (transfers.GetCount() <= 0)
                         {
                             break;
                         }
                         // Errors are thrown only while a single transfer remains. With more open,
                         // they become error events so the others continue.
-                        throwErrors = throwErrors && transfers.v() <= 1;
+                        throwErrors = throwErrors && transfers.GetCount() <= 1;
                     }
                 }
                 finally
                 {
-                    for (int index = 0; index < transfers.v(); index++)
+                    for (int index = 0; index < transfers.GetCount(); index++)
                     {
                         handle = (RemoteFileHandle)transfers.h(index);
-                        if (!handle.i())
+                        if (!handle.IsFinished())
                         {
-                            handle.b();
+                            handle.Finish();
                         }
                     }
                 }
@@ -1625,10 +1625,10 @@ namespace App.Networking
             bool throwErrors = false;
             ObjectList pendingWrites = null;
             RemoteFileHandle handle;
-            lock (fd)
+            lock (syncRoot)
             {
-                ((ISessionControl)this).Z();
-                if (pendingCommands.v() > 0)
+                StartClock();
+                if (pendingCommands.GetCount() > 0)
                 {
                     StartPendingTransfers(transfers);
                 }
@@ -1643,7 +1643,7 @@ namespace App.Networking
                     IFileStream source = null;
                     if (inputStream == null)
                     {
-                        source = RemoteFileHandle.U(localPath, fileSize, startByte);
+                        source = RemoteFileHandle.OpenSource(localPath, fileSize, startByte);
                     }
                     handle = null;
                     try
@@ -1656,19 +1656,19 @@ namespace App.Networking
                         {
                             try
                             {
-                                source.g();
+                                source.Close();
                             }
                             catch (System.IO.IOException)
                             {
                             }
                         }
                         // When the caller supplied the stream, it is closed on failure only if
-                        // flag F is set.
-                        if (inputStream != null && ((ISessionControl)this).F)
+                        // CloseStreams is set.
+                        if (inputStream != null && CloseStreams)
                         {
                             try
                             {
-                                inputStream.g();
+                                inputStream.Close();
                             }
                             catch (System.IO.IOException)
                             {
@@ -1680,20 +1680,20 @@ namespace App.Networking
                     {
                         if (inputStream != null)
                         {
-                            handle.j("", inputStream, ((ISessionControl)this).F);
+                            handle.SetSource("", inputStream, CloseStreams);
                         }
                         else
                         {
-                            handle.j(localPath, source, true);
-                            handle.o(fileSize[0]);
+                            handle.SetSource(localPath, source, true);
+                            handle.SetSize(fileSize[0]);
                         }
                     }
                     catch (SftpException)
                     {
                         try
                         {
-                            handle.b();
-                            CloseFileHandle(handle.s());
+                            handle.Finish();
+                            CloseFileHandle(handle.GetHandle());
                         }
                         catch (SftpException)
                         {
@@ -1701,15 +1701,15 @@ namespace App.Networking
                         throw;
                     }
                     transfers.Add(handle);
-                    RaiseStartTransfer(0, handle.C(), handle.n());
+                    RaiseStartTransfer(0, handle.GetLocalName(), handle.GetRemoteName());
                     startByte = 0L;
                 }
             }
-            if (!ee())
+            if (!IsConnected())
             {
                 throw new SftpException(32000, "Connection closed unexpectedly.");
             }
-            lock (fd)
+            lock (syncRoot)
             {
                 try
                 {
@@ -1717,36 +1717,36 @@ namespace App.Networking
                     while (true)
                     {
                         bool anyFinished = false;
-                        for (int index = 0; index < transfers.v(); index++)
+                        for (int index = 0; index < transfers.GetCount(); index++)
                         {
-                            if (!ee())
+                            if (!IsConnected())
                             {
                                 throw new SftpException(32000, "Connection closed unexpectedly.");
                             }
                             CheckInterrupted();
-                            ((ProtocolBase)this).v();
+                            ProcessPending();
                             handle = (RemoteFileHandle)transfers.h(index);
-                            if (handle.i())
+                            if (handle.IsFinished())
                             {
                                 anyFinished = true;
                                 continue;
                             }
-                            if (realTimeUpload && handle.G() == null)
+                            if (realTimeUpload && handle.GetDeadline() == null)
                             {
-                                handle.E(new DateValue().E(realTimeUploadAgeLimit));
+                                handle.SetDeadline(new DateValue().Add(realTimeUploadAgeLimit));
                             }
                             SftpException failure = null;
                             bool finished = false;
                             byte[] sent = null;
                             try
                             {
-                                int count = handle.m().p(buffer, 0, buffer.Length);
+                                int count = handle.GetSource().Read(buffer, 0, buffer.Length);
                                 if (count <= 0)
                                 {
                                     // In real-time upload, reaching the end of the local data does
                                     // not finish the transfer until the age limit set after the
                                     // last write has passed, so data appended later is still sent.
-                                    if (realTimeUpload && handle.G().f(DateValue.d()) > 0)
+                                    if (realTimeUpload && handle.GetDeadline().CompareTo(DateValue.Now()) > 0)
                                     {
                                         continue;
                                     }
@@ -1755,8 +1755,8 @@ namespace App.Networking
                                 if (!finished)
                                 {
                                     SftpPacket request = CreatePacket(6);
-                                    request.K(handle.s());
-                                    request.C(handle.y());
+                                    request.WriteBytes(handle.GetHandle());
+                                    request.WriteLong(handle.GetOffset());
                                     if (this.transferMode == 1 && NeedsEolConversion())
                                     {
                                         int originalCount = count;
@@ -1766,31 +1766,31 @@ namespace App.Networking
                                         // For example, 10 LF lines turned into CRLF add 10.
                                         sent = ConvertEol(buffer, localEol, serverEol, count);
                                         count = sent.Length;
-                                        request.L(sent, 0, count);
+                                        request.WriteBytes(sent, 0, count);
                                         if (!realTimeUpload)
                                         {
-                                            handle.o(handle.l() + (count - originalCount));
+                                            handle.SetSize(handle.GetSize() + (count - originalCount));
                                         }
                                     }
                                     else
                                     {
-                                        request.L(buffer, 0, count);
+                                        request.WriteBytes(buffer, 0, count);
                                         sent = new byte[count];
-                                        ArrayUtil.A(buffer, 0, sent, 0, count);
+                                        ArrayUtil.Copy(buffer, 0, sent, 0, count);
                                     }
                                     lastStatus = 0;
                                     if (pendingWrites != null)
                                     {
                                         SendPacket(request);
                                         pendingWrites.y(requestId);
-                                        // After more than 200 unanswered writes, MO(0) is called.
+                                        // After more than 200 unanswered writes, ProcessIncoming(0) is called.
                                         // Replies are then consumed in send order, keeping only
                                         // the first error.
-                                        if (pendingWrites.v() > 200)
+                                        if (pendingWrites.GetCount() > 200)
                                         {
-                                            this.MO(0);
+                                            ProcessIncoming(0);
                                         }
-                                        while (receivedPackets.v() > 0)
+                                        while (receivedPackets.GetCount() > 0)
                                         {
                                             try
                                             {
@@ -1816,15 +1816,15 @@ namespace App.Networking
                                     {
                                         SendAndReceive(request, (byte)101, 0, "Write remote file");
                                     }
-                                    handle.d(handle.y() + count);
-                                    handle.l(handle.d() + count);
-                                    int percent = (handle.l() == 0L || realTimeUpload) ? -1 : (int)((double)handle.d() / (double)handle.l() * 100d);
+                                    handle.SetOffset(handle.GetOffset() + count);
+                                    handle.SetTransferred(handle.GetTransferred() + count);
+                                    int percent = (handle.GetSize() == 0L || realTimeUpload) ? -1 : (int)((double)handle.GetTransferred() / (double)handle.GetSize() * 100d);
                                     bool[] cancel = new bool[1];
-                                    RaiseTransfer(0, handle.C(), handle.n(), handle.d(), percent, sent, cancel);
+                                    RaiseTransfer(0, handle.GetLocalName(), handle.GetRemoteName(), handle.GetTransferred(), percent, sent, cancel);
                                     finished = cancel[0];
                                     if (realTimeUpload)
                                     {
-                                        handle.E(new DateValue().E(realTimeUploadAgeLimit));
+                                        handle.SetDeadline(new DateValue().Add(realTimeUploadAgeLimit));
                                     }
                                 }
                             }
@@ -1834,18 +1834,18 @@ namespace App.Networking
                             }
                             catch (System.IO.IOException error)
                             {
-                                failure = new SftpException(305, "Cannot read LocalFile: " + SftpException.s(error));
+                                failure = new SftpException(305, "Cannot read LocalFile: " + SftpException.MessageOf(error));
                             }
                             if (finished || failure != null)
                             {
                                 anyFinished = true;
-                                handle.b();
+                                handle.Finish();
                                 try
                                 {
                                     // Before closing, every outstanding write reply is collected
                                     // so a late write error is not lost and ids stay in step with
                                     // later requests.
-                                    while (pendingWrites != null && pendingWrites.v() > 0)
+                                    while (pendingWrites != null && pendingWrites.GetCount() > 0)
                                     {
                                         try
                                         {
@@ -1867,7 +1867,7 @@ namespace App.Networking
                                         }
                                     }
                                     pendingWrites = null;
-                                    CloseFileHandle(handle.s());
+                                    CloseFileHandle(handle.GetHandle());
                                 }
                                 catch (SftpException closeError)
                                 {
@@ -1880,18 +1880,18 @@ namespace App.Networking
                                 {
                                     throw failure;
                                 }
-                                RaiseErrorWithPaths(failure.D(), failure.V(), handle.C(), handle.n());
+                                RaiseErrorWithPaths(failure.GetCode(), failure.GetMessage(), handle.GetLocalName(), handle.GetRemoteName());
                             }
                             else if (finished)
                             {
-                                RaiseEndTransfer(0, handle.C(), handle.n());
+                                RaiseEndTransfer(0, handle.GetLocalName(), handle.GetRemoteName());
                             }
                         }
                         int position = 0;
-                        while (anyFinished && position < transfers.v())
+                        while (anyFinished && position < transfers.GetCount())
                         {
                             handle = (RemoteFileHandle)transfers.h(position);
-                            if (handle.i())
+                            if (handle.IsFinished())
                             {
                                 transfers.E(position);
                             }
@@ -1904,24 +1904,24 @@ namespace App.Networking
                         // refill from the command queue.
                         if (pendingWrites == null)
                         {
-                            this.MO(0);
+                            ProcessIncoming(0);
                             StartPendingTransfers(transfers);
                         }
-                        if (transfers.v() <= 0)
+                        if (transfers.GetCount() <= 0)
                         {
                             break;
                         }
-                        throwErrors = throwErrors && transfers.v() <= 1;
+                        throwErrors = throwErrors && transfers.GetCount() <= 1;
                     }
                 }
                 finally
                 {
-                    for (int index = 0; index < transfers.v(); index++)
+                    for (int index = 0; index < transfers.GetCount(); index++)
                     {
                         handle = (RemoteFileHandle)transfers.h(index);
-                        if (!handle.i())
+                        if (!handle.IsFinished())
                         {
-                            handle.b();
+                            handle.Finish();
                         }
                     }
                 }
@@ -1929,16 +1929,16 @@ namespace App.Networking
         }
 
         /// <summary>
-        /// Called between packets in transfers and listings. Waits on fd with 0 and throws 301 if
+        /// Called between packets in transfers and listings. Waits on syncRoot with 0 and throws 301 if
         /// DisconnectSession has set interrupted. It does nothing when checkInterrupt is off.
         /// </summary>
         private void CheckInterrupted()
         {
             if (checkInterrupt)
             {
-                lock (fd)
+                lock (syncRoot)
                 {
-                    MonitorSignal.C(fd, 0);
+                    MonitorSignal.Wait(syncRoot, 0);
                     if (interrupted)
                     {
                         throw new SftpException(301, "Interrupted.");
@@ -1955,21 +1955,21 @@ namespace App.Networking
         private string RealPath(string path)
         {
             SftpPacket request = CreatePacket(16);
-            request.x(path, c());
+            request.WriteString(path, GetCharset());
             if (realPathControlFlag == 2 || realPathControlFlag == 3)
             {
-                request.X((byte)realPathControlFlag);
+                request.WriteByte((byte)realPathControlFlag);
             }
             SftpPacket reply = SendAndReceive(request, (byte)104, 2, "Canonicalize path");
             if (lastStatus == 2)
             {
                 throw new SftpException(1106, "Cannot resolve path \"" + path + "\": path does not exist.");
             }
-            reply.A();
-            path = reply.uu(c());
-            if (!path.EndsWith(PathConstants.G))
+            reply.ReadInt();
+            path = reply.ReadString(GetCharset());
+            if (!path.EndsWith(PathConstants.Separator))
             {
-                path += PathConstants.G;
+                path += PathConstants.Separator;
             }
             return path;
         }
@@ -1986,7 +1986,7 @@ namespace App.Networking
         /// </summary>
         public bool RemoteFileExists(string path)
         {
-            if (!ee())
+            if (!IsConnected())
             {
                 return false;
             }
@@ -1995,17 +1995,17 @@ namespace App.Networking
                 path = this.CombinePath(remotePath, path);
             }
             SftpPacket request = CreatePacket(17);
-            request.x(path, c());
+            request.WriteString(path, GetCharset());
             if (NegotiatedVersion >= 4)
             {
-                request.W(0);
+                request.WriteInt(0);
             }
             SftpPacket reply = SendAndReceive(request, (byte)105, 2, "Get file properties");
-            if (PacketReader.CU(reply) == 101)
+            if (PacketReader.TypeOf(reply) == 101)
             {
                 return lastStatus != 2;
             }
-            return PacketReader.CU(reply) == 105;
+            return PacketReader.TypeOf(reply) == 105;
         }
 
         public RemoteFileAttributes GetFileProperties()
@@ -2029,20 +2029,20 @@ namespace App.Networking
         private string FormatFileTime(long seconds, string defaultFormat)
         {
             DateValue now = new DateValue();
-            DateValue time = new DateValue("19700101000000+00:00").d(seconds);
+            DateValue time = new DateValue("19700101000000+00:00").AddSeconds(seconds);
             if (fileTimeFormat.Length > 0)
             {
-                return time.q(fileTimeFormat);
+                return time.Format(fileTimeFormat);
             }
             if (defaultFormat != null && defaultFormat.Length > 0)
             {
-                return time.q(defaultFormat);
+                return time.Format(defaultFormat);
             }
-            if (time.l() < now.l())
+            if (time.GetYear() < now.GetYear())
             {
-                return time.q("MMM dd  yyyy");
+                return time.Format("MMM dd  yyyy");
             }
-            return time.q("MMM dd HH:mm");
+            return time.Format("MMM dd HH:mm");
         }
 
         /// <summary>
@@ -2068,12 +2068,12 @@ namespace App.Networking
                 }
                 if (match)
                 {
-                    output.k(to);
+                    output.Write(to);
                     position += from.Length;
                 }
                 else
                 {
-                    output.x(data, position, 1);
+                    output.Write(data, position, 1);
                     position++;
                 }
             }
@@ -2106,19 +2106,19 @@ namespace App.Networking
                 {
                     for (int index = 0; index < to.Length; index++)
                     {
-                        output.d(to[index]);
+                        output.Append(to[index]);
                     }
                     growth += to.Length - from.Length;
                     position += from.Length;
                 }
                 else
                 {
-                    output.d(data[position]);
+                    output.Append(data[position]);
                     position++;
                 }
             }
             byte[] result = new byte[count + growth];
-            ArrayUtil.A(output.W(), 0, result, 0, result.Length);
+            ArrayUtil.Copy(output.ToArray(), 0, result, 0, result.Length);
             return result;
         }
 
@@ -2143,11 +2143,11 @@ namespace App.Networking
         /// <summary>
         /// Reassembles SFTP packets from channel data that may split or join packets at any byte.
         /// State 0 collects the 4-byte length prefix, and state 1 collects that many payload bytes.
-        /// Each completed packet is queued and waiters on fd are signalled.
+        /// Each completed packet is queued and waiters on syncRoot are signalled.
         /// </summary>
         protected internal override void ReceiveData(SessionChannel source, SftpPacket data)
         {
-            int remaining = data.A();
+            int remaining = data.ReadInt();
             while (remaining > 0)
             {
                 int chunk;
@@ -2156,12 +2156,12 @@ namespace App.Networking
                     // Takes only as many bytes as the prefix still lacks. If a chunk ends after 2
                     // header bytes, the next call adds the other 2.
                     chunk = System.Math.Min(remaining, 4 - lengthBytesRead);
-                    data.B(lengthBytes, lengthBytesRead, chunk);
+                    data.ReadBytes(lengthBytes, lengthBytesRead, chunk);
                     lengthBytesRead += chunk;
                     remaining -= chunk;
                     if (lengthBytesRead >= 4)
                     {
-                        packetLength = CertificateHelper.z(lengthBytes, 0);
+                        packetLength = CertificateHelper.ReadBigEndianInt(lengthBytes, 0);
                         // A length outside 1..max(262144, bufferSize + 256) is rejected before any
                         // allocation, so a corrupt header cannot force a huge buffer. The length
                         // prefix is reset first so a later read starts a fresh header.
@@ -2186,17 +2186,17 @@ namespace App.Networking
                     // Never reads past the current packet. The rest of the chunk is left in
                     // remaining and starts the next length prefix.
                     chunk = System.Math.Min(remaining, packetLength - packetBytesRead);
-                    data.B(packetBuffer, packetBytesRead, chunk);
+                    data.ReadBytes(packetBuffer, packetBytesRead, chunk);
                     packetBytesRead += chunk;
                     remaining -= chunk;
                     if (packetBytesRead == packetLength)
                     {
                         SftpPacket packet = new SftpPacket(packetBuffer, 0, packetLength);
-                        packet.h();
+                        packet.ReadByte();
                         receivedPackets.y(packet);
                         lengthBytesRead = 0;
                         receiveState = 0;
-                        MonitorSignal.T(fd);
+                        MonitorSignal.PulseAll(syncRoot);
                     }
                 }
             }
@@ -2213,7 +2213,7 @@ namespace App.Networking
         protected internal override void HandleChannelClosed(SessionChannel closedChannel)
         {
             base.HandleChannelClosed(closedChannel);
-            q(false, false);
+            CloseConnection(false, false);
         }
 
         public void AddDirectoryEntry(DirectoryEntry entry)
@@ -2221,7 +2221,7 @@ namespace App.Networking
             for (int index = 0; index < ignoredEntries.Length; index++)
             {
                 // Both sides are lower-cased, so the ignore list matches in any casing.
-                if (entry.e.ToLower().Equals(ignoredEntries[index].ToLower()))
+                if (entry.FileName.ToLower().Equals(ignoredEntries[index].ToLower()))
                 {
                     return;
                 }
@@ -2229,7 +2229,7 @@ namespace App.Networking
             directoryEntries.y(entry);
             if (eventSink != null)
             {
-                eventSink.FireDirList(entry.t, entry.e, entry.c, entry.I, entry.kh);
+                eventSink.FireDirList(entry.LongName, entry.FileName, entry.IsDir, entry.Size, entry.FileTime);
             }
         }
 
