@@ -452,12 +452,12 @@ namespace App.Networking
         {
             TextLog text = new TextLog();
             TextLog ascii = new TextLog();
-            text.L("[SFTP] ");
-            text.L(outgoing ? "Outgoing" : "Incoming");
-            text.L(" packet type ");
+            text.Append("[SFTP] ");
+            text.Append(outgoing ? "Outgoing" : "Incoming");
+            text.Append(" packet type ");
             int offset = outgoing ? 4 : 0;
             string typeName = "------";
-            text.L("(" + packet.ByteAt(offset) + ")");
+            text.Append("(" + packet.ByteAt(offset) + ")");
             switch (packet.ByteAt(offset))
             {
                 case 1: typeName = "SSH_FXP_INIT"; break;
@@ -486,7 +486,7 @@ namespace App.Networking
                 case 104: typeName = "SSH_FXP_NAME"; break;
                 case 105: typeName = "SSH_FXP_ATTRS"; break;
             }
-            text.L(typeName);
+            text.Append(typeName);
             SftpPacket reader = new SftpPacket(packet.ToArray());
             reader.SetPosition(offset);
             long length = 0L;
@@ -496,20 +496,20 @@ namespace App.Networking
                     reader.ReadByte(); reader.ReadInt(); reader.ReadString(); reader.ReadLong();
                     // The masks read the 32-bit length as unsigned.
                     length = reader.ReadInt() & 4294967295L;
-                    text.L(" (Len=" + length + ")");
+                    text.Append(" (Len=" + length + ")");
                     break;
                 case 6:
                     reader.ReadByte(); reader.ReadInt(); reader.ReadString(); reader.ReadLong();
                     length = reader.ReadInt() & 4294967295L;
-                    text.L(" (Len=" + length + ")");
+                    text.Append(" (Len=" + length + ")");
                     break;
                 case 17:
                     reader.ReadByte(); reader.ReadInt();
-                    text.L(" (Path=" + reader.ReadString("UTF-8") + ")");
+                    text.Append(" (Path=" + reader.ReadString("UTF-8") + ")");
                     break;
                 case 103:
                     reader.ReadByte(); reader.ReadInt();
-                    text.L(" (Len=" + reader.ReadInt() + ")");
+                    text.Append(" (Len=" + reader.ReadInt() + ")");
                     break;
             }
             if (includeDump)
@@ -517,37 +517,37 @@ namespace App.Networking
                 byte[] data = packet.GetBuffer();
                 int count = packet.GetLength() - offset;
                 int padded = count + (16 - count % 16);
-                text.L(data[offset]);
-                text.L(".");
+                text.Append(data[offset]);
+                text.Append(".");
                 int position = 0;
                 while (position < padded)
                 {
-                    text.L("\r\n");
-                    text.L(CertificateHelper.Hex(position, 4, true));
-                    text.L("  ");
-                    ascii.E(0);
+                    text.Append("\r\n");
+                    text.Append(CertificateHelper.Hex(position, 4, true));
+                    text.Append("  ");
+                    ascii.SetLength(0);
                     for (int column = 0; column < 16; column++)
                     {
                         char shown;
                         if (position < count)
                         {
-                            text.L(CertificateHelper.Hex(data[offset + position], 1, true));
+                            text.Append(CertificateHelper.Hex(data[offset + position], 1, true));
                             int value = data[offset + position];
                             shown = (value >= 32 && value <= 126) ? (char)value : '.';
                         }
                         else
                         {
-                            text.L("  ");
+                            text.Append("  ");
                             shown = ' ';
                         }
-                        text.L(' ');
-                        ascii.L(shown);
+                        text.Append(' ');
+                        ascii.Append(shown);
                         position++;
                     }
-                    text.L("  ").L(ascii.j());
+                    text.Append("  ").Append(ascii.GetText());
                 }
             }
-            return text.j();
+            return text.GetText();
         }
 
         private void LogPacket(SftpPacket packet, bool outgoing)
@@ -1037,7 +1037,7 @@ namespace App.Networking
                 waitingForResponse = true;
                 try
                 {
-                    while (receivedPackets.GetCount() == 0)
+                    while (receivedPackets.Count == 0)
                     {
                         WaitForData();
                         if (!IsConnected())
@@ -1052,8 +1052,8 @@ namespace App.Networking
                     MonitorSignal.PulseAll(syncRoot);
                 }
             }
-            SftpPacket response = (SftpPacket)receivedPackets.F(0);
-            receivedPackets.E(0);
+            SftpPacket response = (SftpPacket)receivedPackets[0];
+            receivedPackets.RemoveAt(0);
             int type = PacketReader.TypeOf(response);
             if (type != 2)
             {
@@ -1328,16 +1328,16 @@ namespace App.Networking
         {
             lock (syncRoot)
             {
-                while (pendingCommands.GetCount() >= 2 && transfers.GetCount() < this.simultaneousTransferLimit)
+                while (pendingCommands.Count >= 2 && transfers.Count < this.simultaneousTransferLimit)
                 {
                     if (!IsConnected())
                     {
                         throw new SftpException(32000, "Connection closed unexpectedly.");
                     }
-                    string remoteName = (string)pendingCommands.h(0);
-                    string localName = (string)pendingCommands.h(1);
-                    pendingCommands.E(0);
-                    pendingCommands.E(0);
+                    string remoteName = (string)pendingCommands[0];
+                    string localName = (string)pendingCommands[1];
+                    pendingCommands.RemoveAt(0);
+                    pendingCommands.RemoveAt(0);
                     try
                     {
                         RemoteFileHandle handle = null;
@@ -1424,7 +1424,7 @@ namespace App.Networking
             RemoteFileHandle handle;
             lock (syncRoot)
             {
-                if (pendingCommands.GetCount() > 0)
+                if (pendingCommands.Count > 0)
                 {
                     StartPendingTransfers(transfers);
                 }
@@ -1475,7 +1475,7 @@ namespace App.Networking
                     while (true)
                     {
                         bool anyFinished = false;
-                        for (int index = 0; index < transfers.GetCount(); index++)
+                        for (int index = 0; index < transfers.Count; index++)
                         {
                             if (!IsConnected())
                             {
@@ -1483,7 +1483,7 @@ namespace App.Networking
                             }
                             CheckInterrupted();
                             ProcessPending();
-                            handle = (RemoteFileHandle)transfers.h(index);
+                            handle = (RemoteFileHandle)transfers[index];
                             if (handle.IsFinished())
                             {
                                 anyFinished = true;
@@ -1579,12 +1579,12 @@ namespace App.Networking
                         // Finished handles are removed only after the pass, so indices stay valid
                         // inside the loop.
                         int position = 0;
-                        while (anyFinished && position < transfers.GetCount())
+                        while (anyFinished && position < transfers.Count)
                         {
-                            handle = (RemoteFileHandle)transfers.h(position);
+                            handle = (RemoteFileHandle)transfers[position];
                             if (handle.IsFinished())
                             {
-                                transfers.E(position);
+                                transfers.RemoveAt(position);
                             }
                             else
                             {
@@ -1596,20 +1596,20 @@ namespace App.Networking
                             ProcessIncoming(0);
                             StartPendingTransfers(transfers);
                         }
-                        if (transfers.GetCount() <= 0)
+                        if (transfers.Count <= 0)
                         {
                             break;
                         }
                         // Errors are thrown only while a single transfer remains. With more open,
                         // they become error events so the others continue.
-                        throwErrors = throwErrors && transfers.GetCount() <= 1;
+                        throwErrors = throwErrors && transfers.Count <= 1;
                     }
                 }
                 finally
                 {
-                    for (int index = 0; index < transfers.GetCount(); index++)
+                    for (int index = 0; index < transfers.Count; index++)
                     {
-                        handle = (RemoteFileHandle)transfers.h(index);
+                        handle = (RemoteFileHandle)transfers[index];
                         if (!handle.IsFinished())
                         {
                             handle.Finish();
@@ -1628,7 +1628,7 @@ namespace App.Networking
             lock (syncRoot)
             {
                 StartClock();
-                if (pendingCommands.GetCount() > 0)
+                if (pendingCommands.Count > 0)
                 {
                     StartPendingTransfers(transfers);
                 }
@@ -1717,7 +1717,7 @@ namespace App.Networking
                     while (true)
                     {
                         bool anyFinished = false;
-                        for (int index = 0; index < transfers.GetCount(); index++)
+                        for (int index = 0; index < transfers.Count; index++)
                         {
                             if (!IsConnected())
                             {
@@ -1725,7 +1725,7 @@ namespace App.Networking
                             }
                             CheckInterrupted();
                             ProcessPending();
-                            handle = (RemoteFileHandle)transfers.h(index);
+                            handle = (RemoteFileHandle)transfers[index];
                             if (handle.IsFinished())
                             {
                                 anyFinished = true;
@@ -1782,21 +1782,21 @@ namespace App.Networking
                                     if (pendingWrites != null)
                                     {
                                         SendPacket(request);
-                                        pendingWrites.y(requestId);
+                                        pendingWrites.Add(requestId);
                                         // After more than 200 unanswered writes, ProcessIncoming(0) is called.
                                         // Replies are then consumed in send order, keeping only
                                         // the first error.
-                                        if (pendingWrites.GetCount() > 200)
+                                        if (pendingWrites.Count > 200)
                                         {
                                             ProcessIncoming(0);
                                         }
-                                        while (receivedPackets.GetCount() > 0)
+                                        while (receivedPackets.Count > 0)
                                         {
                                             try
                                             {
                                                 try
                                                 {
-                                                    ReceiveResponse(101, 0, (int)pendingWrites.F(0), "Write remote file");
+                                                    ReceiveResponse(101, 0, (int)pendingWrites[0], "Write remote file");
                                                 }
                                                 catch (SftpException writeError)
                                                 {
@@ -1808,7 +1808,7 @@ namespace App.Networking
                                             }
                                             finally
                                             {
-                                                pendingWrites.E(0);
+                                                pendingWrites.RemoveAt(0);
                                             }
                                         }
                                     }
@@ -1845,13 +1845,13 @@ namespace App.Networking
                                     // Before closing, every outstanding write reply is collected
                                     // so a late write error is not lost and ids stay in step with
                                     // later requests.
-                                    while (pendingWrites != null && pendingWrites.GetCount() > 0)
+                                    while (pendingWrites != null && pendingWrites.Count > 0)
                                     {
                                         try
                                         {
                                             try
                                             {
-                                                ReceiveResponse(101, 0, (int)pendingWrites.F(0), "Write remote file");
+                                                ReceiveResponse(101, 0, (int)pendingWrites[0], "Write remote file");
                                             }
                                             catch (SftpException writeError)
                                             {
@@ -1863,7 +1863,7 @@ namespace App.Networking
                                         }
                                         finally
                                         {
-                                            pendingWrites.E(0);
+                                            pendingWrites.RemoveAt(0);
                                         }
                                     }
                                     pendingWrites = null;
@@ -1888,12 +1888,12 @@ namespace App.Networking
                             }
                         }
                         int position = 0;
-                        while (anyFinished && position < transfers.GetCount())
+                        while (anyFinished && position < transfers.Count)
                         {
-                            handle = (RemoteFileHandle)transfers.h(position);
+                            handle = (RemoteFileHandle)transfers[position];
                             if (handle.IsFinished())
                             {
-                                transfers.E(position);
+                                transfers.RemoveAt(position);
                             }
                             else
                             {
@@ -1907,18 +1907,18 @@ namespace App.Networking
                             ProcessIncoming(0);
                             StartPendingTransfers(transfers);
                         }
-                        if (transfers.GetCount() <= 0)
+                        if (transfers.Count <= 0)
                         {
                             break;
                         }
-                        throwErrors = throwErrors && transfers.GetCount() <= 1;
+                        throwErrors = throwErrors && transfers.Count <= 1;
                     }
                 }
                 finally
                 {
-                    for (int index = 0; index < transfers.GetCount(); index++)
+                    for (int index = 0; index < transfers.Count; index++)
                     {
-                        handle = (RemoteFileHandle)transfers.h(index);
+                        handle = (RemoteFileHandle)transfers[index];
                         if (!handle.IsFinished())
                         {
                             handle.Finish();
@@ -2193,7 +2193,7 @@ namespace App.Networking
                     {
                         SftpPacket packet = new SftpPacket(packetBuffer, 0, packetLength);
                         packet.ReadByte();
-                        receivedPackets.y(packet);
+                        receivedPackets.Add(packet);
                         lengthBytesRead = 0;
                         receiveState = 0;
                         MonitorSignal.PulseAll(syncRoot);
@@ -2226,7 +2226,7 @@ namespace App.Networking
                     return;
                 }
             }
-            directoryEntries.y(entry);
+            directoryEntries.Add(entry);
             if (eventSink != null)
             {
                 eventSink.FireDirList(entry.LongName, entry.FileName, entry.IsDir, entry.Size, entry.FileTime);

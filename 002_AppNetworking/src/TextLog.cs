@@ -6,30 +6,30 @@ namespace App.Networking
     {
         private readonly StringBuilder text = new StringBuilder();
 
-        internal TextLog L(string value)
+        internal TextLog Append(string value)
         {
             text.Append(value);
             return this;
         }
 
-        internal TextLog L(char value)
+        internal TextLog Append(char value)
         {
             text.Append(value);
             return this;
         }
 
-        internal TextLog L(int value)
+        internal TextLog Append(int value)
         {
             text.Append(value);
             return this;
         }
 
-        internal void E(int length)
+        internal void SetLength(int length)
         {
             text.Length = length;
         }
 
-        internal string j()
+        internal string GetText()
         {
             return text.ToString();
         }
