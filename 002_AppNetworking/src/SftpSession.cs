@@ -662,7 +662,7 @@ namespace App.Networking
                                 }
                                 SftpPacket request = CreatePacket(1);
                                 request.WriteInt(requestedVersion);
-                                SftpPacket reply = SendAndReceive(request, (byte)2, 0, "FXP initialization");
+                                SftpPacket reply = SendAndReceive(request, 2, 0, "FXP initialization");
                                 int serverVersion = reply.ReadInt();
                                 // Uses the lower of the requested and server versions. For
                                 // example, requesting 3 from a server offering 6 yields 3.
@@ -712,7 +712,7 @@ namespace App.Networking
                                 }
                                 SftpPacket request = CreatePacket(13);
                                 request.WriteString(target, GetCharset());
-                                SendAndReceive(request, (byte)101, 0, "File delete");
+                                SendAndReceive(request, 101, 0, "File delete");
                                 break;
                             }
                         case 7:
@@ -733,7 +733,7 @@ namespace App.Networking
                                 SftpPacket request = CreatePacket(18);
                                 request.WriteString(oldName, GetCharset());
                                 request.WriteString(newName, GetCharset());
-                                SendAndReceive(request, (byte)101, 0, "File rename");
+                                SendAndReceive(request, 101, 0, "File rename");
                                 break;
                             }
                         case 8:
@@ -767,7 +767,7 @@ namespace App.Networking
                                         {
                                             request.WriteByte(2);
                                         }
-                                        SendAndReceive(request, (byte)101, 0, "Make directory");
+                                        SendAndReceive(request, 101, 0, "Make directory");
                                     }
                                 }
                                 break;
@@ -785,7 +785,7 @@ namespace App.Networking
                                 }
                                 SftpPacket request = CreatePacket(15);
                                 request.WriteString(target, GetCharset());
-                                SendAndReceive(request, (byte)101, 0, "Remove directory");
+                                SendAndReceive(request, 101, 0, "Remove directory");
                                 break;
                             }
                         case 11:
@@ -841,7 +841,7 @@ namespace App.Networking
                                         request.WriteString(target, GetCharset());
                                     }
                                     fileAttributes.Write(request, NegotiatedVersion);
-                                    SendAndReceive(request, (byte)101, 0, "Set file properties");
+                                    SendAndReceive(request, 101, 0, "Set file properties");
                                 }
                                 finally
                                 {
@@ -922,7 +922,7 @@ namespace App.Networking
             {
                 request.WriteInt(65535);
             }
-            SftpPacket reply = SendAndReceive(request, (byte)105, 0, "Get file properties");
+            SftpPacket reply = SendAndReceive(request, 105, 0, "Get file properties");
             return new RemoteFileAttributes(reply, NegotiatedVersion);
         }
 
@@ -974,7 +974,7 @@ namespace App.Networking
             SftpPacket packet = new SftpPacket();
             packet.WriteInt(0);
             packet.WriteRaw(payload);
-            SftpPacket reply = SendAndReceive(packet, (byte)0, -1, "");
+            SftpPacket reply = SendAndReceive(packet, 0, -1, "");
             return ToHex(reply.ToArray());
         }
 
@@ -1120,7 +1120,7 @@ namespace App.Networking
             {
                 SftpPacket request = CreatePacket(4);
                 request.WriteBytes(handle);
-                SendAndReceive(request, (byte)101, 0, "Close file handle");
+                SendAndReceive(request, 101, 0, "Close file handle");
             }
         }
 
@@ -1128,7 +1128,7 @@ namespace App.Networking
         {
             SftpPacket request = CreatePacket(11);
             request.WriteString(path, GetCharset());
-            SftpPacket reply = SendAndReceive(request, (byte)102, 0, "Open remote directory");
+            SftpPacket reply = SendAndReceive(request, 102, 0, "Open remote directory");
             directoryHandle = reply.ReadBytes();
         }
 
@@ -1155,7 +1155,7 @@ namespace App.Networking
                     CheckInterrupted();
                     SftpPacket request = CreatePacket(12);
                     request.WriteBytes(directoryHandle);
-                    SftpPacket reply = SendAndReceive(request, (byte)104, 1, "Read remote directory");
+                    SftpPacket reply = SendAndReceive(request, 104, 1, "Read remote directory");
                     if (PacketReader.TypeOf(reply) == 104)
                     {
                         int count = reply.ReadInt();
@@ -1297,7 +1297,7 @@ namespace App.Networking
             attributes.SetFlags(1);
             attributes.SetPermissions(0);
             attributes.Write(request, NegotiatedVersion);
-            SftpPacket reply = SendAndReceive(request, (byte)102, 0, "Open remote file");
+            SftpPacket reply = SendAndReceive(request, 102, 0, "Open remote file");
             RemoteFileHandle handle = new RemoteFileHandle(path, reply.ReadBytes());
             if (currentAction == 5 && existing != null)
             {
@@ -1406,7 +1406,7 @@ namespace App.Networking
             request.WriteString(path, GetCharset());
             // A "no such file" status means the link target is missing and is turned into error
             // 1106.
-            SftpPacket reply = SendAndReceive(request, (byte)104, 2, "Read link.");
+            SftpPacket reply = SendAndReceive(request, 104, 2, "Read link.");
             if (lastStatus == 2)
             {
                 throw new SftpException(1106, "Cannot resolve symbol link \"" + path + "\": link target does not exist.");
@@ -1500,7 +1500,7 @@ namespace App.Networking
                                 request.WriteBytes(handle.GetHandle());
                                 request.WriteLong(handle.GetOffset());
                                 request.WriteInt(bufferSize);
-                                SftpPacket reply = SendAndReceive(request, (byte)103, 1, "Remote remote file");
+                                SftpPacket reply = SendAndReceive(request, 103, 1, "Remote remote file");
                                 if (PacketReader.TypeOf(reply) == 103)
                                 {
                                     byte[] data = reply.ReadBytes();
@@ -1814,7 +1814,7 @@ namespace App.Networking
                                     }
                                     else
                                     {
-                                        SendAndReceive(request, (byte)101, 0, "Write remote file");
+                                        SendAndReceive(request, 101, 0, "Write remote file");
                                     }
                                     handle.SetOffset(handle.GetOffset() + count);
                                     handle.SetTransferred(handle.GetTransferred() + count);
@@ -1960,7 +1960,7 @@ namespace App.Networking
             {
                 request.WriteByte((byte)realPathControlFlag);
             }
-            SftpPacket reply = SendAndReceive(request, (byte)104, 2, "Canonicalize path");
+            SftpPacket reply = SendAndReceive(request, 104, 2, "Canonicalize path");
             if (lastStatus == 2)
             {
                 throw new SftpException(1106, "Cannot resolve path \"" + path + "\": path does not exist.");
@@ -2000,7 +2000,7 @@ namespace App.Networking
             {
                 request.WriteInt(0);
             }
-            SftpPacket reply = SendAndReceive(request, (byte)105, 2, "Get file properties");
+            SftpPacket reply = SendAndReceive(request, 105, 2, "Get file properties");
             if (PacketReader.TypeOf(reply) == 101)
             {
                 return lastStatus != 2;
