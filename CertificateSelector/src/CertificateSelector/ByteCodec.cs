@@ -5,16 +5,6 @@ using System.Text;
 namespace CertificateSelector {
 	/// <summary>Text, base64 and hash conversions used by the WebSocket handshake and frames.</summary>
 	internal static partial class ByteCodec {
-		/// <summary>UTF-8 bytes of a text.</summary>
-		public static byte[] Utf8Bytes(string text) {
-			return ToBytes(text);
-		}
-
-		/// <summary>Bytes read back as UTF-8 text ("" for null).</summary>
-		public static string Utf8Text(byte[] data) {
-			return ToText(data);
-		}
-
 		/// <summary>Base64 of the bytes.</summary>
 		public static string Base64(byte[] data) {
 			return Convert.ToBase64String(data);
@@ -34,7 +24,7 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>UTF-8 text of a slice of the bytes.</summary>
-		public static string Utf8Text(byte[] data, int offset, int length) {
+		public static string ToText(byte[] data, int offset, int length) {
 			return Encoding.UTF8.GetString(data, offset, length);
 		}
 	}

@@ -21,19 +21,19 @@ namespace CertificateSelector
         }
 
 
-        public MatchSet Match(string x)
+        public MatchSet Match(string input)
         {
-            return new MatchSet(x, Regex.Matches(x, this.pattern, this.options));
+            return new MatchSet(input, Regex.Matches(input, this.pattern, this.options));
         }
 
 
-        public static string ReplaceMatches(string x, string r, string a)
+        public static string ReplaceMatches(string input, string pattern, string replacement)
         {
             // Flags are 0 here, so replacement matching is case-sensitive, with no line options.
-            RegexMatcher rx = new RegexMatcher(r);
-            MatchSet t = rx.Match(x);
-            if(!t.HasMatch()) return x;
-            return t.ReplaceAll(a);
+            RegexMatcher regex = new RegexMatcher(pattern);
+            MatchSet matches = regex.Match(input);
+            if(!matches.Success()) return input;
+            return matches.ReplaceWith(replacement);
         }
     } // end class RegexMatcher
 }

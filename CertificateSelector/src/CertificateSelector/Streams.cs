@@ -72,12 +72,12 @@ namespace CertificateSelector {
 		}
 
 		/// <summary>There is at least one match.</summary>
-		public bool HasMatch() {
+		public bool Success() {
 			return matches.Count > 0;
 		}
 
 		/// <summary>The input with every match replaced ($1 and the like are expanded).</summary>
-		public string ReplaceAll(string replacement) {
+		public string ReplaceWith(string replacement) {
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			int at = 0;
 			foreach (Match m in matches) {
@@ -85,15 +85,6 @@ namespace CertificateSelector {
 				at = m.Index + m.Length;
 			}
 			return sb.Append(input, at, input.Length - at).ToString();
-		}
-
-		/// <summary>HasMatch() and ReplaceAll() under the names App.Networking's PatternMatcher calls.</summary>
-		public bool Success() {
-			return HasMatch();
-		}
-
-		public string ReplaceWith(string replacement) {
-			return ReplaceAll(replacement);
 		}
 	}
 

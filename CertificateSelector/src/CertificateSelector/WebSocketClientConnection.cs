@@ -217,7 +217,7 @@ namespace CertificateSelector{
 			}
 			bytesSent=0;
 			
-			message = ByteCodec.Utf8Bytes(sMessage);
+			message = ByteCodec.ToBytes(sMessage);
 			SendFrame(new WebSocketFrame(13, 1, true, message, 0, message.Length, maxFrameSize));
 			bytesSent = message.Length;
 		}
@@ -233,7 +233,7 @@ namespace CertificateSelector{
 			}else if(config.Is("TransferredData")) {
 				// TransferredData returns the raw bytes held by the base class, converted to a
 				// string.
-				if(config.IsRead()) return ByteCodec.Utf8Text(GetTransferredData());
+				if(config.IsRead()) return ByteCodec.ToText(GetTransferredData());
 			}else if(config.Is("MaxFrameSize")) {
 				if(config.IsRead()) return "" + maxFrameSize;
 				maxFrameSize = config.IntValue();
@@ -331,7 +331,7 @@ namespace CertificateSelector{
 										// big-endian code followed by an optional reason. For
 										// example, the bytes 03 E8 give code 1000.
 										closeCode=(int)WebSocketFrame.ReadBigEndian(barrTemp2, 0, 2);
-										closeReason=ByteCodec.Utf8Text(barrTemp2, 2, barrTemp2.Length-2);
+										closeReason=ByteCodec.ToText(barrTemp2, 2, barrTemp2.Length-2);
 										if(IsEmpty(closeReason)){
 											closeReason=WebSocketFrame.CloseText(closeCode);
 										}

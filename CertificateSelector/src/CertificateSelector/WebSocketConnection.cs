@@ -218,7 +218,7 @@ namespace CertificateSelector {
 						}
 						byte[] payload = inFrame.Payload();
 						int code = payload.Length >= 2 ? (int) WebSocketFrame.ReadBigEndian(payload, 0, 2) : 1005;
-						string reason = payload.Length > 2 ? ByteCodec.Utf8Text(payload, 2, payload.Length - 2) : WebSocketFrame.CloseText(code);
+						string reason = payload.Length > 2 ? ByteCodec.ToText(payload, 2, payload.Length - 2) : WebSocketFrame.CloseText(code);
 						state = 2;
 						try {
 							SendFrame(WebSocketFrame.CloseFrame(13, code == 1005 ? 1000 : code, reason, false));
