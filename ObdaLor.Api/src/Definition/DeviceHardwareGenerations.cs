@@ -1,3 +1,0 @@
-namespace ObdaLor.Api.Definition
-{
-}
